@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace editor
+{
+    /// <summary>
+    /// The WPF application class. It adds no members of its own.
+    /// </summary>
+    public class App : Application
+    {
+    }
+}

@@ -456,21 +456,25 @@ namespace MidiController
       // ------------------------------------------------------------------
       public bool setTpFirmware(string firmware)
       {
-         // Put Rensavia in TouchPad bootloader mode
-         string str = "CMD" + ((int)COMMANDS.COMMAND_TP_BOOTLOADER).ToString("D2");
-         byte[] data = Encoding.ASCII.GetBytes(str);
-         // The touchpad is switched into bootloader mode before the header and data are sent,
-         // since those are addressed to it.
-         bool success = this.device.sendDataTo(data, null, 0);
+         // Parse firmware .hex
+         byte[] buffer = Encoding.UTF8.GetBytes(firmware);
+         FirmwareUpgrade fwUp = new FirmwareUpgrade();
+         bool success = fwUp.loadHex(buffer);
          if (!success)
          {
             return false;
          }
 
-         // Parse firmware .hex
-         byte[] buffer = Encoding.UTF8.GetBytes(firmware);
-         FirmwareUpgrade fwUp = new FirmwareUpgrade();
-         success = fwUp.loadHex(buffer);
+         // Put Rensavia in TouchPad bootloader mode
+         string str = "CMD" + ((int)COMMANDS.COMMAND_TP_BOOTLOADER).ToString("D2");
+         byte[] data = Encoding.ASCII.GetBytes(str);
+         // The touchpad is switched into bootloader mode before the header and data are sent,
+         // since those are addressed to it.
+         success = this.device.sendDataTo(data, null, 0);
+         if (!success)
+         {
+            return false;
+         }
 
          // Send presentation of firmware to TouchPad
          TP_FIRMWARE_INFO fwInfo;

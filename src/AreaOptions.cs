@@ -5,7 +5,7 @@ namespace editor
     /// plus the element type tag. The constructor creates every option object, so no field is ever
     /// null after construction and callers can set values without null checks.
     /// </summary>
-    class AreaOptions
+    public class AreaOptions
     {
         /// <summary>
         /// Shared by the whole element rather than per axis, and preset by the constructor.

@@ -140,16 +140,8 @@ namespace editor
         //
         public override byte[] getMidiDescription()
         {
-            // Unlike Area, this calls the base serialiser before pushing the Dynamic maxima into
-            // the elements. Those maxima therefore do not reach the bytes of this call, only the
-            // next one.
-            byte[] midiData = base.getMidiDescription();
-            if (midiData == null)
-            {
-                return null;
-            }
-
-
+            // The Dynamic maxima are pushed into the elements before the base serialiser packs
+            // them, so the range chosen reaches the bytes of this call.
             foreach (Element element in elementList)
             {
                 // A Low/High choice maps to a pressure maximum of 80/110 for bubbles and 40/70 for
@@ -176,6 +168,12 @@ namespace editor
                         element.settings.setMaxValueOfSetting("Dynamic", 70);
                     }
                 }
+            }
+
+            byte[] midiData = base.getMidiDescription();
+            if (midiData == null)
+            {
+                return null;
             }
 
             MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, 0), typeof(MidiObject.InstrumentData));
@@ -473,9 +471,7 @@ namespace editor
                 padOptions.pcChannel.value = bubbles_channel;
 
                 padOptions.pitchbendChannel.value = bubbles_channel;
-                // Min and max are both set to the 8192 pitch-bend centre, so pitch bend stays
-                // neutral unless changed.
-                padOptions.pitchbendRange.limitMin = 8192;
+                padOptions.pitchbendRange.valueMax = 8192;
                 padOptions.pitchbendRange.limitMax = 8192;
                 padOptions.pitchbendDirection.value = "Up";
 

@@ -79,8 +79,8 @@ namespace editor
             if(DeviceSlot.GetAsyncKeyState((int)KeyInterop.VirtualKeyFromKey(Key.LeftAlt)) != 0 || DeviceSlot.GetAsyncKeyState((int)KeyInterop.VirtualKeyFromKey(Key.RightAlt)) != 0)
             {
                 byte[] serial = new byte[7];
-                device.rensaviaDevice.getModuleSerial(serial, slotNbr);
-                if(serial != null)
+                // A failed read shows nothing.
+                if(device.rensaviaDevice.getModuleSerial(serial, slotNbr))
                 {
                     MessageBox.Show("Module serial number:\n" + BitConverter.ToString(serial), "Info", MessageBoxButton.OK);
                 }

@@ -138,6 +138,31 @@ namespace editor
 		}
 
 		/// <summary>
+		/// Header shared by the rectangular element records: the touch area rounded to whole
+		/// millimetres, id, layer, z, depth and midiOptions. A written Dynamic setting gives the
+		/// depth; while it is unset (max 10000) the depth set by the module is kept.
+		/// </summary>
+		protected MidiObject.MidiElementData getMidiElementData(ELEMENTS type, int version)
+		{
+			MidiObject.MidiElementData data = new MidiObject.MidiElementData();
+			data.midiHeader.type = (byte)type;
+			data.midiHeader.version = (byte)version;
+			data.id = (byte)elementId;
+			data.layerNbr = (byte)layerNbr;
+			data.x = (UInt16)Math.Round(touchAreaMM.X);
+			data.width = (UInt16)getPreferedWidth(touchAreaMM.X, touchAreaMM.Width);
+			data.y = (UInt16)Math.Round(touchAreaMM.Y);
+			data.height = (UInt16)getPreferedWidth(touchAreaMM.Y, touchAreaMM.Height);
+			data.z = z;
+			data.depth = depth;
+			Setting dynamic = settings.getSettingWithName("Dynamic");
+			if (dynamic != null && dynamic.maxValue != 10000)
+				data.depth = (byte)dynamic.maxValue;
+			data.options = (UInt16)midiOptions;
+			return data;
+		}
+
+		/// <summary>
 		/// Rotates points about the origin, then shifts them by the amount the rotated module
 		/// corners would fall below zero, keeping results in positive coordinates. Returns the
 		/// input list unchanged when there is no module.

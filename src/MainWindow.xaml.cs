@@ -979,9 +979,6 @@ namespace editor
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // The monitor is stopped first so no plug callbacks run during shutdown.
-            rensaviaMonitor.stop();
-
             if (!fullPrivileges)
             {
                 autoSaveTimer.Stop();
@@ -998,6 +995,10 @@ namespace editor
                 device.setEnableY(true);
                 device.setEnableZ(true);
             }
+
+            // The monitor is stopped only after the devices are told, since stopping closes their
+            // MIDI ports.
+            rensaviaMonitor.stop();
 
             base.OnClosing(e);
         }

@@ -47,63 +47,63 @@ namespace editor
 
             // Version 3 is the second entry in the version tables of Area and Bubbles, so these
             // templates use their second layout column.
-            Module test0 = Module.AllocateModule(Module.MODULES.MODULE_PADS, 3, 0);
+            Module test0 = (Module)Module.AllocateModule(Module.MODULES.MODULE_PADS, 3, 0);
             test0.color = test0.defaultColor;
             moduleList.Add(test0);
 
-            Module test1 = Module.AllocateModule(Module.MODULES.MODULE_AREA, 3, 0);
+            Module test1 = (Module)Module.AllocateModule(Module.MODULES.MODULE_AREA, 3, 0);
             test1.color = test1.defaultColor;
             moduleList.Add(test1);
 
-            Module test2 = Module.AllocateModule(Module.MODULES.MODULE_STRIPS, 3, 0);
+            Module test2 = (Module)Module.AllocateModule(Module.MODULES.MODULE_STRIPS, 3, 0);
             test2.color = test2.defaultColor;
             moduleList.Add(test2);
 
-            Module test3 = Module.AllocateModule(Module.MODULES.MODULE_SYNTH, 3, 0);
+            Module test3 = (Module)Module.AllocateModule(Module.MODULES.MODULE_SYNTH, 3, 0);
             test3.color = test3.defaultColor;
             moduleList.Add(test3);
 
-            Module test4 = Module.AllocateModule(Module.MODULES.MODULE_ROUNDS, 3, 0);
+            Module test4 = (Module)Module.AllocateModule(Module.MODULES.MODULE_ROUNDS, 3, 0);
             test4.color = test4.defaultColor;
             moduleList.Add(test4);
 
-            Module test5 = Module.AllocateModule(Module.MODULES.MODULE_FRETBOARD, 3, 0);
+            Module test5 = (Module)Module.AllocateModule(Module.MODULES.MODULE_FRETBOARD, 3, 0);
             test5.color = test5.defaultColor;
             moduleList.Add(test5);
 
-            Module test6 = Module.AllocateModule(Module.MODULES.MODULE_BUBBLES, 3, 0);
+            Module test6 = (Module)Module.AllocateModule(Module.MODULES.MODULE_BUBBLES, 3, 0);
             test6.color = test6.defaultColor;
             moduleList.Add(test6);
 
-            Module test7 = Module.AllocateModule(Module.MODULES.MODULE_SCALER, 3, 0);
+            Module test7 = (Module)Module.AllocateModule(Module.MODULES.MODULE_SCALER, 3, 0);
             test7.color = test7.defaultColor;
             moduleList.Add(test7);
 
-            Module test8 = Module.AllocateModule(Module.MODULES.MODULE_GRAND_SYNTH, 3, 0);
+            Module test8 = (Module)Module.AllocateModule(Module.MODULES.MODULE_GRAND_SYNTH, 3, 0);
             test8.color = test8.defaultColor;
             moduleList.Add(test8);
 
-            Module test9 = Module.AllocateModule(Module.MODULES.MODULE_GRAND_FRETBOARD, 3, 0);
+            Module test9 = (Module)Module.AllocateModule(Module.MODULES.MODULE_GRAND_FRETBOARD, 3, 0);
             test9.color = test9.defaultColor;
             moduleList.Add(test9);
 
-            Module test10 = Module.AllocateModule(Module.MODULES.MODULE_POP_KEYS, 3, 0);
+            Module test10 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_KEYS, 3, 0);
             test10.color = test10.defaultColor;
             moduleList.Add(test10);
 
-            Module test11 = Module.AllocateModule(Module.MODULES.MODULE_POP_SCALER, 3, 0);
+            Module test11 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_SCALER, 3, 0);
             test11.color = test11.defaultColor;
             moduleList.Add(test11);
 
-            Module test12 = Module.AllocateModule(Module.MODULES.MODULE_POP_FRETBOARD, 3, 0);
+            Module test12 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_FRETBOARD, 3, 0);
             test12.color = test12.defaultColor;
             moduleList.Add(test12);
 
-            Module test13 = Module.AllocateModule(Module.MODULES.MODULE_POP_PADS, 3, 0);
+            Module test13 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_PADS, 3, 0);
             test13.color = test13.defaultColor;
             moduleList.Add(test13);
 
-            Module test14 = Module.AllocateModule(Module.MODULES.MODULE_POP_AUDIO, 3, 0);
+            Module test14 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_AUDIO, 3, 0);
             test14.color = test14.defaultColor;
             moduleList.Add(test14);
 
@@ -139,7 +139,7 @@ namespace editor
             {
                 // A new module is built from the selected template, so the catalogue entry is
                 // never handed to the library itself.
-                Module module = Module.AllocateModule(selectedModule);
+                Module module = (Module)Module.AllocateModule(selectedModule);
                 library.addEntry(module);
             }
         }

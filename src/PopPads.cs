@@ -550,8 +550,8 @@ namespace editor
 			// build string[] values from authorizedColors
 			List<string> values = new List<string>();
 			foreach(string name in authorizedColors) {
-				string value = Utils.stringFromInteger (getColorIdWithName (name));
-				values.Add (value);
+				string colorId = Utils.stringFromInteger (getColorIdWithName (name));
+				values.Add (colorId);
 			}
 
 			settings.setValuesOfSetting ("Color", values.ToArray (), labels);

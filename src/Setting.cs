@@ -251,7 +251,7 @@ namespace editor
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs("SelectedValue"));
+                PropertyChanged(this, new PropertyChangedEventArgs("selectedValue"));
                 PropertyChanged(this, new PropertyChangedEventArgs("isChecked"));
                 PropertyChanged(this, new PropertyChangedEventArgs("intValue"));
                 PropertyChanged(this, new PropertyChangedEventArgs("minValue"));

@@ -75,7 +75,7 @@ namespace editor
 
         private void onSliderValueChanged(object sender, RoutedEventArgs e)
         {
-            Slider slider = (Slider)sender;
+            Slider slider = (Slider)e.OriginalSource;
             settings.settingDidChange((Setting)slider.Tag);
         }
 
@@ -95,6 +95,9 @@ namespace editor
         {
             InitializeComponent();
             this.DataContext = this;
+            // The sliders sit in the tree's item template, so their bubbling event is caught here;
+            // the slider is its original source.
+            AddHandler(Slider._onSliderValueChanged, new RoutedEventHandler(onSliderValueChanged));
         }
     }
 }

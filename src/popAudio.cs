@@ -229,7 +229,7 @@ namespace editor
                           new PadOptions()
                           {
                               function = { value = "Note" },
-                              note = { value = (double)(1 - i) },
+                              note = { value = 1 - i },
                               noteChannel = { value = channelIndex },
                               noteVelocity = { limitMin = 1, limitMax = 127, valueMin = 127, valueMax = 127, enable = false },
                               cc = { value = controlIndex++ },

@@ -1,0 +1,40 @@
+namespace editor
+{
+    /// <summary>
+    /// Options of a strip element: control change or pitch bend mapping and the orientation. The
+    /// constructor creates every option.
+    /// </summary>
+    public class StripOptions
+    {
+        public ElementStringOption function;
+        public ElementStringOption orientation;
+        public ElementIntOption cc;
+        public ElementIntOption ccChannel;
+        public ElementRangeOption ccRange;
+        public ElementStringOption ccMode;
+        public ElementIntOption ccDemultiplier;
+        public ElementStringOption ccDirection;
+        public ElementIntOption cc14BitsEnable;
+        public ElementIntOption ccFine;
+        public ElementIntOption pitchbendChannel;
+        public ElementRangeOption pitchbendRange;
+        public ElementStringOption pitchbendDirection;
+
+        public StripOptions()
+        {
+            function = new ElementStringOption();
+            orientation = new ElementStringOption();
+            cc = new ElementIntOption();
+            ccChannel = new ElementIntOption();
+            ccRange = new ElementRangeOption();
+            ccMode = new ElementStringOption();
+            ccDemultiplier = new ElementIntOption();
+            ccDirection = new ElementStringOption();
+            cc14BitsEnable = new ElementIntOption();
+            ccFine = new ElementIntOption();
+            pitchbendChannel = new ElementIntOption();
+            pitchbendRange = new ElementRangeOption();
+            pitchbendDirection = new ElementStringOption();
+        }
+    }
+}

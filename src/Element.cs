@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime;
 using System.Runtime.Serialization.Json;
@@ -73,6 +74,11 @@ namespace editor
             ELEMENT_AREA_CIRCULAR_MIXER, //15
             ELEMENT_AREA_PIE_PART_MIXER, //16
         }
+
+		// Choices of the elements' combo boxes: MIDI values 0-127, channels 1-16, demultipliers 1-8.
+		protected static readonly string[] MIDI_VALUES = Enumerable.Range(0, 128).Select(i => i.ToString()).ToArray();
+		protected static readonly string[] MIDI_CHANNELS = Enumerable.Range(1, 16).Select(i => i.ToString()).ToArray();
+		protected static readonly string[] DEMULTIPLIERS = Enumerable.Range(1, 8).Select(i => i.ToString()).ToArray();
 
 		public int revision = 0;
 		public int midiOptions = 0;

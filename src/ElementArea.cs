@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace editor
@@ -24,23 +23,20 @@ namespace editor
 
         void addAxis(string axis, ElementIntOption enable, ElementIntOption channel, ElementIntOption control, ElementRangeOption range, ElementStringOption mode, ElementIntOption startValue, ElementIntOption demultiplier, ElementIntOption cc14Bits, ElementIntOption ccFine)
         {
-            string[] values = Enumerable.Range(0, 128).Select(i => i.ToString()).ToArray();
-            string[] channels = Enumerable.Range(1, 16).Select(i => i.ToString()).ToArray();
-            string[] demultipliers = Enumerable.Range(1, 8).Select(i => i.ToString()).ToArray();
             string[] modes = { "Absolute", "Relative" };
 
             Setting enableSetting = new SettingCellCheckbox("Enable" + axis, axis + " axis", enable.value) { hidden = !enable.enable };
             settings.addSetting(enableSetting);
 
-            enableSetting.addSetting(new SettingCellCombobox("Channel" + axis, "Channel", channels, channels, Utils.stringFromInteger(channel.value)) { hidden = !channel.enable }, "1");
-            enableSetting.addSetting(new SettingCellCombobox("Control" + axis, "Control", values, values, Utils.stringFromInteger(control.value)) { hidden = !control.enable }, "1");
+            enableSetting.addSetting(new SettingCellCombobox("Channel" + axis, "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(channel.value)) { hidden = !channel.enable }, "1");
+            enableSetting.addSetting(new SettingCellCombobox("Control" + axis, "Control", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(control.value)) { hidden = !control.enable }, "1");
             enableSetting.addSetting(new SettingCellDoubleSlider("Range" + axis, "Range", range.limitMin, range.limitMax, range.valueMin, range.valueMax) { hidden = !range.enable }, "1");
             enableSetting.addSetting(new SettingCellCombobox("Mode" + axis, "Mode", modes, modes, mode.value) { hidden = !mode.enable }, "1");
-            enableSetting.addSetting(new SettingCellCombobox("StartValue" + axis, "Origin", values, values, Utils.stringFromInteger(startValue.value)) { hidden = !startValue.enable }, "1");
-            enableSetting.addSetting(new SettingCellCombobox("Demultiplier" + axis, "Demultiplier", demultipliers, demultipliers, Utils.stringFromInteger(demultiplier.value)) { hidden = !demultiplier.enable }, "1");
+            enableSetting.addSetting(new SettingCellCombobox("StartValue" + axis, "Origin", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(startValue.value)) { hidden = !startValue.enable }, "1");
+            enableSetting.addSetting(new SettingCellCombobox("Demultiplier" + axis, "Demultiplier", DEMULTIPLIERS, DEMULTIPLIERS, Utils.stringFromInteger(demultiplier.value)) { hidden = !demultiplier.enable }, "1");
             Setting cc14BitsSetting = new SettingCellCheckbox("CC14Bits" + axis, "14 bits", cc14Bits.value) { hidden = !cc14Bits.enable };
             enableSetting.addSetting(cc14BitsSetting, "1");
-            cc14BitsSetting.addSetting(new SettingCellCombobox("CCFine" + axis, "Fine control", values, values, Utils.stringFromInteger(ccFine.value)) { hidden = !ccFine.enable }, "1");
+            cc14BitsSetting.addSetting(new SettingCellCombobox("CCFine" + axis, "Fine control", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(ccFine.value)) { hidden = !ccFine.enable }, "1");
         }
 
         byte getByte(string name)

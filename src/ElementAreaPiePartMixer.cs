@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace editor
@@ -36,14 +35,12 @@ namespace editor
 
         void addAxis(string axis, ElementIntOption enable, ElementIntOption channel, ElementIntOption control, ElementRangeOption range)
         {
-            string[] values = Enumerable.Range(0, 128).Select(i => i.ToString()).ToArray();
-            string[] channels = Enumerable.Range(1, 16).Select(i => i.ToString()).ToArray();
 
             Setting enableSetting = new SettingCellCheckbox("Enable" + axis, axis, enable.value) { hidden = !enable.enable };
             settings.addSetting(enableSetting);
 
-            enableSetting.addSetting(new SettingCellCombobox("Channel" + axis, "Channel", channels, channels, Utils.stringFromInteger(channel.value)) { hidden = !channel.enable }, "1");
-            enableSetting.addSetting(new SettingCellCombobox("Control" + axis, "Control", values, values, Utils.stringFromInteger(control.value)) { hidden = !control.enable }, "1");
+            enableSetting.addSetting(new SettingCellCombobox("Channel" + axis, "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(channel.value)) { hidden = !channel.enable }, "1");
+            enableSetting.addSetting(new SettingCellCombobox("Control" + axis, "Control", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(control.value)) { hidden = !control.enable }, "1");
             enableSetting.addSetting(new SettingCellDoubleSlider("Range" + axis, "Range", range.limitMin, range.limitMax, range.valueMin, range.valueMax) { hidden = !range.enable }, "1");
         }
 

@@ -16,12 +16,11 @@ namespace editor
 
         public ElementGlide(GlideOptions options)
         {
-            string[] values = Enumerable.Range(0, 128).Select(i => i.ToString()).ToArray();
 
             pitchNbr = options.elementNbr.value;
             elementIds = options.elementList.values.Select(id => byte.Parse((string)id)).ToArray();
 
-            settings.addSetting(new SettingCellCombobox("PitchRange", "Pitch range", values, values, Utils.stringFromInteger(options.pitchRange.value)) { hidden = !options.pitchRange.enable });
+            settings.addSetting(new SettingCellCombobox("PitchRange", "Pitch range", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.pitchRange.value)) { hidden = !options.pitchRange.enable });
         }
 
         public override List<MidiObject> getMidiObjectList()

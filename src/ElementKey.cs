@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace editor
@@ -14,18 +13,16 @@ namespace editor
     {
         public ElementKey(KeyOptions options)
         {
-            string[] values = Enumerable.Range(0, 128).Select(i => i.ToString()).ToArray();
-            string[] channels = Enumerable.Range(1, 16).Select(i => i.ToString()).ToArray();
 
-            settings.addSetting(new SettingCellCombobox("Note", "Note", values, values, Utils.stringFromInteger(options.note.value)) { hidden = !options.note.enable });
-            settings.addSetting(new SettingCellCombobox("Channel", "Channel", channels, channels, Utils.stringFromInteger(options.channel.value)) { hidden = !options.channel.enable });
+            settings.addSetting(new SettingCellCombobox("Note", "Note", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.note.value)) { hidden = !options.note.enable });
+            settings.addSetting(new SettingCellCombobox("Channel", "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(options.channel.value)) { hidden = !options.channel.enable });
             ElementRangeOption velocity = options.noteVelocity;
             settings.addSetting(new SettingCellDoubleSlider("NoteVelocity", "Velocity", velocity.limitMin, velocity.limitMax, velocity.valueMin, velocity.valueMax) { hidden = !velocity.enable });
 
             Setting yControlEnable = new SettingCellCheckbox("YControlEnable", "Y control", options.yControlEnable.value) { hidden = !options.yControlEnable.enable };
             settings.addSetting(yControlEnable);
-            yControlEnable.addSetting(new SettingCellCombobox("YControl", "Control", values, values, Utils.stringFromInteger(options.yControl.value)) { hidden = !options.yControl.enable }, "1");
-            yControlEnable.addSetting(new SettingCellCombobox("YControlOrigin", "Origin", values, values, Utils.stringFromInteger(options.yControlOrigin.value)) { hidden = !options.yControlOrigin.enable }, "1");
+            yControlEnable.addSetting(new SettingCellCombobox("YControl", "Control", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.yControl.value)) { hidden = !options.yControl.enable }, "1");
+            yControlEnable.addSetting(new SettingCellCombobox("YControlOrigin", "Origin", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.yControlOrigin.value)) { hidden = !options.yControlOrigin.enable }, "1");
         }
 
         public override List<MidiObject> getMidiObjectList()

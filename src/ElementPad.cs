@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -21,8 +20,6 @@ namespace editor
 
         public ElementPad(PadOptions options)
         {
-            string[] values = Enumerable.Range(0, 128).Select(i => i.ToString()).ToArray();
-            string[] channels = Enumerable.Range(1, 16).Select(i => i.ToString()).ToArray();
             string[] aftertouchTypes = { "Polyphonic", "Channel" };
 
             scriptTarget = options.scriptTarget.value;
@@ -48,21 +45,21 @@ namespace editor
             Setting function = new SettingCellCombobox("Function", "Function", functions, functions, options.function.value) { hidden = !options.function.enable };
             settings.addSetting(function);
 
-            addFunctionSetting(function, "Note", new SettingCellCombobox("Note", "Note", values, values, Utils.stringFromInteger(options.note.value)), options.note.enable);
-            addFunctionSetting(function, "Note", new SettingCellCombobox("NoteChannel", "Channel", channels, channels, Utils.stringFromInteger(options.noteChannel.value)), options.noteChannel.enable);
+            addFunctionSetting(function, "Note", new SettingCellCombobox("Note", "Note", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.note.value)), options.note.enable);
+            addFunctionSetting(function, "Note", new SettingCellCombobox("NoteChannel", "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(options.noteChannel.value)), options.noteChannel.enable);
             addFunctionSetting(function, "Note", new SettingCellDoubleSlider("NoteVelocity", "Velocity", options.noteVelocity.limitMin, options.noteVelocity.limitMax, options.noteVelocity.valueMin, options.noteVelocity.valueMax), options.noteVelocity.enable);
 
-            addFunctionSetting(function, "Control Change", new SettingCellCombobox("CC", "Control", values, values, Utils.stringFromInteger(options.cc.value)), options.cc.enable);
-            addFunctionSetting(function, "Control Change", new SettingCellCombobox("CCChannel", "Channel", channels, channels, Utils.stringFromInteger(options.ccChannel.value)), options.ccChannel.enable);
+            addFunctionSetting(function, "Control Change", new SettingCellCombobox("CC", "Control", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.cc.value)), options.cc.enable);
+            addFunctionSetting(function, "Control Change", new SettingCellCombobox("CCChannel", "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(options.ccChannel.value)), options.ccChannel.enable);
             addFunctionSetting(function, "Control Change", new SettingCellDoubleSlider("CCRange", "Range", options.ccRange.limitMin, options.ccRange.limitMax, options.ccRange.valueMin, options.ccRange.valueMax), options.ccRange.enable);
 
-            addFunctionSetting(function, "Program Change", new SettingCellCombobox("PC", "Program", values, values, Utils.stringFromInteger(options.pc.value)), options.pc.enable);
-            addFunctionSetting(function, "Program Change", new SettingCellCombobox("PCChannel", "Channel", channels, channels, Utils.stringFromInteger(options.pcChannel.value)), options.pcChannel.enable);
+            addFunctionSetting(function, "Program Change", new SettingCellCombobox("PC", "Program", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.pc.value)), options.pc.enable);
+            addFunctionSetting(function, "Program Change", new SettingCellCombobox("PCChannel", "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(options.pcChannel.value)), options.pcChannel.enable);
 
-            addFunctionSetting(function, "Pitch Bend", new SettingCellCombobox("PitchbendChannel", "Channel", channels, channels, Utils.stringFromInteger(options.pitchbendChannel.value)), options.pitchbendChannel.enable);
+            addFunctionSetting(function, "Pitch Bend", new SettingCellCombobox("PitchbendChannel", "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(options.pitchbendChannel.value)), options.pitchbendChannel.enable);
             addFunctionSetting(function, "Pitch Bend", new SettingCellDoubleSlider("PitchbendRange", "Range", options.pitchbendRange.limitMin, options.pitchbendRange.limitMax, options.pitchbendRange.valueMin, options.pitchbendRange.valueMax), options.pitchbendRange.enable);
 
-            addFunctionSetting(function, "Channel selection", new SettingCellCombobox("ScriptChannel", "Channel", channels, channels, Utils.stringFromInteger(options.scriptChannelValue.value)), options.scriptChannel.enable);
+            addFunctionSetting(function, "Channel selection", new SettingCellCombobox("ScriptChannel", "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(options.scriptChannelValue.value)), options.scriptChannel.enable);
 
             // Pushed by the modules, not edited on the pad: the aftertouch the "Aftertouch on/off"
             // script toggles, the Y axis of keys, and the pressure maximum (10000, unset, keeps

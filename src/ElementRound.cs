@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace editor
@@ -13,9 +12,6 @@ namespace editor
     {
         public ElementRound(RoundOptions options)
         {
-            string[] values = Enumerable.Range(0, 128).Select(i => i.ToString()).ToArray();
-            string[] channels = Enumerable.Range(1, 16).Select(i => i.ToString()).ToArray();
-            string[] demultipliers = Enumerable.Range(1, 8).Select(i => i.ToString()).ToArray();
             string[] modes = { "Absolute", "Relative" };
 
             List<string> functions = new List<string>();
@@ -25,16 +21,16 @@ namespace editor
             Setting function = new SettingCellCombobox("Function", "Function", functions.ToArray(), functions.ToArray(), options.function.value) { hidden = !options.function.enable };
             settings.addSetting(function);
 
-            function.addSetting(new SettingCellCombobox("CC", "Control", values, values, Utils.stringFromInteger(options.cc.value)) { hidden = !options.cc.enable }, "Control Change");
-            function.addSetting(new SettingCellCombobox("CCChannel", "Channel", channels, channels, Utils.stringFromInteger(options.ccChannel.value)) { hidden = !options.ccChannel.enable }, "Control Change");
+            function.addSetting(new SettingCellCombobox("CC", "Control", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.cc.value)) { hidden = !options.cc.enable }, "Control Change");
+            function.addSetting(new SettingCellCombobox("CCChannel", "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(options.ccChannel.value)) { hidden = !options.ccChannel.enable }, "Control Change");
             function.addSetting(new SettingCellDoubleSlider("CCRange", "Range", options.ccRange.limitMin, options.ccRange.limitMax, options.ccRange.valueMin, options.ccRange.valueMax) { hidden = !options.ccRange.enable }, "Control Change");
             function.addSetting(new SettingCellCombobox("CCMode", "Mode", modes, modes, options.ccMode.value) { hidden = !options.ccMode.enable }, "Control Change");
-            function.addSetting(new SettingCellCombobox("CCDemultiplier", "Demultiplier", demultipliers, demultipliers, Utils.stringFromInteger(options.ccDemultiplier.value)) { hidden = !options.ccDemultiplier.enable }, "Control Change");
+            function.addSetting(new SettingCellCombobox("CCDemultiplier", "Demultiplier", DEMULTIPLIERS, DEMULTIPLIERS, Utils.stringFromInteger(options.ccDemultiplier.value)) { hidden = !options.ccDemultiplier.enable }, "Control Change");
             Setting cc14Bits = new SettingCellCheckbox("CC14Bits", "14 bits", options.cc14BitsEnable.value) { hidden = !options.cc14BitsEnable.enable };
             function.addSetting(cc14Bits, "Control Change");
-            cc14Bits.addSetting(new SettingCellCombobox("CCFine", "Fine control", values, values, Utils.stringFromInteger(options.ccFine.value)) { hidden = !options.ccFine.enable }, "1");
+            cc14Bits.addSetting(new SettingCellCombobox("CCFine", "Fine control", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.ccFine.value)) { hidden = !options.ccFine.enable }, "1");
 
-            function.addSetting(new SettingCellCombobox("PitchbendChannel", "Channel", channels, channels, Utils.stringFromInteger(options.pitchbendChannel.value)) { hidden = !options.pitchbendChannel.enable }, "Pitch Bend");
+            function.addSetting(new SettingCellCombobox("PitchbendChannel", "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(options.pitchbendChannel.value)) { hidden = !options.pitchbendChannel.enable }, "Pitch Bend");
             function.addSetting(new SettingCellDoubleSlider("PitchbendRange", "Range", options.pitchbendRange.limitMin, options.pitchbendRange.limitMax, options.pitchbendRange.valueMin, options.pitchbendRange.valueMax) { hidden = !options.pitchbendRange.enable }, "Pitch Bend");
         }
 

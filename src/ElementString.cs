@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace editor
@@ -15,14 +14,12 @@ namespace editor
 
         public ElementString(StringOptions options)
         {
-            string[] notes = Enumerable.Range(0, 128).Select(i => i.ToString()).ToArray();
-            string[] channels = Enumerable.Range(1, 16).Select(i => i.ToString()).ToArray();
             string[] modes = { "Fretted", "Fretless" };
 
             fretNbr = options.fretNbr.value;
 
-            settings.addSetting(new SettingCellCombobox("Note", "Note", notes, notes, Utils.stringFromInteger(options.note.value)) { hidden = !options.note.enable });
-            settings.addSetting(new SettingCellCombobox("NoteChannel", "Channel", channels, channels, Utils.stringFromInteger(options.noteChannel.value)) { hidden = !options.noteChannel.enable });
+            settings.addSetting(new SettingCellCombobox("Note", "Note", MIDI_VALUES, MIDI_VALUES, Utils.stringFromInteger(options.note.value)) { hidden = !options.note.enable });
+            settings.addSetting(new SettingCellCombobox("NoteChannel", "Channel", MIDI_CHANNELS, MIDI_CHANNELS, Utils.stringFromInteger(options.noteChannel.value)) { hidden = !options.noteChannel.enable });
             ElementRangeOption velocity = options.noteVelocity;
             settings.addSetting(new SettingCellDoubleSlider("NoteVelocity", "Velocity", velocity.limitMin, velocity.limitMax, velocity.valueMin, velocity.valueMax) { hidden = !velocity.enable });
             settings.addSetting(new SettingCellCombobox("Mode", "Mode", modes, modes, options.mode.value) { hidden = !options.mode.enable });

@@ -98,6 +98,16 @@ namespace Midi
             get { return controller.inBootloader ? "Rensavia Bootloader" : "MIDIOUT2 (Rensavia)"; }
         }
 
+        private static bool isOpen(HMIDIIN hMidiIn)
+        {
+            return hMidiIn.handle != IntPtr.Zero && hMidiIn.handle == inHandle;
+        }
+
+        private static bool isOpen(HMIDIOUT hMidiOut)
+        {
+            return hMidiOut.handle != IntPtr.Zero && hMidiOut.handle == outHandle;
+        }
+
         public static uint midiInGetNumDevs()
         {
             return controller.plugged ? 1u : 0u;
@@ -165,7 +175,7 @@ namespace Midi
         {
             lock (sync)
             {
-                if (hMidiIn.handle == IntPtr.Zero || hMidiIn.handle != inHandle)
+                if (!isOpen(hMidiIn))
                     return MMRESULT.MMSYSERR_INVALHANDLE;
                 inStarted = true;
             }
@@ -176,7 +186,7 @@ namespace Midi
         {
             lock (sync)
             {
-                if (hMidiIn.handle == IntPtr.Zero || hMidiIn.handle != inHandle)
+                if (!isOpen(hMidiIn))
                     return MMRESULT.MMSYSERR_INVALHANDLE;
                 inStarted = false;
             }
@@ -187,7 +197,7 @@ namespace Midi
         {
             lock (sync)
             {
-                if (hMidiIn.handle == IntPtr.Zero || hMidiIn.handle != inHandle)
+                if (!isOpen(hMidiIn))
                     return MMRESULT.MMSYSERR_INVALHANDLE;
                 inStarted = false;
                 inBuffers.Clear();
@@ -203,7 +213,7 @@ namespace Midi
         {
             lock (sync)
             {
-                if (hMidiIn.handle == IntPtr.Zero || hMidiIn.handle != inHandle)
+                if (!isOpen(hMidiIn))
                     return MMRESULT.MMSYSERR_INVALHANDLE;
                 if (inBuffers.Count > 0)
                     return MMRESULT.MIDIERR_STILLPLAYING;
@@ -216,7 +226,7 @@ namespace Midi
         {
             lock (sync)
             {
-                if (hMidiOut.handle == IntPtr.Zero || hMidiOut.handle != outHandle)
+                if (!isOpen(hMidiOut))
                     return MMRESULT.MMSYSERR_INVALHANDLE;
                 outHandle = IntPtr.Zero;
             }
@@ -232,7 +242,7 @@ namespace Midi
         {
             lock (sync)
             {
-                if (hMidiIn.handle == IntPtr.Zero || hMidiIn.handle != inHandle)
+                if (!isOpen(hMidiIn))
                     return MMRESULT.MMSYSERR_INVALHANDLE;
                 inBuffers.Enqueue(headerPtr);
             }
@@ -256,7 +266,7 @@ namespace Midi
         {
             lock (sync)
             {
-                if (hMidiOut.handle == IntPtr.Zero || hMidiOut.handle != outHandle)
+                if (!isOpen(hMidiOut))
                     return MMRESULT.MMSYSERR_INVALHANDLE;
             }
             MIDIHDR header = (MIDIHDR)Marshal.PtrToStructure(headerPtr, typeof(MIDIHDR));

@@ -75,10 +75,11 @@ namespace editor
             ELEMENT_AREA_PIE_PART_MIXER, //16
         }
 
-		// Choices of the elements' combo boxes: MIDI values 0-127, channels 1-16, demultipliers 1-8.
+		// Choices of the elements' combo boxes: MIDI values 0-127, channels 1-16, demultipliers 0-8
+		// (0 where a module leaves the option unset).
 		protected static readonly string[] MIDI_VALUES = Enumerable.Range(0, 128).Select(i => i.ToString()).ToArray();
 		protected static readonly string[] MIDI_CHANNELS = Enumerable.Range(1, 16).Select(i => i.ToString()).ToArray();
-		protected static readonly string[] DEMULTIPLIERS = Enumerable.Range(1, 8).Select(i => i.ToString()).ToArray();
+		protected static readonly string[] DEMULTIPLIERS = Enumerable.Range(0, 9).Select(i => i.ToString()).ToArray();
 
 		public int revision = 0;
 		public int midiOptions = 0;

@@ -1065,10 +1065,11 @@ namespace editor
 									value += (val[index] - 0x30);
 									++index;
 								}
-								// getMidiDescription writes LIMIT_X from PitchRange instead when
-								// Vibrato is disabled, so on load that value also lands in
-								// VibratoValue.
-								settings.setMaxValueOfSetting("VibratoValue", value);
+								// getMidiDescription writes LIMIT_X from PitchRange when fretless
+								// (Vibrato disabled), else from VibratoValue. Fretless is already
+								// read from the first string, which comes before this script.
+								if (settings.getIntValueOfSetting("Fretless") == 1) settings.setIntValueOfSetting("PitchRange", value);
+								else settings.setMaxValueOfSetting("VibratoValue", value);
 							break;
 							case MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_START_X:
 								++index;

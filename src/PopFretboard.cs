@@ -370,7 +370,7 @@ namespace editor
 					int range;
 					// While vibrato is enabled, i.e. the fretboard is fretted, the pitch range
 					// sent is the vibrato slider maximum. Otherwise the fretless PitchRange choice
-					// is sent. loadMidiData reads this value back into both settings.
+					// is sent. loadMidiData reads it back by the Fretless setting.
 					if(!settings.getSettingWithName("Vibrato").disabled)
 						range = (int)settings.getMaxValueOfSetting("VibratoValue");
 					else
@@ -583,7 +583,12 @@ namespace editor
 										value *= 10;
 										value += (uint)(scriptChars[offset_script] - '0');
 									}
-									settings.setMaxValueOfSetting("VibratoValue", value);
+									// Fretless, read from the first string before this script,
+									// tells which setting getMidiDescription wrote LIMIT_X from.
+									if (settings.getIntValueOfSetting("Fretless") == 1)
+										settings.setIntValueOfSetting("PitchRange", (int)value);
+									else
+										settings.setMaxValueOfSetting("VibratoValue", value);
 								}
 								break;
 

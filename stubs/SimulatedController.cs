@@ -1,6 +1,7 @@
 // Stand-in for the controller plugged over USB MIDI: a device, not rebuilt. It answers the
 // project's file-dump protocol from its own state through the Win32API stand-in: every write is
-// ACKed packet by packet, reads answer from its fields, slots keep what SET1n wrote, IFO2n
+// ACKed packet by packet, reads answer from its fields, each packet sent once the host has ACKed
+// the one before it, slots keep what SET1n wrote, IFO2n
 // notifications follow CMD09, slot changes and SET1n, CMD01 reboots it (into its bootloader with
 // {01}), firmware images are checked against the size and checksum announced before them, and
 // full privileges (CMD11) are refused. Its hardware word carries the FLASHING limitation, which
@@ -51,6 +52,10 @@ namespace Midi
         private string writeName;
         private List<byte> writeData = new List<byte>();
         private int nextPacketNbr;
+        // the read in progress: what is left to send after the packet awaiting the host's ACK
+        private byte[] readData;
+        private int readSent;
+        private int readPacketNbr;
         // what fwInfo and SET04 announced
         private byte[] firmwareInfo;
         private byte[] sensorFirmwareInfo;
@@ -121,6 +126,8 @@ namespace Midi
                     answerRead(Encoding.ASCII.GetString(message, 10, message.Length - 11));
                 else if (message[3] == 0x7B)
                     endOfFile();
+                else if (message[3] == 0x7F && readData != null && message[4] == readPacketNbr)
+                    sendNextPacket();
             }
         }
 
@@ -325,9 +332,27 @@ namespace Midi
                 sendHandshake(0x7E, 0);
                 return;
             }
-            for (int sent = 0, packetNbr = 0; sent < data.Length; sent += 30, packetNbr = (packetNbr + 1) & 0x7F)
-                sendPacket((byte)packetNbr, data, sent, Math.Min(30, data.Length - sent));
-            sendHandshake(0x7B, 0);
+            readData = data;
+            readSent = 0;
+            readPacketNbr = -1;
+            sendNextPacket();
+        }
+
+        /// <summary>
+        /// The next packet of the read in progress, or its end once all are sent.
+        /// </summary>
+        private void sendNextPacket()
+        {
+            if (readSent >= readData.Length)
+            {
+                readData = null;
+                sendHandshake(0x7B, 0);
+                return;
+            }
+            readPacketNbr = (readPacketNbr + 1) & 0x7F;
+            int size = Math.Min(30, readData.Length - readSent);
+            sendPacket((byte)readPacketNbr, readData, readSent, size);
+            readSent += size;
         }
 
         /// <summary>

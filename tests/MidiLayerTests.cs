@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using MidiController;
 using Xunit;
@@ -150,10 +151,14 @@ namespace editor.Tests
         }
 
         [Fact]
-        public void refusedOrUnansweredWritesFail()
+        public void refusedOrUnansweredTransfersFail()
         {
             using (ControllerSession session = new ControllerSession())
             {
+                // the ACK of an earlier write does not open a refused read
+                Assert.True(session.device.setEnableX(true));
+                Assert.False(session.device.device.receiveDataFrom(Encoding.ASCII.GetBytes("GET99")));
+
                 // the FLASHING model refuses module writes, and full privileges are refused
                 Assert.False(session.device.writeModule(new byte[20], 1));
                 Assert.False(session.device.requireFullPrivileges());
@@ -161,6 +166,11 @@ namespace editor.Tests
                 ControllerSession.controller.unplug();
                 session.nextUnplugged();
                 Assert.False(session.device.setEnableX(true));
+
+                // an unanswered write waits its whole timeout, counted in milliseconds
+                DateTime start = DateTime.Now;
+                Assert.False(session.device.device.sendDataTo(Encoding.ASCII.GetBytes("CMD03"), new byte[] { 1 }, 1, 1500));
+                Assert.True((DateTime.Now - start).TotalMilliseconds >= 1500);
             }
         }
 

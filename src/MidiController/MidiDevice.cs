@@ -91,7 +91,13 @@ namespace MidiController
                                         // file dump data packet
                                         offset += 2;
 
-                                        if (dumpData.packetNbr != currentPacketNbr)
+                                        // checksum : XOR of the bytes after F0 up to the last encoded byte, which follows them
+                                        int checkedSize = Math.Min(dumpData.size + 1, dumpData.data.Length - 1);
+                                        byte checksum = (byte)(sysExHeader.realTime ^ sysExHeader.deviceId ^ sysExHeader.command ^ sysExHeader.subCommand ^ dumpData.packetNbr ^ dumpData.size);
+                                        for (int i = 0; i < checkedSize; i++)
+                                            checksum ^= dumpData.data[i];
+
+                                        if (dumpData.packetNbr != currentPacketNbr || checksum != dumpData.data[checkedSize])
                                         {
                                             nackReceived = true;
                                             break;
@@ -153,6 +159,7 @@ namespace MidiController
 
                                         // checksum
                                         offset++;
+                                        sendAck(dumpData.packetNbr);
                                         break;
                                     }
                             }
@@ -233,7 +240,9 @@ namespace MidiController
 
             Win32API.midiOutPrepareHeader(midiOutHandle, headerPtr, headerSize);
             Win32API.midiOutLongMsg(midiOutHandle, headerPtr, headerSize);
-            Win32API.midiOutUnprepareHeader(midiOutHandle, headerPtr, headerSize);
+            // the driver may still be sending : the buffers are freed only once it is done with them
+            while (Win32API.midiOutUnprepareHeader(midiOutHandle, headerPtr, headerSize) == Win32API.MMRESULT.MIDIERR_STILLPLAYING)
+                Thread.Sleep(1);
 
             Marshal.FreeHGlobal(header.lpData);
             Marshal.FreeHGlobal(headerPtr);
@@ -282,9 +291,10 @@ namespace MidiController
             while (!endOfFileReceived && !nackReceived)
             {
                 TimeSpan elapsed = DateTime.Now - startTime;
-                if (timeout > 0 && elapsed.Seconds >= timeout / 1000)
+                if (timeout > 0 && elapsed.TotalMilliseconds >= timeout)
                 {
                     nbRead = 0;
+                    dataReceived = null;
                     return false;
                 }
                 Thread.Sleep(1);
@@ -322,6 +332,7 @@ namespace MidiController
             message[10 + filename.Length] = 0xF7;
 
             endOfFileReceived = false;
+            ackReceived = false;
             nackReceived = false;
             currentPacketNbr = 0;
 
@@ -331,7 +342,7 @@ namespace MidiController
             while (!ackReceived && !nackReceived)
             {
                 TimeSpan elapsed = DateTime.Now - startTime;
-                if (timeout > 0 && elapsed.Seconds >= timeout / 1000)
+                if (timeout > 0 && elapsed.TotalMilliseconds >= timeout)
                     return false;
                 Thread.Sleep(1);
             }
@@ -375,7 +386,7 @@ namespace MidiController
             while (!ackReceived && !nackReceived)
             {
                 TimeSpan elapsed = DateTime.Now - startTime;
-                if (timeout > 0 && elapsed.Seconds >= timeout / 1000)
+                if (timeout > 0 && elapsed.TotalMilliseconds >= timeout)
                     return false;
                 Thread.Sleep(1);
             }
@@ -464,7 +475,7 @@ namespace MidiController
                 while (!ackReceived && !nackReceived)
                 {
                     TimeSpan elapsed = DateTime.Now - startTime;
-                    if (timeout > 0 && elapsed.Seconds >= timeout / 1000)
+                    if (timeout > 0 && elapsed.TotalMilliseconds >= timeout)
                         return false;
                     Thread.Sleep(1);
                 }

@@ -27,7 +27,7 @@ namespace MidiController
             delegateList.Add(midiMonitorDelegate);
 
             // call the new delegate with already known devices
-            foreach (MidiDevice midiDevice in deviceList)
+            foreach (MidiDevice midiDevice in knownDevices())
             {
                 midiMonitorDelegate.onDevicePlugged(midiDevice);
             }
@@ -64,7 +64,7 @@ namespace MidiController
             else if (wMsg == Win32API.MidiInMessage.MIM_CLOSE)
             {
                 // see if the device is in the deviceList
-                foreach (MidiDevice midiDevice in deviceList)
+                foreach (MidiDevice midiDevice in knownDevices())
                 {
                     if (midiDevice.midiInHandle.handle == hMidiIn.handle)
                     {
@@ -72,7 +72,8 @@ namespace MidiController
                         {
                             midiMonitorDelegate.onDeviceUnplugged(midiDevice);
                         }
-                        deviceList.Remove(midiDevice);
+                        lock (deviceList)
+                            deviceList.Remove(midiDevice);
                         break;
                     }
                 }
@@ -94,6 +95,7 @@ namespace MidiController
 
                 // Clear the dwBytesRecorded so windows can refill the buffer
                 hdr.dwBytesRecorded = 0;
+                Marshal.StructureToPtr(hdr, lpHdr, false);
 
                 UInt32 midiInOutSize = (UInt32)Marshal.SizeOf(typeof(Win32API.MIDIHDR));
 
@@ -101,7 +103,7 @@ namespace MidiController
                 Win32API.midiInAddBuffer(hMidiIn, lpHdr, midiInOutSize);
 
                 // find the midiDevice
-                foreach (MidiDevice midiDevice in deviceList)
+                foreach (MidiDevice midiDevice in knownDevices())
                 {
                     if (midiDevice.midiInHandle.handle == hMidiIn.handle)
                     {
@@ -110,6 +112,13 @@ namespace MidiController
                     }
                 }
             }
+        }
+
+        // the device list is changed by the timer and the input callback : it is read through a copy
+        private List<MidiDevice> knownDevices()
+        {
+            lock (deviceList)
+                return deviceList.ToList();
         }
 
         public MidiMonitor()
@@ -138,7 +147,7 @@ namespace MidiController
         {
             timer.Stop();
 
-            foreach (MidiDevice midiDevice in deviceList.ToList())
+            foreach (MidiDevice midiDevice in knownDevices())
             {
                 Win32API.MMRESULT result;
                 result = Win32API.midiInClose(midiDevice.midiInHandle);
@@ -260,7 +269,8 @@ namespace MidiController
                                 if (midiDevice.name.Equals("MIDIIN2 (Rensavia)") || midiDevice.name.Equals("Rensavia"))
                                     midiDevice.name = "Joué";
 
-                                deviceList.Add(midiDevice);
+                                lock (deviceList)
+                                    deviceList.Add(midiDevice);
 
                                 foreach (MidiMonitorDelegate midiMonitorDelegate in delegateList)
                                 {

@@ -281,7 +281,9 @@ namespace MidiController
          bool success = this.device.receiveDataFrom(param, v, out byteRead);
          // The four bytes are laid out as BOOTLOADER_HARDWARE_INFO: hardware id in byte 0,
          // limitations in byte 1, two reserved bytes.
-         hardwareInfo = (BOOTLOADER_HARDWARE_INFO) Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(v, 0), typeof(BOOTLOADER_HARDWARE_INFO));
+         GCHandle pinnedInfo = GCHandle.Alloc(v, GCHandleType.Pinned);
+         hardwareInfo = (BOOTLOADER_HARDWARE_INFO)Marshal.PtrToStructure(pinnedInfo.AddrOfPinnedObject(), typeof(BOOTLOADER_HARDWARE_INFO));
+         pinnedInfo.Free();
          hardwareId = hardwareInfo.hardwareId;
          return success;
       }
@@ -294,7 +296,9 @@ namespace MidiController
          int byteRead = 0;
          byte[] param = Encoding.UTF8.GetBytes("GET" + ((int)PARAMS.PARAM_HARDWARE).ToString("D2"));
          bool success = this.device.receiveDataFrom(param, v, out byteRead);
-         hardwareInfo = (BOOTLOADER_HARDWARE_INFO)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(v, 0), typeof(BOOTLOADER_HARDWARE_INFO));
+         GCHandle pinnedInfo = GCHandle.Alloc(v, GCHandleType.Pinned);
+         hardwareInfo = (BOOTLOADER_HARDWARE_INFO)Marshal.PtrToStructure(pinnedInfo.AddrOfPinnedObject(), typeof(BOOTLOADER_HARDWARE_INFO));
+         pinnedInfo.Free();
          hardwareId = hardwareInfo.hardwareId;
          hardwareLimitations = hardwareInfo.hardwareLimitations;
          return success;

@@ -135,7 +135,7 @@ namespace editor
             // The header sits at the start of the buffer. It is read into a struct, its type,
             // version, revision, colour, options and tag fields are patched, and it is written
             // back over the same bytes.
-            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, 0, typeof(MidiObject.InstrumentData));
             // Type 1 is the module type id written into the header for Area.
             instrumentData.instrumentHeader.midiHeader.type = 1;
             instrumentData.instrumentHeader.midiHeader.version = AREA_VERSION[versionIndex];

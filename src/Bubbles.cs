@@ -176,7 +176,7 @@ namespace editor
                 return null;
             }
 
-            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, 0, typeof(MidiObject.InstrumentData));
             // Type 3 is the module type id written into the header for Bubbles.
             instrumentData.instrumentHeader.midiHeader.type = 3;
             instrumentData.instrumentHeader.midiHeader.version = BUBBLES_VERSION[versionIndex];

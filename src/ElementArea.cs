@@ -102,10 +102,9 @@ namespace editor
             if (midiData[offset] != (byte)ELEMENTS.ELEMENT_AREA)
                 return 0;
 
-            IntPtr ptr = Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset);
             if (midiData[offset + 1] == 1)
             {
-                MidiObject.AreaDataV1 areaData = (MidiObject.AreaDataV1)Marshal.PtrToStructure(ptr, typeof(MidiObject.AreaDataV1));
+                MidiObject.AreaDataV1 areaData = (MidiObject.AreaDataV1)MidiObject.structureAt(midiData, offset, typeof(MidiObject.AreaDataV1));
                 loadAxis("X", areaData.areaData.controlX, areaData.areaData.channelX, areaData.areaData.areaOptionsX, areaData.areaData.minX, areaData.areaData.maxX);
                 loadAxis("Y", areaData.areaData.controlY, areaData.areaData.channelY, areaData.areaData.areaOptionsY, areaData.areaData.minY, areaData.areaData.maxY);
                 loadAxis("Z", areaData.areaData.controlZ, areaData.areaData.channelZ, areaData.areaData.areaOptionsZ, areaData.areaData.minZ, areaData.areaData.maxZ);
@@ -114,7 +113,7 @@ namespace editor
             }
             if (midiData[offset + 1] == MidiObject.ELEMENT_AREA_CURRENT_VERSION)
             {
-                MidiObject.AreaDataV2 areaData = (MidiObject.AreaDataV2)Marshal.PtrToStructure(ptr, typeof(MidiObject.AreaDataV2));
+                MidiObject.AreaDataV2 areaData = (MidiObject.AreaDataV2)MidiObject.structureAt(midiData, offset, typeof(MidiObject.AreaDataV2));
                 loadAxis("X", areaData.areaData.controlX, areaData.areaData.channelX, areaData.areaData.areaOptionsX, areaData.areaData.minX, areaData.areaData.maxX);
                 loadAxis("Y", areaData.areaData.controlY, areaData.areaData.channelY, areaData.areaData.areaOptionsY, areaData.areaData.minY, areaData.areaData.maxY);
                 loadAxis("Z", areaData.areaData.controlZ, areaData.areaData.channelZ, areaData.areaData.areaOptionsZ, areaData.areaData.minZ, areaData.areaData.maxZ);

@@ -115,7 +115,7 @@ namespace editor
             if (midiData[offset] != (byte)ELEMENTS.ELEMENT_AREA_PIE_PART_MIXER || (midiData[offset + 1] != 1 && midiData[offset + 1] != MidiObject.ELEMENT_AREA_PIE_PART_MIXER_CURRENT_VERSION))
                 return 0;
 
-            MidiObject.AreaPiePartMixerDataV2 mixerData = (MidiObject.AreaPiePartMixerDataV2)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.AreaPiePartMixerDataV2));
+            MidiObject.AreaPiePartMixerDataV2 mixerData = (MidiObject.AreaPiePartMixerDataV2)MidiObject.structureAt(midiData, offset, typeof(MidiObject.AreaPiePartMixerDataV2));
             MidiObject._AreaPiePartMixerDataV2 data = mixerData.areaPiePartData;
 
             settings.setIntValueOfSetting("ControlAxis1", data.controlAxis1);

@@ -43,7 +43,7 @@ namespace editor
             if (midiData[offset] != (byte)ELEMENTS.ELEMENT_BUTTON || midiData[offset + 1] != MidiObject.BUTTON_VERSION)
                 return 0;
 
-            MidiObject.ButtonData buttonData = (MidiObject.ButtonData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.ButtonData));
+            MidiObject.ButtonData buttonData = (MidiObject.ButtonData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.ButtonData));
             int size = Marshal.SizeOf(typeof(MidiObject.ButtonData));
 
             script = Encoding.ASCII.GetString(midiData, offset + size, buttonData.buttonData.commandSize);

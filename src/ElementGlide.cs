@@ -45,7 +45,7 @@ namespace editor
             if (midiData[offset] != (byte)ELEMENTS.ELEMENT_GLIDE || midiData[offset + 1] != MidiObject.ELEMENT_GLIDE_CURRENT_VERSION)
                 return 0;
 
-            MidiObject.GlideDataV1 glideData = (MidiObject.GlideDataV1)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.GlideDataV1));
+            MidiObject.GlideDataV1 glideData = (MidiObject.GlideDataV1)MidiObject.structureAt(midiData, offset, typeof(MidiObject.GlideDataV1));
 
             settings.setIntValueOfSetting("PitchRange", glideData.glideData.pitchRange);
 

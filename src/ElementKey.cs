@@ -53,7 +53,7 @@ namespace editor
             if (midiData[offset] != (byte)ELEMENTS.ELEMENT_KEY || (midiData[offset + 1] != 1 && midiData[offset + 1] != MidiObject.ELEMENT_KEY_CURRENT_VERSION))
                 return 0;
 
-            MidiObject.KeyDataV2 keyData = (MidiObject.KeyDataV2)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.KeyDataV2));
+            MidiObject.KeyDataV2 keyData = (MidiObject.KeyDataV2)MidiObject.structureAt(midiData, offset, typeof(MidiObject.KeyDataV2));
 
             settings.setIntValueOfSetting("Note", keyData.keyData.padData.note);
             settings.setIntValueOfSetting("Channel", keyData.keyData.padData.channel);

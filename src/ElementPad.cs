@@ -176,11 +176,10 @@ namespace editor
         {
             byte type = midiData[offset];
             byte version = midiData[offset + 1];
-            IntPtr ptr = Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset);
 
             if (type == (byte)ELEMENTS.ELEMENT_PAD && version == MidiObject.PAD_VERSION)
             {
-                MidiObject.PadData padData = (MidiObject.PadData)Marshal.PtrToStructure(ptr, typeof(MidiObject.PadData));
+                MidiObject.PadData padData = (MidiObject.PadData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.PadData));
                 settings.setValueOfSetting("Function", "Note");
                 settings.setIntValueOfSetting("Note", padData.padData.note);
                 settings.setIntValueOfSetting("NoteChannel", padData.padData.channel);
@@ -194,10 +193,10 @@ namespace editor
             if (type == (byte)ELEMENTS.ELEMENT_CONTROL && (version == 1 || version == MidiObject.ELEMENT_CONTROL_CURRENT_VERSION))
             {
                 // V1 and V2 begin alike (channel, control, value, options); V2 adds the range.
-                MidiObject.ControlDataV1 controlData = (MidiObject.ControlDataV1)Marshal.PtrToStructure(ptr, typeof(MidiObject.ControlDataV1));
+                MidiObject.ControlDataV1 controlData = (MidiObject.ControlDataV1)MidiObject.structureAt(midiData, offset, typeof(MidiObject.ControlDataV1));
                 MidiObject.ControlDataV2 controlDataV2 = null;
                 if (version == MidiObject.ELEMENT_CONTROL_CURRENT_VERSION)
-                    controlDataV2 = (MidiObject.ControlDataV2)Marshal.PtrToStructure(ptr, typeof(MidiObject.ControlDataV2));
+                    controlDataV2 = (MidiObject.ControlDataV2)MidiObject.structureAt(midiData, offset, typeof(MidiObject.ControlDataV2));
 
                 if ((controlData.controlData.mode & (byte)MidiObject.CONTROL_OPTIONS.CONTROL_OPTION_PROGRAM_CHANGE) != 0)
                 {
@@ -234,7 +233,7 @@ namespace editor
 
             if (type == (byte)ELEMENTS.ELEMENT_BUTTON && version == MidiObject.BUTTON_VERSION)
             {
-                MidiObject.ButtonData buttonData = (MidiObject.ButtonData)Marshal.PtrToStructure(ptr, typeof(MidiObject.ButtonData));
+                MidiObject.ButtonData buttonData = (MidiObject.ButtonData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.ButtonData));
                 int size = Marshal.SizeOf(typeof(MidiObject.ButtonData));
                 string script = Encoding.ASCII.GetString(midiData, offset + size, buttonData.buttonData.commandSize);
 

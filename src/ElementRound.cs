@@ -77,10 +77,9 @@ namespace editor
             if (midiData[offset] != (byte)ELEMENTS.ELEMENT_ROUND)
                 return 0;
 
-            IntPtr ptr = Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset);
             if (midiData[offset + 1] == 1)
             {
-                MidiObject.RoundDataV1 roundData = (MidiObject.RoundDataV1)Marshal.PtrToStructure(ptr, typeof(MidiObject.RoundDataV1));
+                MidiObject.RoundDataV1 roundData = (MidiObject.RoundDataV1)MidiObject.structureAt(midiData, offset, typeof(MidiObject.RoundDataV1));
                 settings.setValueOfSetting("Function", "Control Change");
                 settings.setIntValueOfSetting("CC", roundData.roundData.control);
                 settings.setIntValueOfSetting("CCChannel", roundData.roundData.channel);
@@ -90,7 +89,7 @@ namespace editor
             }
             if (midiData[offset + 1] == MidiObject.ELEMENT_ROUND_CURRENT_VERSION)
             {
-                MidiObject.RoundDataV2 roundData = (MidiObject.RoundDataV2)Marshal.PtrToStructure(ptr, typeof(MidiObject.RoundDataV2));
+                MidiObject.RoundDataV2 roundData = (MidiObject.RoundDataV2)MidiObject.structureAt(midiData, offset, typeof(MidiObject.RoundDataV2));
                 settings.setValueOfSetting("CCMode", (roundData.midiElementData.options & (UInt16)MidiObject.ELEMENT_OPTIONS.OPTION_RELATIVE) != 0 ? "Relative" : "Absolute");
                 settings.setIntValueOfSetting("CC", roundData.roundData.control);
                 settings.setIntValueOfSetting("CCDemultiplier", roundData.roundData.demultiplier);

@@ -44,7 +44,7 @@ namespace editor
             if (midiData[offset] != (byte)ELEMENTS.ELEMENT_SCRIPT || midiData[offset + 1] != MidiObject.SCRIPT_VERSION)
                 return 0;
 
-            MidiObject.ScriptData scriptData = (MidiObject.ScriptData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.ScriptData));
+            MidiObject.ScriptData scriptData = (MidiObject.ScriptData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.ScriptData));
             int size = Marshal.SizeOf(typeof(MidiObject.ScriptData));
 
             script = Encoding.ASCII.GetString(midiData, offset + size, scriptData.commandSize);

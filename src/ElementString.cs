@@ -50,7 +50,7 @@ namespace editor
             if (midiData[offset] != (byte)ELEMENTS.ELEMENT_STRING || midiData[offset + 1] != MidiObject.STRING_VERSION)
                 return 0;
 
-            MidiObject.StringData stringData = (MidiObject.StringData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.StringData));
+            MidiObject.StringData stringData = (MidiObject.StringData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.StringData));
 
             settings.setIntValueOfSetting("Note", stringData.stringData.note);
             settings.setIntValueOfSetting("NoteChannel", stringData.stringData.channel);

@@ -75,16 +75,15 @@ namespace editor
             if (midiData[offset] != (byte)ELEMENTS.ELEMENT_STRIP)
                 return 0;
 
-            IntPtr ptr = Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset);
             if (midiData[offset + 1] == 1)
             {
-                MidiObject.StripDataV1 stripData = (MidiObject.StripDataV1)Marshal.PtrToStructure(ptr, typeof(MidiObject.StripDataV1));
+                MidiObject.StripDataV1 stripData = (MidiObject.StripDataV1)MidiObject.structureAt(midiData, offset, typeof(MidiObject.StripDataV1));
                 loadStripData(stripData.midiElementData, stripData.stripData.control, stripData.stripData.channel, stripData.stripData.stripOptions, stripData.stripData.min, stripData.stripData.max);
                 return Marshal.SizeOf(typeof(MidiObject.StripDataV1));
             }
             if (midiData[offset + 1] == MidiObject.ELEMENT_STRIP_CURRENT_VERSION)
             {
-                MidiObject.StripDataV2 stripData = (MidiObject.StripDataV2)Marshal.PtrToStructure(ptr, typeof(MidiObject.StripDataV2));
+                MidiObject.StripDataV2 stripData = (MidiObject.StripDataV2)MidiObject.structureAt(midiData, offset, typeof(MidiObject.StripDataV2));
                 loadStripData(stripData.midiElementData, stripData.stripData.control, stripData.stripData.channel, stripData.stripData.stripOptions, stripData.stripData.min, stripData.stripData.max);
                 settings.setIntValueOfSetting("CCDemultiplier", stripData.stripData.demultiplier);
                 settings.setIntValueOfSetting("CC14Bits", stripData.stripData.controlFine != 0 ? 1 : 0);

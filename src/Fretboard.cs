@@ -604,7 +604,7 @@ namespace editor
 
             // The header is read from offset 0 of midiData, so the array must hold at least
             // Marshal.SizeOf(InstrumentData) bytes. A null from the base has already returned.
-            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData) Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData) MidiObject.structureAt(midiData, 0, typeof(MidiObject.InstrumentData));
             
             instrumentData.instrumentHeader.midiHeader.type = (byte) MidiObject.CONTROLLER_TYPES.CONTROLLER_TYPE_FRETBOARD;
             instrumentData.instrumentHeader.midiHeader.version = FRETBOARD_VERSION[versionIndex];
@@ -654,7 +654,7 @@ namespace editor
 
             // The header is read at the caller's offset, because this module's data may sit inside
             // a larger buffer.
-            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData) Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData) MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
             
             // Parameters
             if ((instrumentData.options & (byte) MidiObject.PLUGIN_OPTION_FLAGS.PLUGIN_OPTION_MPE_ENABLED) != 0)

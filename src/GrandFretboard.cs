@@ -883,7 +883,7 @@ namespace editor
 			if (binaryBuffer == null) return null;
 
 			// Update the header
-			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(binaryBuffer, 0), typeof(MidiObject.InstrumentData));
+			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(binaryBuffer, 0, typeof(MidiObject.InstrumentData));
 			// Fixed module type written into the header; the version is taken from the table entry
 			// matched when the module was constructed.
 			instrumentData.instrumentHeader.midiHeader.type = 7;
@@ -925,7 +925,7 @@ namespace editor
 			if (result == 0) return 0;
 
 			// MPE
-			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.InstrumentData));
+			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 			// Reads back the same option bits written by getMidiDescription; 0x10 is tested before
 			// 0x20, so if both are set the zone reads as 1-8.
 			if ((instrumentData.options & 0x01) != 0) // MPE is enabled

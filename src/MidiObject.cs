@@ -10,6 +10,23 @@ namespace editor {
         public object midiElement;
         public int size;
 
+        /// <summary>
+        /// Reads a structure of the given type at offset in data, with the array pinned so the
+        /// garbage collector cannot move it during the read.
+        /// </summary>
+        public static object structureAt(byte[] data, int offset, Type type)
+        {
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                return Marshal.PtrToStructure(handle.AddrOfPinnedObject() + offset, type);
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
         // Script
         public const int SCRIPT_VERSION = 1;
 

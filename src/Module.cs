@@ -492,7 +492,7 @@ namespace editor
 
             // The header is read straight out of the byte array at offset. The check above
             // guarantees those bytes exist.
-            MidiObject.InstrumentData midiInstrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData midiInstrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
             offset += Marshal.SizeOf(typeof(MidiObject.InstrumentData));
             midiSize += Marshal.SizeOf(typeof(MidiObject.InstrumentData));
 

@@ -88,7 +88,7 @@ namespace editor
                 return null;
             }
 
-            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, 0, typeof(MidiObject.InstrumentData));
             instrumentData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_PADS;
             instrumentData.instrumentHeader.midiHeader.version = PADS_VERSION[versionIndex];
             instrumentData.revision = PADS_REVISION;

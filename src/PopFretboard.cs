@@ -413,7 +413,7 @@ namespace editor
 			// The header is read from the start of the buffer built by the base class, patched,
 			// and copied back over the same bytes. Any bytes after the structure are kept as they
 			// are.
-			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(definitionData, 0), typeof(MidiObject.InstrumentData));
+			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(definitionData, 0, typeof(MidiObject.InstrumentData));
 
 			instrumentData.instrumentHeader.midiHeader.type = 24;
 			instrumentData.instrumentHeader.midiHeader.version = POP_FRETBOARD_VERSION[versionIndex];
@@ -451,7 +451,7 @@ namespace editor
 				return 0;
 
 			// Get data MIDI from structure
-			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.InstrumentData));
+			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 
 			// Mirrors the MPE bit layout written in getMidiDescription.
 			if ((instrumentData.options & 1) != 0)

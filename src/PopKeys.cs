@@ -326,7 +326,7 @@ namespace editor {
             }
 
             // create a new NOTE_GENERAL_STRUCT in place of dress ours
-            MidiObject.InstrumentData description = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData description = (MidiObject.InstrumentData)MidiObject.structureAt(data, 0, typeof(MidiObject.InstrumentData));
             description.instrumentHeader.midiHeader.type = (byte)MidiObject.MIDI_TYPE.MIDI_TYPE_POP_KEYS; // Morb type
             description.instrumentHeader.midiHeader.version = POP_KEYS_VERSION[versionIndex];
             description.revision = POP_KEYS_REVISION;                    // Module Revision history ( Backward Compatibility methode used for Fader upward compatibility )
@@ -366,7 +366,7 @@ namespace editor {
                 return 0;
             }
             // cast as struct
-            MidiObject.InstrumentData description = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData description = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 
             // read module options
             if ((description.options & (byte)MidiObject.MODULE_OPTION.MODULE_OPTION_ENABLE_XYZ) != 0) {

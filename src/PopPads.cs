@@ -343,7 +343,7 @@ namespace editor
 				return null;
 
 			// convert midi data to struct
-			MidiObject.InstrumentData data = (MidiObject.InstrumentData)System.Runtime.InteropServices.Marshal.PtrToStructure(System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(description, 0), typeof(MidiObject.InstrumentData));
+			MidiObject.InstrumentData data = (MidiObject.InstrumentData)MidiObject.structureAt(description, 0, typeof(MidiObject.InstrumentData));
 
 			// modify specific values
 			data.instrumentHeader.midiHeader.type = (byte)MidiHeaderType.POP_PAD;
@@ -392,7 +392,7 @@ namespace editor
 				return 0;
 
 			// convert midi data to struct
-			MidiObject.InstrumentData data = (MidiObject.InstrumentData)System.Runtime.InteropServices.Marshal.PtrToStructure(System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.InstrumentData));
+			MidiObject.InstrumentData data = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 
 			// init mpe
 			if ((data.options & 0x01) != 0) {

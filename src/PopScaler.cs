@@ -96,7 +96,7 @@ namespace editor
                 return null;
             }
 
-            MidiObject.InstrumentData description = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData description = (MidiObject.InstrumentData)MidiObject.structureAt(data, 0, typeof(MidiObject.InstrumentData));
             description.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_POP_SCALER;
             description.instrumentHeader.midiHeader.version = POP_SCALER_VERSION[versionIndex];
             description.revision = POP_SCALER_REVISION;

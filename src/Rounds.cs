@@ -29,7 +29,7 @@ namespace editor
 
             // The struct is read from the start of the buffer, so the buffer returned by the base
             // class must be at least the size of InstrumentData, or this read overruns it.
-            var deviceData = (MidiObject.InstrumentData)System.Runtime.InteropServices.Marshal.PtrToStructure(System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(midiDesc, 0), typeof(MidiObject.InstrumentData));
+            var deviceData = (MidiObject.InstrumentData)MidiObject.structureAt(midiDesc, 0, typeof(MidiObject.InstrumentData));
 
             deviceData.instrumentHeader.midiHeader.type = 10;
             // versionIndex is only valid after the version constructor found a match; with -1 this

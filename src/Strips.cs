@@ -115,7 +115,7 @@ namespace editor
 
             // The first bytes of the base description are read as an InstrumentData header. Only
             // those fields are changed below.
-            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(bytes, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(bytes, 0, typeof(MidiObject.InstrumentData));
 
             instrumentData.instrumentHeader.midiHeader.type = (byte)MidiObject.MidiTypeEnum.TYPE_STRIPS;
             // versionIndex selects 1 or 3 from STRIPS_VERSION.

@@ -298,7 +298,7 @@ namespace editor
             // The base description is read as an InstrumentData structure laid over its first
             // bytes, patched here, then copied back over those same bytes. Bytes past the
             // structure's size are left as the base produced them.
-            MidiObject.InstrumentData synthData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(byteArray, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData synthData = (MidiObject.InstrumentData)MidiObject.structureAt(byteArray, 0, typeof(MidiObject.InstrumentData));
             synthData.instrumentHeader.midiHeader.type = 12;
             synthData.instrumentHeader.midiHeader.version = SYNTH_VERSION[versionIndex];
             synthData.revision = SYNTH_REVISION;
@@ -335,7 +335,7 @@ namespace editor
             // then left as they were.
             int size = base.loadMidiData(midiData, offset);
             if (size == 0) return 0;
-            MidiObject.InstrumentData synthData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData synthData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
             // These are the inverse of the option bits written in getMidiDescription. Bit 16 is
             // tested before bit 32, so if both are set the result is "1-8".
             uint options = synthData.options;

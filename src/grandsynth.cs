@@ -382,8 +382,7 @@ namespace editor
             byte[] returnData = base.getMidiDescription();
             if (returnData == null) return null;
 
-            MidiObject.InstrumentData midiData = (MidiObject.InstrumentData) Marshal.PtrToStructure(
-                Marshal.UnsafeAddrOfPinnedArrayElement(returnData, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData midiData = (MidiObject.InstrumentData) MidiObject.structureAt(returnData, 0, typeof(MidiObject.InstrumentData));
             // The module type is forced to 17, and the version is taken from the entry selected in
             // the constructor.
             midiData.instrumentHeader.midiHeader.type = 17;
@@ -429,8 +428,7 @@ namespace editor
 
             // The header is read at the caller's offset, not at index 0, because several modules
             // can share one buffer.
-            MidiObject.InstrumentData headerData = (MidiObject.InstrumentData) Marshal.PtrToStructure(
-                Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData headerData = (MidiObject.InstrumentData) MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 
             // Module configuration
             if ((headerData.options & 1) != 0)

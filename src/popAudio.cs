@@ -499,7 +499,7 @@ namespace editor
 
             // Only the leading InstrumentData header is rewritten in place. Element bytes after it
             // in rawData are left as the base produced them.
-            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(rawData, 0), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(rawData, 0, typeof(MidiObject.InstrumentData));
             // The fixed module type 27 and this class's version and revision replace whatever the
             // base wrote.
             instrumentData.instrumentHeader.midiHeader.type = 27;
@@ -530,7 +530,7 @@ namespace editor
                 return 0;
 
             // This header is read but not used below.
-            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(midiData, offset), typeof(MidiObject.InstrumentData));
+            MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
             foreach (Element element in elementList)
             {
                 if (element.name.IndexOf("PETAL") == 0)

@@ -318,6 +318,7 @@ namespace editor
             if (typeId == SETTING_TYPES.SETTING_TYPE_SLIDER) return typeof(SettingCellSlider);
             if (typeId == SETTING_TYPES.SETTING_TYPE_DOUBLESLIDER) return typeof(SettingCellSlider);
             if (typeId == SETTING_TYPES.SETTING_TYPE_BUTTON) return typeof(SettingCellButton);
+            if (typeId == SETTING_TYPES.SETTING_TYPE_CATEGORY) return typeof(SettingCellCategory);
             return null;
         }
 
@@ -417,8 +418,9 @@ namespace editor
                     }
                     else
                     {
-                        // Any other array becomes an object[] of the entry values.
-                        List<Object> items = new List<object>();
+                        // Any other array becomes a string[] of the entry values, as the combo box
+                        // reads its Fields and Values.
+                        List<string> items = new List<string>();
                         foreach (XmlEntry xmlDictionaryArrayEntry in xmlDictionaryEntry.children)
                         {
                             items.Add(xmlDictionaryArrayEntry.value);

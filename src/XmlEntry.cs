@@ -112,6 +112,8 @@ namespace editor
                                     //idle state
                                     if(c == '<')
                                     {
+                                        // Each tag on the line gets its own entry.
+                                        currentEntry = null;
                                         state = STATE.STATE_TAG;
                                         continue;
                                     }
@@ -120,7 +122,7 @@ namespace editor
                                 }
                             case STATE.STATE_TAG:
                                 {
-                                    if(c == '/')
+                                    if(c == '/' && currentTypeName == null)
                                     {
                                         closingTag = true;
                                         continue;
@@ -131,10 +133,11 @@ namespace editor
                                         ignoreChars = true;
                                         continue;
                                     }
-                                    else if(c == ' ' || c == '\t' || c == '>')
+                                    else if(c == ' ' || c == '\t' || c == '>' || c == '/')
                                     {
                                         // Leading whitespace after '<' is skipped. A later '>'
-                                        // with no name does nothing.
+                                        // with no name does nothing. A '/' after the name, as in
+                                        // "<Array/>", closes the tag it opens.
                                         if(currentTypeName == null)
                                         {
                                             continue;
@@ -204,6 +207,10 @@ namespace editor
                                             }
 
                                             state = STATE.STATE_ATTRIBUTE;
+                                            if(c == '/')
+                                            {
+                                                goto case STATE.STATE_ATTRIBUTE;
+                                            }
                                             continue;
                                         }
 
@@ -366,6 +373,12 @@ namespace editor
         /// </summary>
         public static XmlEntry getXmlEntryForObject(object obj, string name)
         {
+            // A null element is left out of its parent like any other unsupported value.
+            if(obj == null)
+            {
+                return null;
+            }
+
             XmlEntry entry = new XmlEntry();
             entry.name = name;
 
@@ -374,7 +387,7 @@ namespace editor
             {
                 entry = (XmlEntry)obj;
             }
-            else if(obj.GetType().IsArray) //array
+            else if(obj is object[]) //array
             {
                 entry.type = XML_TYPE.XML_TYPE_ARRAY;
                 // Array elements get a null name, so they are written without a name attribute.

@@ -41,5 +41,36 @@ namespace editor.Tests
             Assert.Contains("selectedValue", changed);
             Assert.Equal("Fretless", combobox.selectedValue);
         }
+
+        [Fact]
+        public void twoTagsOnOneLineAreReadAsParentAndChild()
+        {
+            XmlEntry root = XmlEntry.getXmlEntryFromDescription("<Array name=\"Entries\"><String name=\"Type\" value=\"5\" /></Array>");
+            Assert.Equal("Entries", root.name);
+            Assert.Equal("5", root.getValueForEntry("Type"));
+        }
+
+        [Fact]
+        public void aTagClosedWithoutASpaceBeforeTheSlashIsRead()
+        {
+            XmlEntry root = XmlEntry.getXmlEntryFromDescription("<Array name=\"Entries\">\n<String/>\n</Array>");
+            Assert.Single(root.children);
+        }
+
+        [Fact]
+        public void aComboBoxLoadedFromItsDescriptionShowsItsChoice()
+        {
+            XmlEntry description = XmlEntry.getXmlEntryFromDescription("<Setting>\n<String name=\"Type\" value=\"2\" />\n<String name=\"Name\" value=\"Mode\" />\n<String name=\"Value\" value=\"1\" />\n"
+                + "<Array name=\"Fields\">\n<String value=\"Fretted\" />\n<String value=\"Fretless\" />\n</Array>\n<Array name=\"Values\">\n<String value=\"0\" />\n<String value=\"1\" />\n</Array>\n</Setting>");
+            SettingCellCombobox combobox = (SettingCellCombobox)Setting.AllocateSetting(description);
+            Assert.Equal("Fretless", combobox.selectedValue);
+        }
+
+        [Fact]
+        public void aCategoryIsLoadedFromItsDescription()
+        {
+            XmlEntry description = XmlEntry.getXmlEntryFromDescription("<Setting>\n<String name=\"Type\" value=\"8\" />\n<String name=\"Name\" value=\"Advanced\" />\n<String name=\"Value\" value=\"1\" />\n</Setting>");
+            Assert.IsType<SettingCellCategory>(Setting.AllocateSetting(description));
+        }
     }
 }

@@ -86,8 +86,8 @@ namespace editor
 
         /// <summary>
         /// A null slot leaves slot selections as they are and only tells the delegate nothing is
-        /// selected. A slot deselects its siblings and passes its module on. The delegate is told
-        /// in both cases.
+        /// selected. A slot deselects its siblings, becomes slotSelected and passes its module on.
+        /// The delegate is told in both cases.
         /// </summary>
         public void onSlotSelected(DeviceSlot deviceSlot)
         {
@@ -104,6 +104,7 @@ namespace editor
                 }
 
                 module = deviceSlot.module;
+                slotSelected = deviceSlot.slotNbr;
             }
 
             if(deviceDelegate != null)

@@ -144,7 +144,8 @@ namespace editor
             }
 
             // Taken before the full-privileges branch: moduleDidDisappearOnSlot can reset this
-            // view's slotNbr to 0, and the write must still go to the original slot.
+            // view's slotNbr to 0, and the write and the final hide step must still use the
+            // original slot.
             int slotTarget = (int)slotNbr;
 
             MainWindow mainWindow = null;
@@ -234,27 +235,27 @@ namespace editor
 
             Dispatcher.Invoke(() =>
             {
-                if (slotPosition == 1 && slotNbr == 1)
+                if (slotPosition == 1 && slotTarget == 1)
                 {
                     device.LoadingIndicator1_1.Visibility = Visibility.Hidden;
                 }
-                else if (slotPosition == 2 && slotNbr == 1)
+                else if (slotPosition == 2 && slotTarget == 1)
                 {
                     device.LoadingIndicator1_2.Visibility = Visibility.Hidden;
                 }
-                else if (slotPosition == 3 && slotNbr == 1)
+                else if (slotPosition == 3 && slotTarget == 1)
                 {
                     device.LoadingIndicator1_3.Visibility = Visibility.Hidden;
                 }
-                else if (slotPosition == 1 && slotNbr == 2)
+                else if (slotPosition == 1 && slotTarget == 2)
                 {
                     device.LoadingIndicator2_1.Visibility = Visibility.Hidden;
                 }
-                else if (slotPosition == 2 && slotNbr == 2)
+                else if (slotPosition == 2 && slotTarget == 2)
                 {
                     device.LoadingIndicator2_2.Visibility = Visibility.Hidden;
                 }
-                else if (slotPosition == 1 && slotNbr == 3)
+                else if (slotPosition == 1 && slotTarget == 3)
                 {
                     device.LoadingIndicator3_1.Visibility = Visibility.Hidden;
                 }
@@ -286,7 +287,8 @@ namespace editor
         /// Drag data must be in the "Module" format and hold an XmlEntry. With full privileges any
         /// module is accepted. Without them an empty slot refuses, and a filled one accepts only a
         /// valid module of the same type and version; for an Unknown (type 0) the dropped type must
-        /// equal its originalType. A refused module leaves draggingModule null.
+        /// equal its originalType. A refused module, or data in another format, leaves
+        /// draggingModule null.
         /// </summary>
         protected override void OnDragEnter(DragEventArgs e)
         {
@@ -294,6 +296,7 @@ namespace editor
 
             MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
+            draggingModule = null;
             if (e.Data.GetDataPresent("Module"))
             {
                 if(module == null)

@@ -185,7 +185,8 @@ namespace editor
 
 			mutex.WaitOne();
 
-			this.Dispatcher.Invoke(
+			// Queued, not waited for: the UI thread may be waiting on the mutex held here.
+			this.Dispatcher.BeginInvoke(
 				new Action(() =>
 				{
 					serialTextbox.Text = "";

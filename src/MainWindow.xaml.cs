@@ -10,6 +10,7 @@ using System.Text;
 using editor;
 using Microsoft.Win32;
 using System.ComponentModel;
+using System.Windows.Threading;
 
 namespace editor
 {
@@ -162,7 +163,7 @@ namespace editor
             }
            
             fullPrivileges = FULL_PRIVILEGES;
-            autoUpgrade = false;
+            autoUpgrade = AUTO_UPGRADE;
             flashingMode = FLASHING_MODE;
             
 
@@ -292,7 +293,8 @@ namespace editor
             rensaviaUpgradeWorker = new BackgroundWorker();
             // There is one worker per firmware kind. RunWorkerAsync throws while a worker is busy,
             // so every call site waits for IsBusy to clear, and devices are flashed one after
-            // another.
+            // another. The wait runs the UI thread's queue, where the worker's popup calls and the
+            // clearing of IsBusy are carried out.
             rensaviaUpgradeWorker.WorkerSupportsCancellation = true;
             rensaviaUpgradeWorker.WorkerReportsProgress = true;
             rensaviaUpgradeWorker.DoWork += new DoWorkEventHandler(rensaviaFirmwareUpgradeWorker_DoWork);
@@ -386,6 +388,7 @@ namespace editor
                         fileStream.Read(buffer, 0, (int)fileStream.Length);
                         // The .hex file is text, so its bytes are decoded as UTF-8.
                         tpFirmware = Encoding.UTF8.GetString(buffer, 0, (int)fileStream.Length);
+                        fileStream.Close();
 
 
                         foreach (RensaviaDevice device in deviceList.list)
@@ -396,7 +399,10 @@ namespace editor
                             // accepts ids 3 and 4.
                             if (!device.getTPHardwareId(out tempHardwareId) || tempHardwareId == 1 || tempHardwareId == 2 )
                             {
-                                while (tpUpgradeWorker.IsBusy == true) ;
+                                while (tpUpgradeWorker.IsBusy == true)
+                                {
+                                    Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+                                }
                                 tpUpgradeWorker.RunWorkerAsync(device);
                             }
                             else
@@ -426,6 +432,7 @@ namespace editor
                         byte[] buffer = new byte[fileStream.Length];
                         fileStream.Read(buffer, 0, (int)fileStream.Length);
                         rensaviaFirmware = Encoding.UTF8.GetString(buffer, 0, (int)fileStream.Length);
+                        fileStream.Close();
 
                         // One count is set per device, so each device that returns from its
                         // bootloader uses this file without a new prompt.
@@ -452,7 +459,10 @@ namespace editor
                     // This parses the four digits after "build". For example, "build9034" gives
                     // 9034.
                     int version = Int32.Parse(TP_FIRMWARE.Substring(TP_FIRMWARE.IndexOf("build") + 5, 4));
-                    MessageBox.Show("Your are going to upgrade the Wellador sensor with build" + version.ToString("D4") + ". Are you sure?", "Warning", MessageBoxButton.OK);
+                    if (MessageBox.Show("Your are going to upgrade the Wellador sensor with build" + version.ToString("D4") + ". Are you sure?", "Warning", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
+                    {
+                        return;
+                    }
 
 
                     Assembly assembly = Assembly.GetExecutingAssembly();
@@ -470,7 +480,10 @@ namespace editor
                         UInt32 tempHardwareId;
                         if (!device.getTPHardwareId(out tempHardwareId) || tempHardwareId == 1 || tempHardwareId == 2 || tempHardwareId == 3 || tempHardwareId == 4)
                         {
-                            while (tpUpgradeWorker.IsBusy == true) ;
+                            while (tpUpgradeWorker.IsBusy == true)
+                            {
+                                Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+                            }
                             tpUpgradeWorker.RunWorkerAsync(device);
                         }
                         else
@@ -521,7 +534,7 @@ namespace editor
                         maxRetry--;
                     } while (!ret && maxRetry > 0);
 
-                    if (maxRetry == 0)
+                    if (!ret)
                     {
                         MessageBox.Show("An unexpected issue has occured. Please try to unplug and replug your Wellador", "Warning", MessageBoxButton.OK);
                         deviceList.removeDevice(_device);
@@ -553,6 +566,7 @@ namespace editor
                             byte[] buffer = new byte[fileStream.Length];
                             fileStream.Read(buffer, 0, (int)fileStream.Length);
                             rensaviaFirmware = Encoding.UTF8.GetString(buffer, 0, (int)fileStream.Length);
+                            fileStream.Close();
 
                             // The count is set to 1 so the device's return as a normal device
                             // brings it back to 0.
@@ -588,7 +602,10 @@ namespace editor
                 bool ret = _device.getHardwareId(out hardwareId, out capabilities);
                 if (!ret || hardwareId == 1 || hardwareId == 2 || hardwareId == 3 || hardwareId == 4)
                 {
-                    while (rensaviaUpgradeWorker.IsBusy == true) ;
+                    while (rensaviaUpgradeWorker.IsBusy == true)
+                    {
+                        Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+                    }
                     rensaviaUpgradeWorker.RunWorkerAsync(_device);
                 }
                 else
@@ -711,10 +728,10 @@ namespace editor
                         maxRetry--;
                     } while (result == 0xFFFFFFFF && maxRetry > 0);
 
-                    // maxRetry is 0 after three reads, whatever the last read returned, so result
-                    // decides which case applies. If 0xFFFFFFFF persists, the embedded sensor
-                    // firmware is reloaded.
-                    if (maxRetry == 0)
+                    // Only a value still 0xFFFFFFFF after the three reads is an error; a valid third
+                    // read goes on like an earlier one. The embedded sensor firmware is then
+                    // reloaded.
+                    if (result == 0xFFFFFFFF)
                     {
                         if (result == 0xFFFFFFFF)
                         {
@@ -735,7 +752,10 @@ namespace editor
                                 // cannot be read.
                                 if (!ret || hardwareId == 1 || hardwareId == 2)
                                 {
-                                    while (tpUpgradeWorker.IsBusy == true) ;
+                                    while (tpUpgradeWorker.IsBusy == true)
+                                    {
+                                        Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+                                    }
                                     tpUpgradeWorker.RunWorkerAsync(_device);
                                 }
                                 else
@@ -777,9 +797,7 @@ namespace editor
                                         byte[] buffer = new byte[fileStream.Length];
                                         fileStream.Read(buffer, 0, (int)fileStream.Length);
                                         tpFirmware = Encoding.UTF8.GetString(buffer, 0, (int)fileStream.Length);
-
-                                        upgradingRensaviaFirmware = 1;
-
+                                        fileStream.Close();
                                     }
                                     else
                                     {
@@ -801,7 +819,10 @@ namespace editor
                                         tpFirmware = r;
                                     }
                                 }
-                                while (tpUpgradeWorker.IsBusy == true) ;
+                                while (tpUpgradeWorker.IsBusy == true)
+                                {
+                                    Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+                                }
                                 tpUpgradeWorker.RunWorkerAsync(_device);
                             }
                             else
@@ -847,7 +868,10 @@ namespace editor
                                         string r = reader.ReadToEnd();
                                         tpFirmware = r;
 
-                                        while (tpUpgradeWorker.IsBusy == true) ;
+                                        while (tpUpgradeWorker.IsBusy == true)
+                                        {
+                                            Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+                                        }
                                         tpUpgradeWorker.RunWorkerAsync(_device);
                                     }
                                 }

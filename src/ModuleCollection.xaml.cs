@@ -123,8 +123,12 @@ namespace editor
         }
         private void onSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // SelectedItem is null if the selection is cleared; the lines below then dereference
-            // null.
+            // SelectedItem is null if the selection is cleared; the pane and selectedModule then
+            // keep the last row.
+            if (listView.SelectedItem == null)
+            {
+                return;
+            }
             selectedModule = (Module)listView.SelectedItem;
             moduleTitle.Content = selectedModule.title;
             moduleSummary.Text = selectedModule.summary;

@@ -112,8 +112,10 @@ namespace editor
                                     //idle state
                                     if(c == '<')
                                     {
-                                        // Each tag on the line gets its own entry.
+                                        // Each tag on the line gets its own entry, and opens
+                                        // unless it starts with '/'.
                                         currentEntry = null;
+                                        closingTag = false;
                                         state = STATE.STATE_TAG;
                                         continue;
                                     }

@@ -45,7 +45,7 @@ namespace editor.Tests
         [Fact]
         public void twoTagsOnOneLineAreReadAsParentAndChild()
         {
-            XmlEntry root = XmlEntry.getXmlEntryFromDescription("<Array name=\"Entries\"><String name=\"Type\" value=\"5\" /></Array>");
+            XmlEntry root = XmlEntry.getXmlEntryFromDescription("<Array name=\"Entries\"><Array name=\"Empty\"></Array><String name=\"Type\" value=\"5\" /></Array>");
             Assert.Equal("Entries", root.name);
             Assert.Equal("5", root.getValueForEntry("Type"));
         }

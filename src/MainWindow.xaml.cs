@@ -80,6 +80,18 @@ namespace editor
         /* Firmware Upgrade */
         /*******************/
 
+        /// <summary>
+        /// Waits until the worker is free, running the UI thread's queue meanwhile: the worker's
+        /// popup calls and the clearing of IsBusy are carried out there.
+        /// </summary>
+        private void waitUntilIdle(BackgroundWorker worker)
+        {
+            while (worker.IsBusy == true)
+            {
+                Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+            }
+        }
+
         private void rensaviaFirmwareUpgradeWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // DoWork runs off the UI thread, so the popup is opened and closed through the
@@ -293,8 +305,7 @@ namespace editor
             rensaviaUpgradeWorker = new BackgroundWorker();
             // There is one worker per firmware kind. RunWorkerAsync throws while a worker is busy,
             // so every call site waits for IsBusy to clear, and devices are flashed one after
-            // another. The wait runs the UI thread's queue, where the worker's popup calls and the
-            // clearing of IsBusy are carried out.
+            // another (waitUntilIdle).
             rensaviaUpgradeWorker.WorkerSupportsCancellation = true;
             rensaviaUpgradeWorker.WorkerReportsProgress = true;
             rensaviaUpgradeWorker.DoWork += new DoWorkEventHandler(rensaviaFirmwareUpgradeWorker_DoWork);
@@ -399,10 +410,7 @@ namespace editor
                             // accepts ids 3 and 4.
                             if (!device.getTPHardwareId(out tempHardwareId) || tempHardwareId == 1 || tempHardwareId == 2 )
                             {
-                                while (tpUpgradeWorker.IsBusy == true)
-                                {
-                                    Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
-                                }
+                                waitUntilIdle(tpUpgradeWorker);
                                 tpUpgradeWorker.RunWorkerAsync(device);
                             }
                             else
@@ -480,10 +488,7 @@ namespace editor
                         UInt32 tempHardwareId;
                         if (!device.getTPHardwareId(out tempHardwareId) || tempHardwareId == 1 || tempHardwareId == 2 || tempHardwareId == 3 || tempHardwareId == 4)
                         {
-                            while (tpUpgradeWorker.IsBusy == true)
-                            {
-                                Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
-                            }
+                            waitUntilIdle(tpUpgradeWorker);
                             tpUpgradeWorker.RunWorkerAsync(device);
                         }
                         else
@@ -602,10 +607,7 @@ namespace editor
                 bool ret = _device.getHardwareId(out hardwareId, out capabilities);
                 if (!ret || hardwareId == 1 || hardwareId == 2 || hardwareId == 3 || hardwareId == 4)
                 {
-                    while (rensaviaUpgradeWorker.IsBusy == true)
-                    {
-                        Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
-                    }
+                    waitUntilIdle(rensaviaUpgradeWorker);
                     rensaviaUpgradeWorker.RunWorkerAsync(_device);
                 }
                 else
@@ -752,10 +754,7 @@ namespace editor
                                 // cannot be read.
                                 if (!ret || hardwareId == 1 || hardwareId == 2)
                                 {
-                                    while (tpUpgradeWorker.IsBusy == true)
-                                    {
-                                        Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
-                                    }
+                                    waitUntilIdle(tpUpgradeWorker);
                                     tpUpgradeWorker.RunWorkerAsync(_device);
                                 }
                                 else
@@ -819,10 +818,7 @@ namespace editor
                                         tpFirmware = r;
                                     }
                                 }
-                                while (tpUpgradeWorker.IsBusy == true)
-                                {
-                                    Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
-                                }
+                                waitUntilIdle(tpUpgradeWorker);
                                 tpUpgradeWorker.RunWorkerAsync(_device);
                             }
                             else
@@ -868,10 +864,7 @@ namespace editor
                                         string r = reader.ReadToEnd();
                                         tpFirmware = r;
 
-                                        while (tpUpgradeWorker.IsBusy == true)
-                                        {
-                                            Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
-                                        }
+                                        waitUntilIdle(tpUpgradeWorker);
                                         tpUpgradeWorker.RunWorkerAsync(_device);
                                     }
                                 }

@@ -38,13 +38,13 @@ namespace MidiController
             delegateList.Remove(midiMonitorDelegate);
         }
 
-        private void onUsbEvent1(object sender, EventArrivedEventArgs e)
+        private void onUsbInserted(object sender, EventArrivedEventArgs e)
         {
             Console.WriteLine("USB insert");
             updateMidiDeviceList();
         }
 
-        private void onUsbEvent2(object sender, EventArrivedEventArgs e)
+        private void onUsbRemoved(object sender, EventArrivedEventArgs e)
         {
             Console.WriteLine("USB remove");
             updateMidiDeviceList();
@@ -149,9 +149,7 @@ namespace MidiController
 
             foreach (MidiDevice midiDevice in knownDevices())
             {
-                Win32API.MMRESULT result;
-                result = Win32API.midiInClose(midiDevice.midiInHandle);
-                if (result != Win32API.MMRESULT.MIDIERR_BASE)
+                if (Win32API.midiInClose(midiDevice.midiInHandle) != Win32API.MMRESULT.MIDIERR_BASE)
                 {
                     Win32API.midiInStop(midiDevice.midiInHandle);
                     Win32API.midiInReset(midiDevice.midiInHandle);
@@ -163,8 +161,7 @@ namespace MidiController
 
         private void onTimer(Object source, System.Timers.ElapsedEventArgs e)
         {
-            uint nbrInputDevices = Win32API.midiInGetNumDevs();
-            lastInputDeviceNbr = nbrInputDevices;
+            lastInputDeviceNbr = Win32API.midiInGetNumDevs();
             updateMidiDeviceList();
         }
 
@@ -221,45 +218,45 @@ namespace MidiController
 
                             if ((hmidiIn.handle != (IntPtr)0) && (hmidiOut.handle != (IntPtr)0))
                             {
-                                IntPtr memPtr0;
+                                IntPtr headerPtr;
 
                                 //
                                 //  Prepare the midi input buffer
                                 //
                                 UInt32 midiInOutSize = (UInt32)Marshal.SizeOf(typeof(Win32API.MIDIHDR));
 
-                                Win32API.MIDIHDR midiHeader0;
-                                midiHeader0 = new Win32API.MIDIHDR();
-                                midiHeader0.lpData = Marshal.AllocHGlobal(64);
-                                midiHeader0.dwBufferLength = 64;
-                                midiHeader0.dwFlags = 0;
+                                Win32API.MIDIHDR midiHeader;
+                                midiHeader = new Win32API.MIDIHDR();
+                                midiHeader.lpData = Marshal.AllocHGlobal(64);
+                                midiHeader.dwBufferLength = 64;
+                                midiHeader.dwFlags = 0;
 
                                 try
                                 {
-                                    memPtr0 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Win32API.MIDIHDR)));
+                                    headerPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Win32API.MIDIHDR)));
                                 }
                                 catch (Exception)
                                 {
-                                    Marshal.FreeHGlobal(midiHeader0.lpData);
+                                    Marshal.FreeHGlobal(midiHeader.lpData);
                                     throw;
                                 }
 
                                 try
                                 {
-                                    Marshal.StructureToPtr(midiHeader0, memPtr0, false);
+                                    Marshal.StructureToPtr(midiHeader, headerPtr, false);
                                 }
                                 catch (Exception)
                                 {
-                                    Marshal.FreeHGlobal(midiHeader0.lpData);
-                                    Marshal.FreeHGlobal(memPtr0);
+                                    Marshal.FreeHGlobal(midiHeader.lpData);
+                                    Marshal.FreeHGlobal(headerPtr);
 
                                     throw;
                                 }
 
-                                Win32API.midiInPrepareHeader(hmidiIn, memPtr0, midiInOutSize);
-                                Win32API.midiInAddBuffer(hmidiIn, memPtr0, midiInOutSize);
+                                Win32API.midiInPrepareHeader(hmidiIn, headerPtr, midiInOutSize);
+                                Win32API.midiInAddBuffer(hmidiIn, headerPtr, midiInOutSize);
 
-                                longMsgBufferList.Add(memPtr0);
+                                longMsgBufferList.Add(headerPtr);
 
                                 MidiDevice midiDevice = new MidiDevice();
 

@@ -48,7 +48,7 @@ namespace MidiController
             do
             {
                 SysExHeader sysExHeader = (SysExHeader)Marshal.PtrToStructure(messagePtr, typeof(SysExHeader));
-                FileDumpHandcheck handcheck = (FileDumpHandcheck)Marshal.PtrToStructure(messagePtr, typeof(FileDumpHandcheck));
+                FileDumpHandshake handshake = (FileDumpHandshake)Marshal.PtrToStructure(messagePtr, typeof(FileDumpHandshake));
                 FileDumpData dumpData = (FileDumpData)Marshal.PtrToStructure(messagePtr, typeof(FileDumpData));
                 FileDumpHeader dumpHeader = (FileDumpHeader)Marshal.PtrToStructure(messagePtr, typeof(FileDumpHeader));
 
@@ -177,7 +177,7 @@ namespace MidiController
 
                         case 0x7F:
                             // ack
-                            if (handcheck.packetNbr != currentPacketNbr)
+                            if (handshake.packetNbr != currentPacketNbr)
                                 nackReceived = true;
                             else
                                 ackReceived = true;
@@ -581,7 +581,7 @@ namespace MidiController
             public byte[] data;
         }
 
-        private struct FileDumpHandcheck
+        private struct FileDumpHandshake
         {
             public byte start;
             public byte realTime;

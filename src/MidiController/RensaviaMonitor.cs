@@ -34,17 +34,17 @@ namespace MidiController
       // ----------------------------------------------------------------------------
       public void onDeviceUnplugged(MidiDevice device)
       {
-         foreach (RensaviaDevice jd in rensaviaDeviceList)
+         foreach (RensaviaDevice rensaviaDevice in rensaviaDeviceList)
          {
-            if (jd.device == device)
+            if (rensaviaDevice.device == device)
             {
                // Listeners are told before the device leaves the list, so they still see it while
                // handling the unplug.
                if (onRensaviaDeviceUnpluggedHandler != null)
                {
-                  onRensaviaDeviceUnpluggedHandler.Invoke(jd);
+                  onRensaviaDeviceUnpluggedHandler.Invoke(rensaviaDevice);
                }
-               rensaviaDeviceList.Remove(jd);
+               rensaviaDeviceList.Remove(rensaviaDevice);
                // Leaving the loop at once is required, since removing from the list during foreach
                // would throw on the next step.
                break;

@@ -356,8 +356,7 @@ namespace MidiController
 
       public bool emergencyReboot()
       {
-         string s = "CMD" + ((int)COMMANDS.COMMAND_EMERGENCY_REBOOT).ToString("D2");
-         byte[] cmd = Encoding.ASCII.GetBytes(s);
+         byte[] cmd = Encoding.ASCII.GetBytes("CMD" + ((int)COMMANDS.COMMAND_EMERGENCY_REBOOT).ToString("D2"));
          byte[] b = { 1 };
          return this.device.sendDataTo(cmd, b, b.Length);
       }
@@ -366,16 +365,14 @@ namespace MidiController
       {
          // rebootBootloader and reboot send the same COMMAND_REBOOT; only the payload differs, 1
          // here and 0 in reboot.
-         string s = "CMD" + ((int)COMMANDS.COMMAND_REBOOT).ToString("D2");
-         byte[] cmd = Encoding.ASCII.GetBytes(s);
+         byte[] cmd = Encoding.ASCII.GetBytes("CMD" + ((int)COMMANDS.COMMAND_REBOOT).ToString("D2"));
          byte[] b = { 1 };
          return this.device.sendDataTo(cmd, b, b.Length);
       }
 
       public bool reboot()
       {
-         string s = "CMD" + ((int)COMMANDS.COMMAND_REBOOT).ToString("D2");
-         byte[] cmd = Encoding.ASCII.GetBytes(s);
+         byte[] cmd = Encoding.ASCII.GetBytes("CMD" + ((int)COMMANDS.COMMAND_REBOOT).ToString("D2"));
          byte[] b = new byte[1];
          return this.device.sendDataTo(cmd, b, b.Length);
       }
@@ -400,15 +397,15 @@ namespace MidiController
          // The info block is copied through unmanaged memory so the device receives the marshalled
          // layout of size followed by checksum.
          int size = Marshal.SizeOf(typeof(RENSAVIA_FIRMWARE_INFO));
-         byte[] td = new byte[size];
-         IntPtr pTd = Marshal.AllocHGlobal(size);
-         Marshal.StructureToPtr(fwInfo, pTd, true);
-         Marshal.Copy(pTd, td, 0, size);
-         Marshal.FreeHGlobal(pTd);
+         byte[] fwInfoBytes = new byte[size];
+         IntPtr fwInfoPtr = Marshal.AllocHGlobal(size);
+         Marshal.StructureToPtr(fwInfo, fwInfoPtr, true);
+         Marshal.Copy(fwInfoPtr, fwInfoBytes, 0, size);
+         Marshal.FreeHGlobal(fwInfoPtr);
          buffer = Encoding.ASCII.GetBytes("fwInfo");
          // The firmware data is sent only after the "fwInfo" header succeeds, so the device knows
          // size and checksum before the data arrives.
-         success = this.device.sendDataTo(buffer, td, td.Length);
+         success = this.device.sendDataTo(buffer, fwInfoBytes, fwInfoBytes.Length);
 
          // Send firmware .hex file (only if information has been accepted by Rensavia)
          if (success)
@@ -440,13 +437,13 @@ namespace MidiController
          fwInfo.checksum = fwUp.checksum;
 
          int size = Marshal.SizeOf(typeof(RENSAVIA_FIRMWARE_INFO));
-         byte[] td = new byte[size];
-         IntPtr pTd = Marshal.AllocHGlobal(size);
-         Marshal.StructureToPtr(fwInfo, pTd, true);
-         Marshal.Copy(pTd, td, 0, size);
-         Marshal.FreeHGlobal(pTd);
+         byte[] fwInfoBytes = new byte[size];
+         IntPtr fwInfoPtr = Marshal.AllocHGlobal(size);
+         Marshal.StructureToPtr(fwInfo, fwInfoPtr, true);
+         Marshal.Copy(fwInfoPtr, fwInfoBytes, 0, size);
+         Marshal.FreeHGlobal(fwInfoPtr);
          buffer = Encoding.ASCII.GetBytes("fwInfo");
-         success = this.device.sendDataTo(buffer, td, td.Length);
+         success = this.device.sendDataTo(buffer, fwInfoBytes, fwInfoBytes.Length);
 
          // Send bootloader .hex file (only if information has been accepted by Rensavia)
          if (success)
@@ -489,15 +486,15 @@ namespace MidiController
          fwInfo.checksum = fwUp.checksum;
 
          int size = Marshal.SizeOf(typeof(TP_FIRMWARE_INFO));
-         byte[] td = new byte[size];
-         IntPtr pTd = Marshal.AllocHGlobal(size);
-         Marshal.StructureToPtr(fwInfo, pTd, true);
-         Marshal.Copy(pTd, td, 0, size);
-         Marshal.FreeHGlobal(pTd);
+         byte[] fwInfoBytes = new byte[size];
+         IntPtr fwInfoPtr = Marshal.AllocHGlobal(size);
+         Marshal.StructureToPtr(fwInfo, fwInfoPtr, true);
+         Marshal.Copy(fwInfoPtr, fwInfoBytes, 0, size);
+         Marshal.FreeHGlobal(fwInfoPtr);
 
          str = "SET" + ((int)PARAMS.PARAM_TP_FIRMWARE_HEADER).ToString("D2");
          data = Encoding.ASCII.GetBytes(str);
-         success = this.device.sendDataTo(data, td, td.Length);
+         success = this.device.sendDataTo(data, fwInfoBytes, fwInfoBytes.Length);
 
          // Send firmware .hex file (only if information has been accepted by TouchPad)
          if (success)

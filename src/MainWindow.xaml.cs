@@ -638,11 +638,11 @@ namespace editor
 
                 // This is the main build of the embedded firmware, parsed the same way. For
                 // example, "build0081" gives 81.
-                int tada = Int32.Parse(RENSAVIA_FIRMWARE.Substring(RENSAVIA_FIRMWARE.IndexOf("build") + 5, 4));
+                int embeddedBuild = Int32.Parse(RENSAVIA_FIRMWARE.Substring(RENSAVIA_FIRMWARE.IndexOf("build") + 5, 4));
 
                 // A build of 0 never triggers the forced upgrade. If the user declines the
                 // upgrade, the device is removed from the list.
-                if (autoUpgrade == true && rensaviaBuild != 0 && rensaviaBuild != tada)
+                if (autoUpgrade == true && rensaviaBuild != 0 && rensaviaBuild != embeddedBuild)
                 {
                     if (MessageBox.Show("Your Wellador must be updated to be used with this editor. Do you want to update it now?", "Warning", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {

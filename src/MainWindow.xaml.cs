@@ -787,9 +787,9 @@ namespace editor
                                     openFileDialog.DefaultExt = ".hex";
                                     openFileDialog.Filter = "Firmware file (.hex)|*.hex";
 
-                                    bool? res1 = openFileDialog.ShowDialog();
+                                    bool? dialogResult = openFileDialog.ShowDialog();
 
-                                    if (res1 == true)
+                                    if (dialogResult == true)
                                     {
                                         System.IO.FileStream fileStream = System.IO.File.OpenRead(openFileDialog.FileName);
 

@@ -267,8 +267,7 @@ namespace editor
                 using (Stream stream = assemblyTemp.GetManifestResourceStream(ResourcenameTemp))
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    string r = reader.ReadToEnd();
-                    libDescription = r;
+                    libDescription = reader.ReadToEnd();
                 }
             }
 
@@ -479,8 +478,7 @@ namespace editor
                     using (Stream stream = assembly.GetManifestResourceStream(Resourcename))
                     using (StreamReader reader = new StreamReader(stream))
                     {
-                        string r = reader.ReadToEnd();
-                        tpFirmware = r;
+                        tpFirmware = reader.ReadToEnd();
                     }
 
                     foreach (RensaviaDevice device in deviceList.list)
@@ -593,8 +591,7 @@ namespace editor
                         using (Stream stream = assembly.GetManifestResourceStream(Resourcename))
                         using (StreamReader reader = new StreamReader(stream))
                         {
-                            string r = reader.ReadToEnd();
-                            rensaviaFirmware = r;
+                            rensaviaFirmware = reader.ReadToEnd();
                             upgradingRensaviaFirmware = 1;
                         }
                     }
@@ -652,8 +649,7 @@ namespace editor
                         using (Stream stream = assembly.GetManifestResourceStream(Resourcename))
                         using (StreamReader reader = new StreamReader(stream))
                         {
-                            string r = reader.ReadToEnd();
-                            rensaviaFirmware = r;
+                            rensaviaFirmware = reader.ReadToEnd();
                             upgradingRensaviaFirmware = 1;
 
                             // The device returns through the bootloader branch with the count at
@@ -745,8 +741,7 @@ namespace editor
                             using (Stream stream = assembly.GetManifestResourceStream(Resourcename))
                             using (StreamReader reader = new StreamReader(stream))
                             {
-                                string r = reader.ReadToEnd();
-                                tpFirmware = r;
+                                tpFirmware = reader.ReadToEnd();
 
                                 UInt32 hardwareId;
                                 ret = _device.getTPHardwareId(out hardwareId);
@@ -814,8 +809,7 @@ namespace editor
                                     using (Stream stream = assembly.GetManifestResourceStream(Resourcename))
                                     using (StreamReader reader = new StreamReader(stream))
                                     {
-                                        string r = reader.ReadToEnd();
-                                        tpFirmware = r;
+                                        tpFirmware = reader.ReadToEnd();
                                     }
                                 }
                                 waitUntilIdle(tpUpgradeWorker);
@@ -861,8 +855,7 @@ namespace editor
                                     using (Stream stream = assembly.GetManifestResourceStream(Resourcename))
                                     using (StreamReader reader = new StreamReader(stream))
                                     {
-                                        string r = reader.ReadToEnd();
-                                        tpFirmware = r;
+                                        tpFirmware = reader.ReadToEnd();
 
                                         waitUntilIdle(tpUpgradeWorker);
                                         tpUpgradeWorker.RunWorkerAsync(_device);

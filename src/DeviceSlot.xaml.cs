@@ -76,7 +76,7 @@ namespace editor
         /// </summary>
         private void onSelectionChanged(ActiveViewContainer activeViewContainer, bool state)
         {
-            if(DeviceSlot.GetAsyncKeyState((int)KeyInterop.VirtualKeyFromKey(Key.LeftAlt)) != 0 || DeviceSlot.GetAsyncKeyState((int)KeyInterop.VirtualKeyFromKey(Key.RightAlt)) != 0)
+            if(DeviceSlot.GetAsyncKeyState(KeyInterop.VirtualKeyFromKey(Key.LeftAlt)) != 0 || DeviceSlot.GetAsyncKeyState(KeyInterop.VirtualKeyFromKey(Key.RightAlt)) != 0)
             {
                 byte[] serial = new byte[7];
                 // A failed read shows nothing.
@@ -146,7 +146,7 @@ namespace editor
             // Taken before the full-privileges branch: moduleDidDisappearOnSlot can reset this
             // view's slotNbr to 0, and the write and the final hide step must still use the
             // original slot.
-            int slotTarget = (int)slotNbr;
+            int slotTarget = slotNbr;
 
             MainWindow mainWindow = null;
 

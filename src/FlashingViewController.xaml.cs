@@ -174,10 +174,9 @@ namespace editor
 
         public void moduleDidAppearOnSlot(int slotNbr, int type, int version, int color, int options, RensaviaDevice device)
         {
-            OnModuleDidAppearCaller c = new OnModuleDidAppearCaller(onModuleDidAppear);
 			// Runs asynchronously on the UI thread, because onModuleDidAppear touches the
 			// controls.
-			this.Dispatcher.BeginInvoke(c, new object[] { slotNbr, type, version, color, options, device });
+			this.Dispatcher.BeginInvoke(new OnModuleDidAppearCaller(onModuleDidAppear), new object[] { slotNbr, type, version, color, options, device });
         }
 
 		public void moduleDidDisappearOnSlot(int slotNbr, RensaviaDevice device)

@@ -76,25 +76,25 @@ namespace editor
                 return;
             }
 
-            Device rensaviaDevice = new Device();
+            Device device = new Device();
 
             if ((limitations & (UInt32)Device.HARDWARE_LIMITATIONS.HARDWARE_LIMITATION_FLASHING) != 0)//no flashing
             {
-                rensaviaDevice.ImagePlay.Visibility = Visibility.Visible;
-                rensaviaDevice.ImagePro.Visibility = Visibility.Hidden;
+                device.ImagePlay.Visibility = Visibility.Visible;
+                device.ImagePro.Visibility = Visibility.Hidden;
             }
 
-            rensaviaDevice.hardwareLimitations = (Device.HARDWARE_LIMITATIONS)limitations;
-            rensaviaDevice.deviceDelegate = deviceListDelegate;
-            rensaviaDevice.rensaviaDevice = _device;
-            rensaviaDevice.Height = stackPanel.ActualHeight;
+            device.hardwareLimitations = (Device.HARDWARE_LIMITATIONS)limitations;
+            device.deviceDelegate = deviceListDelegate;
+            device.rensaviaDevice = _device;
+            device.Height = stackPanel.ActualHeight;
             // Keeps a 200:115 aspect from the panel height, e.g. height 115 gives width 200.
             // Before layout ActualHeight is 0, so both come out 0.
-            rensaviaDevice.Width = rensaviaDevice.Height * 200.0 / 115.0;
-            stackPanel.Children.Add(rensaviaDevice);
+            device.Width = device.Height * 200.0 / 115.0;
+            stackPanel.Children.Add(device);
             Dictionary<String, Object> dict = new Dictionary<string, object>();
             dict["Name"] = _device.name;
-            dict["Device"] = rensaviaDevice;
+            dict["Device"] = device;
             deviceList.Add(dict);
         }
 

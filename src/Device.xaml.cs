@@ -152,7 +152,7 @@ namespace editor
         /// </summary>
         private bool addModule(Module module, int slot)
         {
-            DeviceSlot d1 = null;
+            DeviceSlot deviceSlot = null;
 
             int tagPosition = slot - module.tagPosition;
 
@@ -162,7 +162,7 @@ namespace editor
 
                 if (tagPosition < 3 && tagPosition >= 0)
                 {
-                    d1 = slots[tagPosition];
+                    deviceSlot = slots[tagPosition];
                 }
             }
             else if (module.slotNbr == 2)
@@ -171,7 +171,7 @@ namespace editor
 
                 if (tagPosition < 2 && tagPosition >= 0)
                 {
-                    d1 = slots[tagPosition];
+                    deviceSlot = slots[tagPosition];
                 }
             }
             else if (module.slotNbr == 3)
@@ -180,40 +180,40 @@ namespace editor
 
                 if (tagPosition < 1 && tagPosition >= 0)
                 {
-                    d1 = slots[tagPosition];
+                    deviceSlot = slots[tagPosition];
                 }
             }
 
-            if (d1 == null)
+            if (deviceSlot == null)
             {
                 return false;
             }
 
-            // Must run before d1.slotNbr is set: removal matches views by slotNbr and would
+            // Must run before deviceSlot.slotNbr is set: removal matches views by slotNbr and would
             // otherwise clear the module just placed. It also empties whichever view held this
             // slot before.
             removeModuleFromSlot(slot);
 
-            d1.slotNbr = slot;
-            d1.Visibility = Visibility.Visible;
-            d1.module = module;
+            deviceSlot.slotNbr = slot;
+            deviceSlot.Visibility = Visibility.Visible;
+            deviceSlot.module = module;
             
             // With full privileges the single-wide views stay visible as empty drop targets, so
             // the ones a wider module covers are hidden here and shown again by
             // removeModuleFromSlot.
             if(((MainWindow)Application.Current.MainWindow).fullPrivileges)
             {
-                if (d1 == slot1_2)
+                if (deviceSlot == slot1_2)
                 {
                     slot1_1.Visibility = Visibility.Hidden;
                     slot2_1.Visibility = Visibility.Hidden;
                 }
-                else if (d1 == slot2_2)
+                else if (deviceSlot == slot2_2)
                 {
                     slot2_1.Visibility = Visibility.Hidden;
                     slot3_1.Visibility = Visibility.Hidden;
                 }
-                else if (d1 == slot1_3)
+                else if (deviceSlot == slot1_3)
                 {
                     slot1_1.Visibility = Visibility.Hidden;
                     slot2_1.Visibility = Visibility.Hidden;
@@ -232,7 +232,7 @@ namespace editor
         /// </summary>
         private void removeModuleFromSlot(int slot)
         {
-            DeviceSlot d1 = null;
+            DeviceSlot deviceSlot = null;
 
             // If the removed slot was the selected one, the delegate is told nothing is selected
             // so it stops showing the removed module.
@@ -254,7 +254,7 @@ namespace editor
                 {
                     slot1_1.Visibility = Visibility.Hidden;
                 }
-                d1 = slot1_1;
+                deviceSlot = slot1_1;
             }
             if (slot2_1.slotNbr == slot)
             {
@@ -262,7 +262,7 @@ namespace editor
                 {
                     slot2_1.Visibility = Visibility.Hidden;
                 }
-                d1 = slot2_1;
+                deviceSlot = slot2_1;
             }
             if (slot3_1.slotNbr == slot)
             {
@@ -270,7 +270,7 @@ namespace editor
                 {
                     slot3_1.Visibility = Visibility.Hidden;
                 }
-                d1 = slot3_1;
+                deviceSlot = slot3_1;
             }
 
             if (slot1_2.slotNbr == slot)
@@ -281,7 +281,7 @@ namespace editor
                     slot1_1.Visibility = Visibility.Visible;
                     slot2_1.Visibility = Visibility.Visible;
                 }
-                d1 = slot1_2;
+                deviceSlot = slot1_2;
             }
             if (slot2_2.slotNbr == slot)
             {
@@ -291,7 +291,7 @@ namespace editor
                     slot2_1.Visibility = Visibility.Visible;
                     slot3_1.Visibility = Visibility.Visible;
                 }
-                d1 = slot2_2;
+                deviceSlot = slot2_2;
             }
 
             if (slot1_3.slotNbr == slot)
@@ -303,17 +303,17 @@ namespace editor
                     slot2_1.Visibility = Visibility.Visible;
                     slot3_1.Visibility = Visibility.Visible;
                 }
-                d1 = slot1_3;
+                deviceSlot = slot1_3;
             }
 
-            if (d1 == null)
+            if (deviceSlot == null)
             {
                 return;
             }
 
-            d1.module = null;
-            d1.slotNbr = 0;
-            d1.selected = false;
+            deviceSlot.module = null;
+            deviceSlot.slotNbr = 0;
+            deviceSlot.selected = false;
         }
 
         /// <summary>

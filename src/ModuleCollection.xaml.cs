@@ -47,65 +47,65 @@ namespace editor
 
             // Version 3 is the second entry in the version tables of Area and Bubbles, so these
             // templates use their second layout column.
-            Module test0 = (Module)Module.AllocateModule(Module.MODULES.MODULE_PADS, 3, 0);
-            test0.color = test0.defaultColor;
-            moduleList.Add(test0);
+            Module pads = (Module)Module.AllocateModule(Module.MODULES.MODULE_PADS, 3, 0);
+            pads.color = pads.defaultColor;
+            moduleList.Add(pads);
 
-            Module test1 = (Module)Module.AllocateModule(Module.MODULES.MODULE_AREA, 3, 0);
-            test1.color = test1.defaultColor;
-            moduleList.Add(test1);
+            Module area = (Module)Module.AllocateModule(Module.MODULES.MODULE_AREA, 3, 0);
+            area.color = area.defaultColor;
+            moduleList.Add(area);
 
-            Module test2 = (Module)Module.AllocateModule(Module.MODULES.MODULE_STRIPS, 3, 0);
-            test2.color = test2.defaultColor;
-            moduleList.Add(test2);
+            Module strips = (Module)Module.AllocateModule(Module.MODULES.MODULE_STRIPS, 3, 0);
+            strips.color = strips.defaultColor;
+            moduleList.Add(strips);
 
-            Module test3 = (Module)Module.AllocateModule(Module.MODULES.MODULE_SYNTH, 3, 0);
-            test3.color = test3.defaultColor;
-            moduleList.Add(test3);
+            Module synth = (Module)Module.AllocateModule(Module.MODULES.MODULE_SYNTH, 3, 0);
+            synth.color = synth.defaultColor;
+            moduleList.Add(synth);
 
-            Module test4 = (Module)Module.AllocateModule(Module.MODULES.MODULE_ROUNDS, 3, 0);
-            test4.color = test4.defaultColor;
-            moduleList.Add(test4);
+            Module rounds = (Module)Module.AllocateModule(Module.MODULES.MODULE_ROUNDS, 3, 0);
+            rounds.color = rounds.defaultColor;
+            moduleList.Add(rounds);
 
-            Module test5 = (Module)Module.AllocateModule(Module.MODULES.MODULE_FRETBOARD, 3, 0);
-            test5.color = test5.defaultColor;
-            moduleList.Add(test5);
+            Module fretboard = (Module)Module.AllocateModule(Module.MODULES.MODULE_FRETBOARD, 3, 0);
+            fretboard.color = fretboard.defaultColor;
+            moduleList.Add(fretboard);
 
-            Module test6 = (Module)Module.AllocateModule(Module.MODULES.MODULE_BUBBLES, 3, 0);
-            test6.color = test6.defaultColor;
-            moduleList.Add(test6);
+            Module bubbles = (Module)Module.AllocateModule(Module.MODULES.MODULE_BUBBLES, 3, 0);
+            bubbles.color = bubbles.defaultColor;
+            moduleList.Add(bubbles);
 
-            Module test7 = (Module)Module.AllocateModule(Module.MODULES.MODULE_SCALER, 3, 0);
-            test7.color = test7.defaultColor;
-            moduleList.Add(test7);
+            Module scaler = (Module)Module.AllocateModule(Module.MODULES.MODULE_SCALER, 3, 0);
+            scaler.color = scaler.defaultColor;
+            moduleList.Add(scaler);
 
-            Module test8 = (Module)Module.AllocateModule(Module.MODULES.MODULE_GRAND_SYNTH, 3, 0);
-            test8.color = test8.defaultColor;
-            moduleList.Add(test8);
+            Module grandSynth = (Module)Module.AllocateModule(Module.MODULES.MODULE_GRAND_SYNTH, 3, 0);
+            grandSynth.color = grandSynth.defaultColor;
+            moduleList.Add(grandSynth);
 
-            Module test9 = (Module)Module.AllocateModule(Module.MODULES.MODULE_GRAND_FRETBOARD, 3, 0);
-            test9.color = test9.defaultColor;
-            moduleList.Add(test9);
+            Module grandFretboard = (Module)Module.AllocateModule(Module.MODULES.MODULE_GRAND_FRETBOARD, 3, 0);
+            grandFretboard.color = grandFretboard.defaultColor;
+            moduleList.Add(grandFretboard);
 
-            Module test10 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_KEYS, 3, 0);
-            test10.color = test10.defaultColor;
-            moduleList.Add(test10);
+            Module popKeys = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_KEYS, 3, 0);
+            popKeys.color = popKeys.defaultColor;
+            moduleList.Add(popKeys);
 
-            Module test11 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_SCALER, 3, 0);
-            test11.color = test11.defaultColor;
-            moduleList.Add(test11);
+            Module popScaler = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_SCALER, 3, 0);
+            popScaler.color = popScaler.defaultColor;
+            moduleList.Add(popScaler);
 
-            Module test12 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_FRETBOARD, 3, 0);
-            test12.color = test12.defaultColor;
-            moduleList.Add(test12);
+            Module popFretboard = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_FRETBOARD, 3, 0);
+            popFretboard.color = popFretboard.defaultColor;
+            moduleList.Add(popFretboard);
 
-            Module test13 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_PADS, 3, 0);
-            test13.color = test13.defaultColor;
-            moduleList.Add(test13);
+            Module popPads = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_PADS, 3, 0);
+            popPads.color = popPads.defaultColor;
+            moduleList.Add(popPads);
 
-            Module test14 = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_AUDIO, 3, 0);
-            test14.color = test14.defaultColor;
-            moduleList.Add(test14);
+            Module popAudio = (Module)Module.AllocateModule(Module.MODULES.MODULE_POP_AUDIO, 3, 0);
+            popAudio.color = popAudio.defaultColor;
+            moduleList.Add(popAudio);
 
 
             // The anonymous object exposes moduleList under that name, which is what the

@@ -1,6 +1,6 @@
 namespace editor.Properties {
     /// <summary>
-    ///   ClassMap de ressource fortement typée destinée, entre autres choses, à la consultation des chaînes localisées.
+    ///   Une classe de ressource fortement typée destinée, entre autres choses, à la consultation des chaînes localisées.
     /// </summary>
     // Cette classe a été générée automatiquement par la classe StronglyTypedResourceBuilder
     // à l'aide d'un outil, tel que ResGen ou Visual Studio.

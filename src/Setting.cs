@@ -329,7 +329,7 @@ namespace editor
         public XmlEntry getDescription()
         {
             Dictionary<string, Object> _dictionary = new Dictionary<string, object>(this.dictionary);
-            _dictionary["DictionaryType"] = 9.ToString();
+            _dictionary["DictionaryType"] = ((int)XmlEntry.XML_TYPE.XML_TYPE_SETTING).ToString();
             if (children.Count > 0)
             {
                 List<Object> childrenDictionary = new List<Object>();

@@ -311,8 +311,7 @@ namespace editor
 
 			Dictionary<string, object> dictionary = new Dictionary<string, object>();
 
-			String str = ((int)XmlEntry.XML_TYPE.XML_TYPE_ELEMENT).ToString() ?? "";
-			dictionary["DictionaryType"] = str;
+			dictionary["DictionaryType"] = ((int)XmlEntry.XML_TYPE.XML_TYPE_ELEMENT).ToString() ?? "";
             dictionary["Revision"] = Utils.stringFromInteger(revision);
 
             dictionary["Settings"] = settings.getDescription();

@@ -77,8 +77,7 @@ namespace editor
             Dictionary<string, object> dict = new Dictionary<string, object>();
 
             // The value 10 marks the dictionary as a folder in the saved XML.
-            string name = ((int)XmlEntry.XML_TYPE.XML_TYPE_FOLDER).ToString();
-            dict["DictionaryType"] = name;
+            dict["DictionaryType"] = ((int)XmlEntry.XML_TYPE.XML_TYPE_FOLDER).ToString();
 
             dict["IsExpanded"] = Utils.stringFromBoolean(isExpanded);
 

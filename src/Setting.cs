@@ -99,8 +99,7 @@ namespace editor
                 string[] values = s.Split(';');
                 double max = Utils.integerFromString(values[1]);
 
-                string newStr = Utils.stringFromInteger(value) + ";" + Utils.stringFromInteger(max);
-                dictionary["Value"] = newStr;
+                dictionary["Value"] = Utils.stringFromInteger(value) + ";" + Utils.stringFromInteger(max);
 
                 // Only this property is announced, and children are not refiltered.
                 if (PropertyChanged != null)
@@ -126,8 +125,7 @@ namespace editor
                 string[] values = s.Split(';');
                 double min = Utils.integerFromString(values[0]);
 
-                string newStr = Utils.stringFromInteger(min) + ";" + Utils.stringFromInteger(value);
-                dictionary["Value"] = newStr;
+                dictionary["Value"] = Utils.stringFromInteger(min) + ";" + Utils.stringFromInteger(value);
 
                 if (PropertyChanged != null)
                 {

@@ -53,8 +53,7 @@ namespace editor
             set
             {
                 _readOnly = value;
-                int val = _readOnly ? 1 : 0;
-                setIntValueOfSetting("ReadOnly", val);
+                setIntValueOfSetting("ReadOnly", _readOnly ? 1 : 0);
 
                 foreach (Setting setting in settingsList)
                 {

@@ -260,19 +260,19 @@ namespace editor
             base.OnRenderSizeChanged(sizeInfo);
             // Each corner is a sixth of the shorter side. Example: 120 x 90 gives corners of 15 x
             // 15.
-            double halfMin = sizeInfo.NewSize.Width < sizeInfo.NewSize.Height ? sizeInfo.NewSize.Width / 6 : sizeInfo.NewSize.Height / 6;
+            double cornerSize = sizeInfo.NewSize.Width < sizeInfo.NewSize.Height ? sizeInfo.NewSize.Width / 6 : sizeInfo.NewSize.Height / 6;
 
-            selectingBorderTopLeft.Width = halfMin;
-            selectingBorderTopLeft.Height = halfMin;
+            selectingBorderTopLeft.Width = cornerSize;
+            selectingBorderTopLeft.Height = cornerSize;
 
-            selectingBorderTopRight.Width = halfMin;
-            selectingBorderTopRight.Height = halfMin;
+            selectingBorderTopRight.Width = cornerSize;
+            selectingBorderTopRight.Height = cornerSize;
 
-            selectingBorderBottomLeft.Width = halfMin;
-            selectingBorderBottomLeft.Height = halfMin;
+            selectingBorderBottomLeft.Width = cornerSize;
+            selectingBorderBottomLeft.Height = cornerSize;
 
-            selectingBorderBottomRight.Width = halfMin;
-            selectingBorderBottomRight.Height = halfMin;
+            selectingBorderBottomRight.Width = cornerSize;
+            selectingBorderBottomRight.Height = cornerSize;
         }
 
 

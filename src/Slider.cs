@@ -76,8 +76,8 @@ namespace editor
 
         private void update()
         {
-            bool rightNagativeInfinity = false;
-            bool rightPositiveInfinity = false;
+            bool negativeInfinity = false;
+            bool positiveInfinity = false;
 
             // Before the first layout there is no width to map onto. Loaded and
             // OnRenderSizeChanged call update() again later.
@@ -91,7 +91,7 @@ namespace editor
             if (actualMin < limitMin)
             {
                 actualMin = limitMin;
-                rightNagativeInfinity = true;
+                negativeInfinity = true;
             }
             if (actualMin > limitMax)
                 actualMin = limitMax;
@@ -100,7 +100,7 @@ namespace editor
             if (actualMax > limitMax)
             {
                 actualMax = limitMax;
-                rightPositiveInfinity = true;
+                positiveInfinity = true;
             }
 
             // Pixel gaps between the track ends and the values. Example: ActualWidth 260 with
@@ -117,12 +117,12 @@ namespace editor
             else
                 gripMax.Margin = new Thickness(ActualWidth - margin - spaceMax - buttonSize.Width / 2, 0, 0, 0);
 
-            if (rightNagativeInfinity == false)
+            if (negativeInfinity == false)
                 labelMin.Text = ((int)actualMin).ToString();
             else
                 labelMin.Text = "-";
                 
-            if (rightPositiveInfinity == false)
+            if (positiveInfinity == false)
                 labelMax.Text = ((int)actualMax).ToString();
             else
                 labelMax.Text = "-";

@@ -186,11 +186,11 @@ namespace editor
                 }
 
                 // The marks cover the middle 20% of each edge, from 0.4 to 0.6.
-                double gapSpage = 0.4;
-                Point point03 = newPointOnSameLine(point0, point3, gapSpage);
-                Point point30 = newPointOnSameLine(point0, point3, 1 - gapSpage);
-                Point point01 = newPointOnSameLine(point0, point1, gapSpage);
-                Point point10 = newPointOnSameLine(point0, point1, 1 - gapSpage);
+                double gapSpace = 0.4;
+                Point point03 = newPointOnSameLine(point0, point3, gapSpace);
+                Point point30 = newPointOnSameLine(point0, point3, 1 - gapSpace);
+                Point point01 = newPointOnSameLine(point0, point1, gapSpace);
+                Point point10 = newPointOnSameLine(point0, point1, 1 - gapSpace);
 
                 StreamGeometry t_aug1 = new StreamGeometry();
                 using (StreamGeometryContext ctx = t_aug1.Open())

@@ -132,7 +132,7 @@ namespace editor
 		/// lands nearest the true end. Example: pos 0.4, width 10.3 gives start 0 and end 10.7; 11
 		/// is nearer than 10, so it returns 11.
 		/// </summary>
-		protected int getPreferedWidth(double pos, double width)
+		protected int getPreferredWidth(double pos, double width)
 		{
 			double end = pos + width;
 			int startRounded = (int)Math.Round(pos);
@@ -157,9 +157,9 @@ namespace editor
 			data.id = (byte)elementId;
 			data.layerNbr = (byte)layerNbr;
 			data.x = (UInt16)Math.Round(touchAreaMM.X);
-			data.width = (UInt16)getPreferedWidth(touchAreaMM.X, touchAreaMM.Width);
+			data.width = (UInt16)getPreferredWidth(touchAreaMM.X, touchAreaMM.Width);
 			data.y = (UInt16)Math.Round(touchAreaMM.Y);
-			data.height = (UInt16)getPreferedWidth(touchAreaMM.Y, touchAreaMM.Height);
+			data.height = (UInt16)getPreferredWidth(touchAreaMM.Y, touchAreaMM.Height);
 			data.z = z;
 			data.depth = depth;
 			Setting dynamic = settings.getSettingWithName("Dynamic");

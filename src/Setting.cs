@@ -390,16 +390,16 @@ namespace editor
                             Setting childSetting = null;
                             // A child with a ParentValue entry is shown only under that parent
                             // value. One without it is added under "ALL".
-                            foreach (XmlEntry xmlDictionaryEntry2 in childXmlDescription.children)
+                            foreach (XmlEntry childDictionaryEntry in childXmlDescription.children)
                             {
-                                if (xmlDictionaryEntry2.type == XmlEntry.XML_TYPE.XML_TYPE_STRING)
+                                if (childDictionaryEntry.type == XmlEntry.XML_TYPE.XML_TYPE_STRING)
                                 {
-                                    if (xmlDictionaryEntry2.name != null && xmlDictionaryEntry2.name.Equals("ParentValue", StringComparison.OrdinalIgnoreCase))
+                                    if (childDictionaryEntry.name != null && childDictionaryEntry.name.Equals("ParentValue", StringComparison.OrdinalIgnoreCase))
                                     {
                                         childSetting = (Setting)AllocateSetting(childXmlDescription);
                                         if (childSetting != null)
                                         {
-                                            addSetting(childSetting, xmlDictionaryEntry2.value);
+                                            addSetting(childSetting, childDictionaryEntry.value);
                                         }
                                     }
                                 }

@@ -998,7 +998,7 @@ namespace editor
         public XmlEntry getDescription()
         {
             Dictionary<string, object> xmlEntry = new Dictionary<string, object>();
-            xmlEntry["DictionaryType"] = 6.ToString();
+            xmlEntry["DictionaryType"] = ((int)XmlEntry.XML_TYPE.XML_TYPE_MODULE).ToString();
             // Unknown modules re-emit the description they were loaded from, since they have no
             // elements or settings of their own to serialise.
             if (this.GetType() == typeof(Unknown))

@@ -1004,7 +1004,7 @@ namespace editor
             if (this.GetType() == typeof(Unknown))
             {
                 // Return current description
-                return XmlEntry.getXmlEntryFromDescription(((Unknown)(object)this).originalDescription);
+                return XmlEntry.getXmlEntryFromDescription(((Unknown)this).originalDescription);
             }
             xmlEntry["Type"] = Utils.stringFromInteger(type);
             xmlEntry["Version"] = Utils.stringFromInteger(version);
@@ -1156,7 +1156,7 @@ namespace editor
             if (module.loadFromXmlDescription(xmlDescription) == false)
             {
                 module = new Unknown(type, version, options);
-                ((Unknown)(object)module).originalDescription = xmlDescription.getStringDescription();
+                ((Unknown)module).originalDescription = xmlDescription.getStringDescription();
             }
             return module;
         }

@@ -438,26 +438,26 @@ namespace editor
             // 8 and 20 bytes are copied at 12 and 20, giving 40 bytes in total.
             int offsetSize = midiInstrument.size;
             // Copy the instrument part of the header
-            foreach (MidiObject object_ in midiObjectList)
+            foreach (MidiObject midiObject in midiObjectList)
             {
-                midiInstrument.size += (ushort)object_.size;
+                midiInstrument.size += (ushort)midiObject.size;
                 Array.Resize(ref midiDescriptionData, midiInstrument.size);
                 // Raw byte arrays are copied as they are. Any other payload is a marshallable
                 // struct that has to go through unmanaged memory to get its byte layout.
-                if (object_.midiElement.GetType().Name == "Byte[]")
+                if (midiObject.midiElement.GetType().Name == "Byte[]")
                 {
-                    Buffer.BlockCopy((byte[])object_.midiElement, 0, midiDescriptionData, offsetSize, object_.size);
+                    Buffer.BlockCopy((byte[])midiObject.midiElement, 0, midiDescriptionData, offsetSize, midiObject.size);
                 }
                 else
                 {
-                    IntPtr midiElementPtr = Marshal.AllocHGlobal(object_.size);
+                    IntPtr midiElementPtr = Marshal.AllocHGlobal(midiObject.size);
                     // Passing true for fDeleteOld asks the marshaller to release any old contents
                     // at that address first, as the API defines.
-                    Marshal.StructureToPtr(object_.midiElement, midiElementPtr, true);
-                    Marshal.Copy(midiElementPtr, midiDescriptionData, offsetSize, object_.size);
+                    Marshal.StructureToPtr(midiObject.midiElement, midiElementPtr, true);
+                    Marshal.Copy(midiElementPtr, midiDescriptionData, offsetSize, midiObject.size);
                     Marshal.FreeHGlobal(midiElementPtr);
                 }
-                offsetSize += object_.size;
+                offsetSize += midiObject.size;
             }
             /******   Copy module structure to instrument header  ********/
             IntPtr midiInstrumentPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(MidiObject.InstrumentData)));

@@ -137,7 +137,7 @@ namespace editor
             // back over the same bytes.
             MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, 0, typeof(MidiObject.InstrumentData));
             // Type 1 is the module type id written into the header for Area.
-            instrumentData.instrumentHeader.midiHeader.type = 1;
+            instrumentData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_AREA;
             instrumentData.instrumentHeader.midiHeader.version = AREA_VERSION[versionIndex];
             instrumentData.revision = AREA_REVISION;
             instrumentData.instrumentHeader.color = (byte)color;

@@ -178,7 +178,7 @@ namespace editor
 
             MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, 0, typeof(MidiObject.InstrumentData));
             // Type 3 is the module type id written into the header for Bubbles.
-            instrumentData.instrumentHeader.midiHeader.type = 3;
+            instrumentData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_BUBBLES;
             instrumentData.instrumentHeader.midiHeader.version = BUBBLES_VERSION[versionIndex];
             instrumentData.revision = BUBBLES_REVISION;
             instrumentData.instrumentHeader.color = (byte)color;

@@ -886,7 +886,7 @@ namespace editor
 			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(binaryBuffer, 0, typeof(MidiObject.InstrumentData));
 			// Fixed module type written into the header; the version is taken from the table entry
 			// matched when the module was constructed.
-			instrumentData.instrumentHeader.midiHeader.type = 7;
+			instrumentData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_GRAND_FRETBOARD;
 			instrumentData.instrumentHeader.midiHeader.version = GRAND_FRETBOARD_VERSION[versionIndex];
 			instrumentData.revision = GRAND_FRETBOARD_REVISION;
 			instrumentData.instrumentHeader.color = (byte)color;

@@ -415,7 +415,7 @@ namespace editor
 			// are.
 			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(definitionData, 0, typeof(MidiObject.InstrumentData));
 
-			instrumentData.instrumentHeader.midiHeader.type = 24;
+			instrumentData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_POP_FRETBOARD;
 			instrumentData.instrumentHeader.midiHeader.version = POP_FRETBOARD_VERSION[versionIndex];
 			instrumentData.revision = POP_FRETBOARD_REVISION;
 			instrumentData.instrumentHeader.color = (byte)this.color;

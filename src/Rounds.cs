@@ -31,7 +31,7 @@ namespace editor
             // class must be at least the size of InstrumentData, or this read overruns it.
             var deviceData = (MidiObject.InstrumentData)MidiObject.structureAt(midiDesc, 0, typeof(MidiObject.InstrumentData));
 
-            deviceData.instrumentHeader.midiHeader.type = 10;
+            deviceData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_ROUNDS;
             // versionIndex is only valid after the version constructor found a match; with -1 this
             // lookup throws.
             deviceData.instrumentHeader.midiHeader.version = ROUNDS_VERSION[versionIndex];

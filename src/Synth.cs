@@ -299,7 +299,7 @@ namespace editor
             // bytes, patched here, then copied back over those same bytes. Bytes past the
             // structure's size are left as the base produced them.
             MidiObject.InstrumentData synthData = (MidiObject.InstrumentData)MidiObject.structureAt(byteArray, 0, typeof(MidiObject.InstrumentData));
-            synthData.instrumentHeader.midiHeader.type = 12;
+            synthData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_SYNTH;
             synthData.instrumentHeader.midiHeader.version = SYNTH_VERSION[versionIndex];
             synthData.revision = SYNTH_REVISION;
             synthData.instrumentHeader.color = (byte) color;

@@ -385,7 +385,7 @@ namespace editor
             MidiObject.InstrumentData midiData = (MidiObject.InstrumentData) MidiObject.structureAt(returnData, 0, typeof(MidiObject.InstrumentData));
             // The module type is forced to 17, and the version is taken from the entry selected in
             // the constructor.
-            midiData.instrumentHeader.midiHeader.type = 17;
+            midiData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_GRAND_SYNTH;
             midiData.instrumentHeader.midiHeader.version = GRAND_SYNTH_VERSION[versionIndex];
             midiData.revision = GRAND_SYNTH_REVISION;
             midiData.instrumentHeader.color = (byte) color;

@@ -502,7 +502,7 @@ namespace editor
             MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(rawData, 0, typeof(MidiObject.InstrumentData));
             // The fixed module type 27 and this class's version and revision replace whatever the
             // base wrote.
-            instrumentData.instrumentHeader.midiHeader.type = 27;
+            instrumentData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_POP_AUDIO;
             instrumentData.instrumentHeader.midiHeader.version = POP_AUDIO_VERSION[versionIndex];
             instrumentData.revision = POP_AUDIO_REVISION;
             instrumentData.instrumentHeader.color = (byte)color;

@@ -115,11 +115,11 @@ namespace editor
                 {
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 40);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_AREA_LOW);
                     }
                     else
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 70);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_AREA_HIGH);
                     }
                 }
             }
@@ -169,7 +169,7 @@ namespace editor
                 {
                     // This is the reverse of getMidiDescription: a maximum of exactly 40 reads as
                     // Low and any other value as High.
-                    if (element.settings.getMaxValueOfSetting("Dynamic") == 40)
+                    if (element.settings.getMaxValueOfSetting("Dynamic") == DYNAMIC_AREA_LOW)
                     {
                         settings.setValueOfSetting("Dynamic", "Low");
                     }

@@ -150,22 +150,22 @@ namespace editor
                 {
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 80);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_BUBBLE_LOW);
                     }
                     else
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 110);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_BUBBLE_HIGH);
                     }
                 }
                 else if (element.name.IndexOf("BUTTON") == 0)
                 {
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 40);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_LOW);
                     }
                     else
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 70);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_HIGH);
                     }
                 }
             }
@@ -209,7 +209,7 @@ namespace editor
                 // anything else as High, so the other bubbles are assumed to match.
                 if (element.name.IndexOf("BUBBLE1") == 0)
                 {
-                    if (element.settings.getMaxValueOfSetting("Dynamic") == 80)
+                    if (element.settings.getMaxValueOfSetting("Dynamic") == DYNAMIC_BUBBLE_LOW)
                     {
                         settings.setValueOfSetting("Dynamic", "Low");
                     }

@@ -523,11 +523,11 @@ namespace editor
                     // loadMidiData recognises "Low" only by the string value 30.
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
                     {
-                        elt.settings.setMaxValueOfSetting("Dynamic", 40);
+                        elt.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_LOW);
                     }
                     else
                     {
-                        elt.settings.setMaxValueOfSetting("Dynamic", 70);
+                        elt.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_HIGH);
                     }
 
                     // Function buttons follow the module-wide aftertouch type.
@@ -537,11 +537,11 @@ namespace editor
                 {
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
                     {
-                        elt.settings.setMaxValueOfSetting("Dynamic", 30);
+                        elt.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_STRING_LOW);
                     }
                     else
                     {
-                        elt.settings.setMaxValueOfSetting("Dynamic", 50);
+                        elt.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_STRING_HIGH);
                     }
                 }
                 else if (elt.name.IndexOf("INIT_SCRIPT") == 0)
@@ -731,7 +731,7 @@ namespace editor
                         maxValueX = (int) elt.settings.getMaxValueOfSetting("NoteVelocity");
                         // 30 is the string maximum written for the "Low" pressure range. Any other
                         // value, including 50, reads back as "High".
-                        if (elt.settings.getMaxValueOfSetting("Dynamic") == 30)
+                        if (elt.settings.getMaxValueOfSetting("Dynamic") == DYNAMIC_STRING_LOW)
                         {
                             settings.setValueOfSetting("Dynamic", "Low");
                         }

@@ -802,11 +802,11 @@ namespace editor
 						// The limits for each pressure range differ between pads (40/70) and
 						// strings (30/50). loadMidiData detects "Low" by the string value 30, so
 						// changing 30 breaks that check.
-						pad.settings.setMaxValueOfSetting("Dynamic", 40);
+						pad.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_LOW);
 					}
 					else
 					{
-						pad.settings.setMaxValueOfSetting("Dynamic", 70);
+						pad.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_HIGH);
 					}
 					pad.settings.setValueOfSetting("AftertouchType", settings.getValueOfSetting("AftertouchType"));
 				}
@@ -822,11 +822,11 @@ namespace editor
 					// Update note velocity max for low and high settings
 					if(settings.getValueOfSetting("Dynamic").Equals("Low"))
 					{
-						es.settings.setMaxValueOfSetting("Dynamic", 30);
+						es.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_STRING_LOW);
 					}
 					else
 					{
-						es.settings.setMaxValueOfSetting("Dynamic", 50);
+						es.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_STRING_HIGH);
 					}
 					if (settings.getIntValueOfSetting("Fretless") == 1)
 					{
@@ -982,7 +982,7 @@ namespace editor
 						notePressureMax = (int)e.settings.getMaxValueOfSetting("NoteVelocity");
 
 						// Dynamic range
-						if (e.settings.getMaxValueOfSetting("Dynamic") == 30) settings.setValueOfSetting("Dynamic", "Low");
+						if (e.settings.getMaxValueOfSetting("Dynamic") == DYNAMIC_STRING_LOW) settings.setValueOfSetting("Dynamic", "Low");
 						else settings.setValueOfSetting("Dynamic", "High");
 
 						// Fretless mode

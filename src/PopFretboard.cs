@@ -342,18 +342,18 @@ namespace editor
 					// loadMidiData recovers Dynamic from whether the first string's maximum equals
 					// 30.
 					if (settings.getValueOfSetting("Dynamic").Equals("Low"))
-						element.settings.setMaxValueOfSetting("Dynamic", 40);
+						element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_LOW);
 					else
-						element.settings.setMaxValueOfSetting("Dynamic", 70);
+						element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_HIGH);
 
 					element.settings.setValueOfSetting("AftertouchType", settings.getValueOfSetting("AftertouchType"));
 				}
 				else if (element.name.IndexOf("STRING") == 0)
 				{
 					if (settings.getValueOfSetting("Dynamic").Equals("Low"))
-						element.settings.setMaxValueOfSetting("Dynamic", 30);
+						element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_STRING_LOW);
 					else
-						element.settings.setMaxValueOfSetting("Dynamic", 50);
+						element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_STRING_HIGH);
 
 					if (settings.getIntValueOfSetting("Fretless") == 1)
 						element.settings.setValueOfSetting("Mode", "Fretless");
@@ -508,7 +508,7 @@ namespace editor
 
 						// Only the value 30 means Low; any other maximum, including a custom one,
 						// reads back as High.
-						if (element.settings.getMaxValueOfSetting("Dynamic") == 30)
+						if (element.settings.getMaxValueOfSetting("Dynamic") == DYNAMIC_STRING_LOW)
 							settings.setValueOfSetting("Dynamic", "Low");
 						else
 							settings.setValueOfSetting("Dynamic", "High");

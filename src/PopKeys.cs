@@ -231,9 +231,9 @@ namespace editor {
                     elementList[i].settings.setIntValueOfSetting("YControlEnable", yControlEnable);
                     // update key force setting according to setting Actuator force setting value
                     if (settings.getValueOfSetting("Dynamic").Equals("Low")) {
-                        elementList[i].settings.setMaxValueOfSetting("Dynamic", 40);
+                        elementList[i].settings.setMaxValueOfSetting("Dynamic", DYNAMIC_KEY_LOW);
                     } else {
-                        elementList[i].settings.setMaxValueOfSetting("Dynamic", 60);
+                        elementList[i].settings.setMaxValueOfSetting("Dynamic", DYNAMIC_KEY_HIGH);
                     }
 
                 }
@@ -244,18 +244,18 @@ namespace editor {
                 // else if it's a button adapt it
                 else if (elementList[i].name.IndexOf("BUTTON") == 0) {
                     if (settings.getValueOfSetting("Dynamic").Equals("Low")) {
-                        elementList[i].settings.setMaxValueOfSetting("Dynamic", 40);
+                        elementList[i].settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_LOW);
                     } else {
-                        elementList[i].settings.setMaxValueOfSetting("Dynamic", 70);
+                        elementList[i].settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_HIGH);
                     }
                     elementList[i].settings.setValueOfSetting("AftertouchType", settings.getValueOfSetting("AftertouchType"));
                 }
                 // else if it's a bubble adapt it
                 else if (elementList[i].name.IndexOf("BUBBLE") == 0) {
                     if (settings.getValueOfSetting("Dynamic").Equals("Low")) {
-                        elementList[i].settings.setMaxValueOfSetting("Dynamic", 80);
+                        elementList[i].settings.setMaxValueOfSetting("Dynamic", DYNAMIC_BUBBLE_SCALER_LOW);
                     } else {
-                        elementList[i].settings.setMaxValueOfSetting("Dynamic", 107);
+                        elementList[i].settings.setMaxValueOfSetting("Dynamic", DYNAMIC_BUBBLE_SCALER_HIGH);
                     }
                 }
                 // else if it's a octave - button adapt it
@@ -405,7 +405,7 @@ namespace editor {
                 // if we are touching a piano key
                 if (elementList[i].name.Equals("KEY1")) {
                     // get pad force setting
-                    if (elementList[i].settings.getMaxValueOfSetting("Dynamic") == 40) {
+                    if (elementList[i].settings.getMaxValueOfSetting("Dynamic") == DYNAMIC_KEY_LOW) {
                         settings.setValueOfSetting("Dynamic", "Low");
                     } else {
                         settings.setValueOfSetting("Dynamic", "High");

@@ -307,25 +307,25 @@ namespace editor
 				    // pads and buttons. loadMidiData reads Low back only from an exact 40 on the
 				    // first note pad.
 				    if (settings.getValueOfSetting ("Dynamic").Equals ("Low"))
-					    e.settings.setMaxValueOfSetting ("Dynamic", 40);
+					    e.settings.setMaxValueOfSetting ("Dynamic", DYNAMIC_PAD_LOW);
 				    else
-					    e.settings.setMaxValueOfSetting ("Dynamic", 70);
+					    e.settings.setMaxValueOfSetting ("Dynamic", DYNAMIC_PAD_HIGH);
 				    e.settings.setValueOfSetting ("AftertouchType", settings.getValueOfSetting ("AftertouchType"));
                 }
                 else if (e.name.IndexOf("BUTTON") == 0) {
 				    if (settings.getValueOfSetting ("Dynamic").Equals ("Low"))
-					    e.settings.setMaxValueOfSetting ("Dynamic", 40);
+					    e.settings.setMaxValueOfSetting ("Dynamic", DYNAMIC_PAD_LOW);
 				    else
-					    e.settings.setMaxValueOfSetting ("Dynamic", 70);
+					    e.settings.setMaxValueOfSetting ("Dynamic", DYNAMIC_PAD_HIGH);
 				    e.settings.setValueOfSetting ("AftertouchType", settings.getValueOfSetting ("AftertouchType"));
                 }
                 else if (e.name.IndexOf("BUBBLE") == 0) {
 				    // The bubble uses its own scale, 80 for Low and 107 for High, and is never
 				    // read back on load.
 				    if (settings.getValueOfSetting ("Dynamic").Equals ("Low"))
-					    e.settings.setMaxValueOfSetting ("Dynamic", 80);
+					    e.settings.setMaxValueOfSetting ("Dynamic", DYNAMIC_BUBBLE_SCALER_LOW);
 				    else
-					    e.settings.setMaxValueOfSetting ("Dynamic", 107);
+					    e.settings.setMaxValueOfSetting ("Dynamic", DYNAMIC_BUBBLE_SCALER_HIGH);
                 }
                 else if (e.name.IndexOf("OCTAVE-") == 0) {
                     ((ElementButton)e).script = "c"+((int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X)+".4-12;";
@@ -444,7 +444,7 @@ namespace editor
 							allElement.settings.setIntValueOfSetting ("NoteChannel", padNoteChannel);
 							allElement.settings.setMinValueOfSetting ("NoteVelocity", padVelocityMin);
 							allElement.settings.setMaxValueOfSetting ("NoteVelocity", padVelocityMax);
-							if (e.settings.getMaxValueOfSetting ("Dynamic") == 40)
+							if (e.settings.getMaxValueOfSetting ("Dynamic") == DYNAMIC_PAD_LOW)
 								settings.setValueOfSetting ("Dynamic", "Low");
 							else
 								settings.setValueOfSetting ("Dynamic", "High");

@@ -217,11 +217,11 @@ namespace editor
                     // exactly 40 on KEY1 as "Low" and any other value as "High".
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 40);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_KEY_LOW);
                     }
                     else
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 60);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_KEY_HIGH);
                     }
                 }
                 else if (element.name.IndexOf("GLISSANDO") == 0)
@@ -232,11 +232,11 @@ namespace editor
                 {
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 40);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_LOW);
                     }
                     else
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 70);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_HIGH);
                     }
                     element.settings.setValueOfSetting("AftertouchType", settings.getValueOfSetting("AftertouchType"));
                     
@@ -384,7 +384,7 @@ namespace editor
                 {
                     // The exact comparison with 40 has to match the value written for "Low" in
                     // getMidiDescription.
-                    if (element.settings.getMaxValueOfSetting("Dynamic") == 40)
+                    if (element.settings.getMaxValueOfSetting("Dynamic") == DYNAMIC_KEY_LOW)
                     {
                         settings.setValueOfSetting("Dynamic", "Low");
                     }

@@ -278,9 +278,9 @@ namespace editor
                     // The pressure ceiling depends on the element type. Keys get 40 for Low and 60
                     // for High. loadMidiData treats exactly 40 on KEY1 as Low.
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
-                        e.settings.setMaxValueOfSetting("Dynamic", 40);
+                        e.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_KEY_LOW);
                     else
-                        e.settings.setMaxValueOfSetting("Dynamic", 60);
+                        e.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_KEY_HIGH);
                 }
                 else if (e.name.IndexOf("GLISSANDO") == 0)
                 {
@@ -293,9 +293,9 @@ namespace editor
                     // The function buttons use a ceiling of 40 for Low and 70 for High, and
                     // inherit the module aftertouch type.
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
-                        e.settings.setMaxValueOfSetting("Dynamic", 40);
+                        e.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_LOW);
                     else
-                        e.settings.setMaxValueOfSetting("Dynamic", 70);
+                        e.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_PAD_HIGH);
 
                     e.settings.setValueOfSetting("AftertouchType", settings.getValueOfSetting("AftertouchType"));
                 }
@@ -303,9 +303,9 @@ namespace editor
                 {
                     // The bubble uses a ceiling of 80 for Low and 107 for High.
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
-                        e.settings.setMaxValueOfSetting("Dynamic", 80);
+                        e.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_BUBBLE_SCALER_LOW);
                     else
-                        e.settings.setMaxValueOfSetting("Dynamic", 107);
+                        e.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_BUBBLE_SCALER_HIGH);
                 }
                 else if (e.name.IndexOf("OCTAVE-") == 0)
                 {
@@ -478,7 +478,7 @@ namespace editor
                 if (e.name.Equals("KEY1"))
                 {
                     // Any ceiling other than exactly 40 is read as High.
-                    if (e.settings.getMaxValueOfSetting("Dynamic") == 40)
+                    if (e.settings.getMaxValueOfSetting("Dynamic") == DYNAMIC_KEY_LOW)
                     {
                         settings.setValueOfSetting("Dynamic", "Low");
                     }

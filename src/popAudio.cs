@@ -484,11 +484,11 @@ namespace editor
                     // on exactly 40 meaning Low.
                     if (settings.getValueOfSetting("Dynamic").Equals("Low"))
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 40);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_AREA_LOW);
                     }
                     else
                     {
-                        element.settings.setMaxValueOfSetting("Dynamic", 70);
+                        element.settings.setMaxValueOfSetting("Dynamic", DYNAMIC_AREA_HIGH);
                     }
                 }
             }
@@ -537,7 +537,7 @@ namespace editor
                 {
                     // Any maximum other than exactly 40 is read as High. Every petal is visited in
                     // turn, so the last petal's value decides.
-                    if (element.settings.getMaxValueOfSetting("Dynamic") == 40)
+                    if (element.settings.getMaxValueOfSetting("Dynamic") == DYNAMIC_AREA_LOW)
                     {
                         settings.setValueOfSetting("Dynamic", "Low");
                     }

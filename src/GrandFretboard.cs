@@ -901,9 +901,9 @@ namespace editor
 				// Option bits: 0x01 turns MPE on, 0x10 limits it to channels 1-8, 0x20 to channels
 				// 9-16; with neither zone bit set, all 16 channels are used. loadMidiData reads
 				// the same bits back.
-				instrumentData.options |= 0x01; // MPE is enabled
-				if (settings.getValueOfSetting("MpeChannels").Equals("1-8")) instrumentData.options |= 0x10; // Channels 1-8
-				else if (settings.getValueOfSetting("MpeChannels").Equals("9-16")) instrumentData.options |= 0x20; // Channels 9-16
+				instrumentData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE; // MPE is enabled
+				if (settings.getValueOfSetting("MpeChannels").Equals("1-8")) instrumentData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN; // Channels 1-8
+				else if (settings.getValueOfSetting("MpeChannels").Equals("9-16")) instrumentData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END; // Channels 9-16
 			}
 
 			// Convert managed to unmanaged
@@ -928,11 +928,11 @@ namespace editor
 			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 			// Reads back the same option bits written by getMidiDescription; 0x10 is tested before
 			// 0x20, so if both are set the zone reads as 1-8.
-			if ((instrumentData.options & 0x01) != 0) // MPE is enabled
+			if ((instrumentData.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE) != 0) // MPE is enabled
 			{
 				settings.setIntValueOfSetting("MPE", 1);
-				if ((instrumentData.options & 0x10) != 0) settings.setValueOfSetting("MpeChannels", "1-8"); // Channels 1-8
-				else if ((instrumentData.options & 0x20) != 0) settings.setValueOfSetting("MpeChannels", "9-16"); // Channels 9-16
+				if ((instrumentData.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN) != 0) settings.setValueOfSetting("MpeChannels", "1-8"); // Channels 1-8
+				else if ((instrumentData.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END) != 0) settings.setValueOfSetting("MpeChannels", "9-16"); // Channels 9-16
 				else settings.setValueOfSetting("MpeChannels", "1-16"); // MPE without zone (ALL)
 			}
 			else

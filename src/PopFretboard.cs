@@ -427,12 +427,12 @@ namespace editor
 				// Bit 0 marks MPE. Bit 4 selects channels 1-8, bit 5 selects 9-16, and neither
 				// means 1-16. loadMidiData decodes the same bits, so both sides must change
 				// together.
-				instrumentData.options |= 1;
+				instrumentData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE;
 
 				if (settings.getValueOfSetting("MpeChannels").Equals("1-8"))
-					instrumentData.options |= 16;
+					instrumentData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN;
 				else if (settings.getValueOfSetting("MpeChannels").Equals("9-16"))
-					instrumentData.options |= 32;
+					instrumentData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END;
 			}
 
 			// Setting the new Definition length to the real length
@@ -454,12 +454,12 @@ namespace editor
 			MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 
 			// Mirrors the MPE bit layout written in getMidiDescription.
-			if ((instrumentData.options & 1) != 0)
+			if ((instrumentData.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE) != 0)
 			{
 				settings.setIntValueOfSetting("MPE", 1);
-				if ((instrumentData.options & 16) != 0)
+				if ((instrumentData.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN) != 0)
 					settings.setValueOfSetting("MpeChannels", "1-8");
-				else if ((instrumentData.options & 32) != 0)
+				else if ((instrumentData.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END) != 0)
 					settings.setValueOfSetting("MpeChannels", "9-16");
 				else
 					settings.setValueOfSetting("MpeChannels", "1-16");

@@ -358,12 +358,12 @@ namespace editor
 			if (settings.getIntValueOfSetting ("MPE") == 1) {
 				// Option bits: 0x01 means MPE is on, 0x10 means channels 1-8, 0x20 means channels
 				// 9-16; neither channel bit means 1-16. loadMidiData decodes the same bits.
-				data.options |= (byte)0x1; // mpe is active
+				data.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE; // mpe is active
 
 				if (settings.getValueOfSetting ("MpeChannels").Equals ("1-8"))
-					data.options |= (byte)0x10; // channels 1-8
+					data.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN; // channels 1-8
 				else if (settings.getValueOfSetting ("MpeChannels").Equals ("9-16"))
-					data.options |= (byte)0x20; // channels 9-16
+					data.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END; // channels 9-16
 			}
 
 			// Convert struct to byte array
@@ -395,12 +395,12 @@ namespace editor
 			MidiObject.InstrumentData data = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 
 			// init mpe
-			if ((data.options & 0x01) != 0) {
+			if ((data.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE) != 0) {
 				settings.setIntValueOfSetting ("MPE", 1);
 
-				if ((data.options & 0x10) != 0)
+				if ((data.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN) != 0)
 					settings.setValueOfSetting ("MpeChannels", "1-8");
-				else if ((data.options & 0x20) != 0)
+				else if ((data.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END) != 0)
 					settings.setValueOfSetting ("MpeChannels", "9-16");
 				else
 					settings.setValueOfSetting ("MpeChannels", "1-16");

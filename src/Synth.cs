@@ -312,14 +312,14 @@ namespace editor
             // as "1-16". For example, MPE with "9-16" gives moduleOptions | 1 | 32.
             if (settings.getIntValueOfSetting("MPE") == 1)
             {
-                synthData.options |= 1;
+                synthData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE;
                 if (settings.getValueOfSetting("MpeChannels").Equals("1-8"))
                 {
-                    synthData.options |= 16;
+                    synthData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN;
                 }
                 else if (settings.getValueOfSetting("MpeChannels").Equals("9-16"))
                 {
-                    synthData.options |= 32;
+                    synthData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END;
                 }
             }
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(Marshal.SizeOf(typeof(MidiObject.InstrumentData)));
@@ -339,14 +339,14 @@ namespace editor
             // These are the inverse of the option bits written in getMidiDescription. Bit 16 is
             // tested before bit 32, so if both are set the result is "1-8".
             uint options = synthData.options;
-            if ((options & 1) != 0)
+            if ((options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE) != 0)
             {
                 settings.setIntValueOfSetting("MPE", 1);
-                if ((options & 16) != 0)
+                if ((options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN) != 0)
                 {
                     settings.setValueOfSetting("MpeChannels", "1-8");
                 }
-                else if ((options & 32) != 0)
+                else if ((options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END) != 0)
                 {
                     settings.setValueOfSetting("MpeChannels", "9-16");
                 }

@@ -395,14 +395,14 @@ namespace editor
             // MPE configuration
             if (settings.getIntValueOfSetting("MPE") == 1)
             {
-                midiData.options |= 1;
+                midiData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE;
                 if (settings.getValueOfSetting("MpeChannels").Equals("1-8"))
                 {
-                    midiData.options |= 16;
+                    midiData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN;
                 }
                 else if (settings.getValueOfSetting("MpeChannels").Equals("9-16"))
                 {
-                    midiData.options |= 32;
+                    midiData.options |= (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END;
                 }
             }
 
@@ -431,14 +431,14 @@ namespace editor
             MidiObject.InstrumentData headerData = (MidiObject.InstrumentData) MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 
             // Module configuration
-            if ((headerData.options & 1) != 0)
+            if ((headerData.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE) != 0)
             {
                 settings.setIntValueOfSetting("MPE", 1);
-                if ((headerData.options & 16) != 0)
+                if ((headerData.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN) != 0)
                 {
                     settings.setValueOfSetting("MpeChannels", "1-8");
                 }
-                else if ((headerData.options & 32) != 0)
+                else if ((headerData.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END) != 0)
                 {
                     settings.setValueOfSetting("MpeChannels", "9-16");
                 }

@@ -329,12 +329,12 @@ namespace editor
 				if (element.name.IndexOf("OCTAVE-") == 0)
 				{
 					ElementButton ebutton = (ElementButton)element;
-					ebutton.script = "c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_ONOFF + "-12;";
+					ebutton.script = "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_START_X + "-12;";
 				}
 				else if (element.name.IndexOf("OCTAVE+") == 0)
 				{
 					ElementButton ebutton = (ElementButton)element;
-					ebutton.script = "c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_ONOFF + "+12;";
+					ebutton.script = "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_START_X + "+12;";
 				}
 				else if (element.name.IndexOf("BUTTON") == 0)
 				{
@@ -375,30 +375,30 @@ namespace editor
 						range = (int)settings.getMaxValueOfSetting("VibratoValue");
 					else
 						range = settings.getIntValueOfSetting("PitchRange");
-					// Each script command has the form "c<status>.<controller><op><value>;".
+					// Each script command has the form "c<target>.<parameter><op><value>;".
 					// loadMidiData relies on the '.' before the number, and on ';' ending each
 					// command.
-					elementScriptValue += "c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_NRPN_14BITS_LSB + "=" + range + ";";
+					elementScriptValue += "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + range + ";";
 
 					// ValueRange
 					range = (int)settings.getMaxValueOfSetting("BendingValue");
-					elementScriptValue += "c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_NRPN_14BITS_MSB + "=" + range + ";";
+					elementScriptValue += "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_Y + "=" + range + ";";
 
 					// Vibrato enabled
 					if (settings.getIntValueOfSetting("Vibrato") == 1)
-						elementScriptValue += "c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_MODWHEEL + "=1;";
+						elementScriptValue += "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X + "=1;";
 
 					// Bending enabled
 					if (settings.getIntValueOfSetting("Bending") == 1)
-						elementScriptValue += "c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_PITCHBEND + "=1;";
+						elementScriptValue += "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Y + "=1;";
 
 					// Aftertouch enabled
 					if (settings.getIntValueOfSetting("Aftertouch") == 1)
 					{
 						if (settings.getValueOfSetting("AftertouchType").Equals("Polyphonic"))
-							elementScriptValue += "c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_POLYPRESSURE + "=1;";
+							elementScriptValue += "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_POLYPHONIC_AFTERTOUCH + "=1;";
 						else
-							elementScriptValue += "c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_CHANNELPRESSURE + "=1;";
+							elementScriptValue += "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CHANNEL_AFTERTOUCH + "=1;";
 					}
 
 					elementScript.script = elementScriptValue;
@@ -983,7 +983,7 @@ namespace editor
 				padOptions.pitchbendDirection.value = "Up";
 
 				// Script configuration
-				padOptions.scriptTarget.value = "c" + (int)MidiObject.STATUS_VALUES.STATUS_CC;
+				padOptions.scriptTarget.value = "c" + (int)Element.ELEMENTS.ELEMENT_STRING;
 				padOptions.scriptChannel.enable = true;
 				padOptions.scriptChannelValue.value = channel + button;
 				padOptions.scriptVibrato.enable = true;
@@ -991,8 +991,8 @@ namespace editor
 				padOptions.scriptPolyAftertouch.enable = true;
 				padOptions.scriptChannelAftertouch.enable = true;
 				padOptions.scriptFretless.value =
-						"c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_NRPN_14BITS_LSB + "=" + initalFretLessPitchrange + ";" +
-						"c" + (int)MidiObject.STATUS_VALUES.STATUS_CC + "." + (int)MidiObject.CONTROLLERS_VALUES.CONTROLLER_BANK_NBR + "^1;";
+						"c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + initalFretLessPitchrange + ";" +
+						"c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_FRETLESS + "^1;";
 				padOptions.scriptFretless.enable = true;
 
 				// Create element

@@ -840,28 +840,5 @@ namespace editor {
             MODULE_OPTION_ENABLE_XYZ_CHANNEL_9_16 = (int)INSTRUMENT_OPTIONS.OPTION_MPE_END
         }
 
-        /// <summary>
-        /// Script target class of PopFretboard ("c6" = every string), which GrandFretboard writes
-        /// with ELEMENT_TYPE.ELEMENT_STRING.
-        /// </summary>
-        public enum STATUS_VALUES {
-            STATUS_CC = (int)Element.ELEMENTS.ELEMENT_STRING
-        }
-
-        /// <summary>
-        /// Script parameter codes as PopFretboard names them; its own reader parses them back as
-        /// SCRIPT_PARAMETERS, so these are not the MIDI controller numbers.
-        /// </summary>
-        public enum CONTROLLERS_VALUES {
-            CONTROLLER_MODWHEEL = (int)SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X,                   // Vibrato on
-            CONTROLLER_PITCHBEND = (int)SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Y,                  // Bending on
-            CONTROLLER_NRPN_14BITS_LSB = (int)SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X,            // Pitch range
-            CONTROLLER_NRPN_14BITS_MSB = (int)SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_Y,            // Bending range
-            CONTROLLER_POLYPRESSURE = (int)SCRIPT_PARAMETERS.SCRIPT_PARAMETER_POLYPHONIC_AFTERTOUCH,
-            CONTROLLER_CHANNELPRESSURE = (int)SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CHANNEL_AFTERTOUCH,
-            CONTROLLER_BANK_NBR = (int)SCRIPT_PARAMETERS.SCRIPT_PARAMETER_FRETLESS,                  // Fretless toggle
-            CONTROLLER_ONOFF = (int)SCRIPT_PARAMETERS.SCRIPT_PARAMETER_START_X                       // Octave shift, as GrandFretboard
-        }
-
     }
 }

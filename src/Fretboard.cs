@@ -511,11 +511,11 @@ namespace editor
             {
                 if (elt.name.IndexOf("OCTAVE-") == 0)
                 {
-                    ((ElementButton) elt).script = "c" + 6 + "." + 4 + "-12;";
+                    ((ElementButton) elt).script = "c" + (int) Element.ELEMENTS.ELEMENT_STRING + "." + 4 + "-12;";
                 }
                 else if (elt.name.IndexOf("OCTAVE+") == 0)
                 {
-                    ((ElementButton) elt).script = "c" + 6 + "." + 4 + "+12;";
+                    ((ElementButton) elt).script = "c" + (int) Element.ELEMENTS.ELEMENT_STRING + "." + 4 + "+12;";
                 }
                 else if (elt.name.IndexOf("BUTTON") == 0)
                 {
@@ -562,30 +562,30 @@ namespace editor
                         limitX = 8192 / settings.getIntValueOfSetting("PitchRange") * FRETBOARD_FRET_NBR[versionIndex];
                     }
 
-                    script += "c" + 6 + "." + 5 + "=" + limitX + ";";
+                    script += "c" + (int) Element.ELEMENTS.ELEMENT_STRING + "." + (int) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + limitX + ";";
                     
                     limitY = (int) settings.getMaxValueOfSetting("BendingValue");
-                    script += "c" + 6 + "." + 6 + "=" + limitY + ";";
+                    script += "c" + (int) Element.ELEMENTS.ELEMENT_STRING + "." + (int) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_Y + "=" + limitY + ";";
 
                     if (settings.getIntValueOfSetting("Vibrato") == 1)
                     {
-                        script += "c" + 6 + "." + 2 + "=1;";
+                        script += "c" + (int) Element.ELEMENTS.ELEMENT_STRING + "." + (int) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X + "=1;";
                     }
                     
                     if (settings.getIntValueOfSetting("Bending") == 1)
                     {
-                        script += "c" + 6 + "." + 3 + "=1;";
+                        script += "c" + (int) Element.ELEMENTS.ELEMENT_STRING + "." + (int) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Y + "=1;";
                     }
 
                     if (settings.getIntValueOfSetting("Aftertouch") == 1)
                     {
                         if (settings.getValueOfSetting("AftertouchType").Equals("Polyphonic"))
                         {
-                            script += "c" + 6 + "." + 22 + "=1;";
+                            script += "c" + (int) Element.ELEMENTS.ELEMENT_STRING + "." + (int) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_POLYPHONIC_AFTERTOUCH + "=1;";
                         }
                         else
                         {
-                            script += "c" + 6 + "." + 23 + "=1;";
+                            script += "c" + (int) Element.ELEMENTS.ELEMENT_STRING + "." + (int) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CHANNEL_AFTERTOUCH + "=1;";
                         }
                     }
 
@@ -1317,7 +1317,7 @@ namespace editor
                         },
                         scriptTarget =
                         {
-                            value = "c" + 6
+                            value = "c" + (int) Element.ELEMENTS.ELEMENT_STRING
                         },
                         scriptChannel =
                         {

@@ -243,11 +243,11 @@ namespace editor
                 }
                 else if (element.name.IndexOf("OCTAVE-") == 0)
                 {
-                    ((ElementButton) element).script = "l{2,3}." + 4 + "-12;";
+                    ((ElementButton) element).script = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC + "-12;";
                 }
                 else if (element.name.IndexOf("OCTAVE+") == 0)
                 {
-                    string script = "l{2,3}." + 4 + "+12;";
+                    string script = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC + "+12;";
                     ((ElementButton)element).script = script;
                 }
                 else if (element.name.IndexOf("INIT_SCRIPT") == 0)
@@ -258,35 +258,35 @@ namespace editor
                     ElementScript elementScript = (ElementScript)element;
                     string script = "";
                     int value = (int)settings.getMaxValueOfSetting("VibratoValue");
-                    script += "l{2,3}." + 5 + "=" + value + ";";
+                    script += "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + value + ";";
                     value = allKeyElement.settings.getIntValueOfSetting("YControl");
-                    script += "l{2,3}." + 3 + "=" + value + ";";
+                    script += "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Y + "=" + value + ";";
                     value = allKeyElement.settings.getIntValueOfSetting("YControlOrigin");
-                    script += "l{2,3}." + 12 + "=" + value + ";";
+                    script += "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_START_Y + "=" + value + ";";
                     // The statement for Vibrato is written only when Vibrato is on. On load, its
                     // presence alone turns Vibrato on.
                     if (settings.getIntValueOfSetting("Vibrato") == 1)
                     {
-                        script += "l{2,3}." + 2 + "=1;";
+                        script += "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X + "=1;";
                     }
                     // Only one aftertouch statement is emitted, chosen by AftertouchType. The
                     // loader sets Aftertouch to 1 only when it finds one of them.
                     if (settings.getIntValueOfSetting("Aftertouch") == 1)
                     {
                         if (settings.getValueOfSetting("AftertouchType").Equals("Polyphonic"))
-                            script += "l{2,3}." + 22 + "^1;";
+                            script += "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_POLYPHONIC_AFTERTOUCH + "^1;";
                         else
-                            script += "l{2,3}." + 23 + "^1;";
+                            script += "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CHANNEL_AFTERTOUCH + "^1;";
                     }
                     // The glissando statement is always written, with 1 or 0, so the loader can
                     // restore Glissando either way.
                     if (settings.getIntValueOfSetting("Glissando") == 1)
                     {
-                        script += "c" + 14 + "." + 4 + "=1;";
+                        script += "c" + (int)Element.ELEMENTS.ELEMENT_GLIDE + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z + "=1;";
                     }
                     else
                     {
-                        script += "c" + 14 + "." + 4 + "=0;";
+                        script += "c" + (int)Element.ELEMENTS.ELEMENT_GLIDE + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z + "=0;";
                     }
                     elementScript.script = script;
                 }
@@ -921,7 +921,7 @@ namespace editor
                 padOptions.scriptPolyAftertouch.enable = true;
                 padOptions.scriptChannelAftertouch.enable = true;
                 padOptions.scriptYControl.enable = true;
-                padOptions.scriptGlissando.value = "l{2,3}." + 20 + "^" + 128 + ";c" + 14 + "." + 4 + "^1;";
+                padOptions.scriptGlissando.value = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_FADER_RANGE_MIN + "^" + 128 + ";c" + (int)Element.ELEMENTS.ELEMENT_GLIDE + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z + "^1;";
                 ElementPad functionElement = new ElementPad(padOptions);
                 functionElement.name = getMidiStructure()[buttonIndex - 1].name;
                 functionElement.elementId = buttonIndex++;

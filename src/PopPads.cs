@@ -328,10 +328,10 @@ namespace editor
 					    e.settings.setMaxValueOfSetting ("Dynamic", DYNAMIC_BUBBLE_SCALER_HIGH);
                 }
                 else if (e.name.IndexOf("OCTAVE-") == 0) {
-                    ((ElementButton)e).script = "c"+((int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X)+".4-12;";
+                    ((ElementButton)e).script = "c"+((int)Element.ELEMENTS.ELEMENT_PAD)+".4-12;";
                 }
                 else if (e.name.IndexOf("OCTAVE+") == 0) {
-                    ((ElementButton)e).script = "c"+((int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X)+".4+12;";
+                    ((ElementButton)e).script = "c"+((int)Element.ELEMENTS.ELEMENT_PAD)+".4+12;";
                 }
             }
 

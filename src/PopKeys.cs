@@ -812,7 +812,7 @@ namespace editor {
             // The glide covers every key by number. Its element list "1".."25" follows the same
             // key numbering as KEY1..KEY25.
             glideOptions.elementNbr.value = POP_KEYS_WHITE_KEY_NBR[versionIndex] + POP_KEYS_BLACK_KEY_NBR[versionIndex];
-            glideOptions.elementType.value = 2;
+            glideOptions.elementType.value = (int)Element.ELEMENTS.ELEMENT_PAD;
             List<object> elementList = new List<object>();
             for (int i = 0; i < POP_KEYS_WHITE_KEY_NBR[versionIndex] + POP_KEYS_BLACK_KEY_NBR[versionIndex]; i++) {
                 String value = ((i + 1)).ToString();

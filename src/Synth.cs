@@ -788,7 +788,7 @@ namespace editor
             pitchOptions.pitchRange.value = 24;
             // The glide covers all 20 keys, labelled "1" to "20".
             pitchOptions.elementNbr.value = SYNTH_WHITE_KEY_NBR[versionIndex] + SYNTH_BLACK_KEY_NBR[versionIndex];
-            pitchOptions.elementType.value = 2;
+            pitchOptions.elementType.value = (int)Element.ELEMENTS.ELEMENT_PAD;
             List<object> notes = new List<object>();
             for (int i = 0; i < SYNTH_WHITE_KEY_NBR[versionIndex] + SYNTH_BLACK_KEY_NBR[versionIndex]; i++)
             {

@@ -944,7 +944,7 @@ namespace editor
             opts.pitchRange.value = 24;
             // The glide covers all 25 keys. Its element list holds the strings "1" through "25".
             opts.elementNbr.value = GRAND_SYNTH_WHITE_KEY_NBR[versionIndex] + GRAND_SYNTH_BLACK_KEY_NBR[versionIndex];
-            opts.elementType.value = 2;
+            opts.elementType.value = (int)Element.ELEMENTS.ELEMENT_PAD;
             List<object> keyListValue = new List<object>();
             for (int i = 0; i < GRAND_SYNTH_WHITE_KEY_NBR[versionIndex] + GRAND_SYNTH_BLACK_KEY_NBR[versionIndex]; i++)
             {

@@ -670,13 +670,13 @@ namespace editor
 				loop = false;
 				for (int stringIndx = 1; stringIndx < POP_FRETBOARD_STRING_NBR[versionIndex]; stringIndx++)
 				{
-					double noteIndxMinus1 = (double)elementString[stringIndx - 1].settings.getIntValueOfSetting("Note");
-					double noteIndx = (double)elementString[stringIndx].settings.getIntValueOfSetting("Note");
+					double noteIndxMinus1 = elementString[stringIndx - 1].settings.getIntValueOfSetting("Note");
+					double noteIndx = elementString[stringIndx].settings.getIntValueOfSetting("Note");
 					TUNING tuningTableIndx = tuningTable[tuningTable_Indx];
 					// A string's note must equal the previous string's note plus the tuning step
 					// for that gap. Standard tuning from 40 expects 40, 45, 50, 55, 59, 64. On the
 					// first mismatch the next tuning table is tried from the start.
-					double delta = noteIndxMinus1 + (double)tuningTableIndx.table[(stringIndx - 1) % tuningTableIndx.size];
+					double delta = noteIndxMinus1 + tuningTableIndx.table[(stringIndx - 1) % tuningTableIndx.size];
 					if (noteIndx != delta)
 					{
 						tuningTable_Indx++;

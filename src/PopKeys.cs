@@ -759,7 +759,7 @@ namespace editor {
                     // incremented yet. It is shifted left by half its width plus half the gap, so
                     // it centres on the gap. For the first black key, x = 1.5 + 17.93 - 5.5 =
                     // 13.93, and its centre at 18.43 is the gap centre.
-                    placeholderElement.radiusMM = ((double)1) + 0.5;
+                    placeholderElement.radiusMM = 1.5;
                     placeholderElement.dimensionMM = new System.Windows.Rect(
                         POP_KEYS_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex] + (whiteKeyPositioningIndex * (POP_KEYS_WHITE_KEY_WIDTH_MM[versionIndex] + POP_KEYS_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex])) - ((POP_KEYS_BLACK_KEY_WIDTH_MM[versionIndex] / 2 + POP_KEYS_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex] / 2)),
                         POP_KEYS_BLACK_KEY_BORDER_SIZE_Y_MM[versionIndex],
@@ -850,7 +850,7 @@ namespace editor {
                     POP_KEYS_BUTTON_HEIGHT_MM[versionIndex]
                 );
                 placeholderElement.touchAreaMM = placeholderElement.dimensionMM;
-                placeholderElement.radiusMM = ((double)1) + 2;
+                placeholderElement.radiusMM = 3;
                 placeholderElement.isColorizable = true; // colorizable
                 placeholderElement.noBackup = true;
                 placeholderElement.disabled = true;
@@ -915,7 +915,7 @@ namespace editor {
                     POP_KEYS_BUTTON_HEIGHT_MM[versionIndex]
                 );
                 pad.touchAreaMM = pad.dimensionMM;
-                pad.radiusMM = ((double)1) + 2;
+                pad.radiusMM = 3;
                 pad.isColorizable = true; // colorizable
                 pad.disabled = false;
                 addElement(pad);

@@ -532,7 +532,7 @@ namespace editor
                             if (utfData[i] < '0' || utfData[i] > '9')
                                 break;
                             n *= 10;
-                            n += (int) (utfData[i] - '0');
+                            n += (utfData[i] - '0');
                             i++;
                         }
 
@@ -548,7 +548,7 @@ namespace editor
                                     if (utfData[i] < '0' || utfData[i] > '9')
                                         break;
                                     val *= 10;
-                                    val += (int) (utfData[i] - '0');
+                                    val += (utfData[i] - '0');
                                     i++;
                                 }
                                 settings.setMaxValueOfSetting("VibratoValue", val);
@@ -567,7 +567,7 @@ namespace editor
                                     if (utfData[i] < '0' || utfData[i] > '9')
                                         break;
                                     val *= 10;
-                                    val += (int) (utfData[i] - '0');
+                                    val += (utfData[i] - '0');
                                     i++;
                                 }
                                 allKeys.settings.setIntValueOfSetting("YControlOrigin", val);
@@ -580,7 +580,7 @@ namespace editor
                                     if (utfData[i] < '0' || utfData[i] > '9')
                                         break;
                                     val *= 10;
-                                    val += (int) (utfData[i] - '0');
+                                    val += (utfData[i] - '0');
                                     i++;
                                 }
 
@@ -594,7 +594,7 @@ namespace editor
                                     if (utfData[i] < '0' || utfData[i] > '9')
                                         break;
                                     val *= 10;
-                                    val += (int) (utfData[i] - '0');
+                                    val += (utfData[i] - '0');
                                     i++;
                                 }
                                 settings.setIntValueOfSetting("Glissando", val);
@@ -852,7 +852,7 @@ namespace editor
                     ele.dimensionMM = new Rect()
                     {
                         X = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex] +
-                            ((double) index * (GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex] + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex])),
+                            (index * (GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex] + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex])),
                         Y = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_Y_MM[versionIndex],
                         Width = GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex],
                         Height = GRAND_SYNTH_WHITE_KEY_HEIGHT_MM[versionIndex]
@@ -860,7 +860,7 @@ namespace editor
                     ele.touchAreaMM = new Rect()
                     {
                         X = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex] +
-                        ((double) index * (GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex] + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex])) +
+                        (index * (GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex] + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex])) +
                         GRAND_SYNTH_WHITE_KEY_TOUCH_MARGIN_X_MM[versionIndex],
                         Y = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_Y_MM[versionIndex],
                         Width = GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex] - 2.0 * GRAND_SYNTH_WHITE_KEY_TOUCH_MARGIN_X_MM[versionIndex],
@@ -881,7 +881,7 @@ namespace editor
                     ele.dimensionMM = new Rect()
                     {
                         X = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex] +
-                            ((double) index * (GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex] + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex])) -
+                            (index * (GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex] + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex])) -
                             (GRAND_SYNTH_BLACK_KEY_WIDTH_MM[versionIndex] / 2.0 + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex] / 2.0),
                         Y = GRAND_SYNTH_BLACK_KEY_BORDER_SIZE_Y_MM[versionIndex],
                         Width = GRAND_SYNTH_BLACK_KEY_WIDTH_MM[versionIndex],
@@ -893,7 +893,7 @@ namespace editor
                     ele.touchAreaMM = new Rect()
                     {
                         X = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex] +
-                            ((double) index * (GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex] + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex])) -
+                            (index * (GRAND_SYNTH_WHITE_KEY_WIDTH_MM[versionIndex] + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex])) -
                             (GRAND_SYNTH_BLACK_KEY_WIDTH_MM[versionIndex] / 2.0 + GRAND_SYNTH_WHITE_KEY_SPACE_SIZE_X_MM[versionIndex] / 2.0) -
                             GRAND_SYNTH_BLACK_KEY_TOUCH_MARGIN_X_MM[versionIndex],
                         Y = GRAND_SYNTH_BLACK_KEY_BORDER_SIZE_Y_MM[versionIndex],
@@ -925,7 +925,7 @@ namespace editor
                 {
                     X = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex],
                     Y = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_Y_MM[versionIndex],
-                    Width = ((double)slotNbr * 90.0) - 2.0 * GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex],
+                    Width = (slotNbr * 90.0) - 2.0 * GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex],
                     Height = GRAND_SYNTH_WHITE_KEY_HEIGHT_MM[versionIndex],
                 },
                 isColorizable = false,
@@ -965,14 +965,14 @@ namespace editor
                 {
                     X = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex] / 2.0,
                     Y = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_Y_MM[versionIndex],
-                    Width = ((double)slotNbr * 90.0) - GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex],
+                    Width = (slotNbr * 90.0) - GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex],
                     Height = GRAND_SYNTH_WHITE_KEY_HEIGHT_MM[versionIndex],
                 },
                 touchAreaMM = new Rect()
                 {
                     X = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex] / 2.0,
                     Y = GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_Y_MM[versionIndex],
-                    Width = ((double)slotNbr * 90.0) - GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex],
+                    Width = (slotNbr * 90.0) - GRAND_SYNTH_WHITE_KEY_BORDER_SIZE_X_MM[versionIndex],
                     Height = GRAND_SYNTH_WHITE_KEY_HEIGHT_MM[versionIndex],
                 },
                 isColorizable = false,
@@ -993,7 +993,7 @@ namespace editor
                 ele.dimensionMM = new Rect()
                 {
                     X = GRAND_SYNTH_OCTAVE_BUTTON_BORDER_SIZE_X_MM[versionIndex] +
-                    ((double) i * GRAND_SYNTH_OCTAVE_BUTTON_PITCH_MM[versionIndex]),
+                    (i * GRAND_SYNTH_OCTAVE_BUTTON_PITCH_MM[versionIndex]),
                     Y = GRAND_SYNTH_OCTAVE_BUTTON_BORDER_SIZE_Y_MM[versionIndex],
                     Width = GRAND_SYNTH_BUTTON_WIDTH_MM[versionIndex],
                     Height = GRAND_SYNTH_BUTTON_HEIGHT_MM[versionIndex],
@@ -1101,7 +1101,7 @@ namespace editor
                 ele.dimensionMM = new Rect()
                 {
                     X = GRAND_SYNTH_FUNCTION_BUTTON_BORDER_SIZE_X_MM[versionIndex] +
-                        ((double) i * GRAND_SYNTH_FUNCTION_BUTTON_PITCH_MM[versionIndex]),
+                        (i * GRAND_SYNTH_FUNCTION_BUTTON_PITCH_MM[versionIndex]),
                     Y = GRAND_SYNTH_OCTAVE_BUTTON_BORDER_SIZE_Y_MM[versionIndex],
                     Width = GRAND_SYNTH_BUTTON_HEIGHT_MM[versionIndex],
                     Height = GRAND_SYNTH_BUTTON_HEIGHT_MM[versionIndex],
@@ -1174,7 +1174,7 @@ namespace editor
                 Height = GRAND_SYNTH_BUBBLE_HEIGHT_MM[versionIndex] + 2.0 * GRAND_SYNTH_BUBBLE_BACKGROUND_BORDER_SIZE_Y_MM[versionIndex],
             };
             background.isColorizable = false;
-            background.radiusMM = (double) 90.0;
+            background.radiusMM = 90.0;
             background.layerNbr = 4;
             addBackgroundElement(background);
 

@@ -815,8 +815,7 @@ namespace editor {
             glideOptions.elementType.value = (int)Element.ELEMENTS.ELEMENT_PAD;
             List<object> elementList = new List<object>();
             for (int i = 0; i < POP_KEYS_WHITE_KEY_NBR[versionIndex] + POP_KEYS_BLACK_KEY_NBR[versionIndex]; i++) {
-                String value = ((i + 1)).ToString();
-                elementList.Add(value);
+                elementList.Add((i + 1).ToString());
             }
             glideOptions.elementList.values = elementList;
             ElementGlide glideElement = new ElementGlide(glideOptions);

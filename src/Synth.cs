@@ -247,8 +247,7 @@ namespace editor
                 }
                 else if (element.name.IndexOf("OCTAVE+") == 0)
                 {
-                    string script = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC + "+12;";
-                    ((ElementButton)element).script = script;
+                    ((ElementButton)element).script = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC + "+12;";
                 }
                 else if (element.name.IndexOf("INIT_SCRIPT") == 0)
                 {
@@ -792,8 +791,7 @@ namespace editor
             List<object> notes = new List<object>();
             for (int i = 0; i < SYNTH_WHITE_KEY_NBR[versionIndex] + SYNTH_BLACK_KEY_NBR[versionIndex]; i++)
             {
-                string label = (i + 1).ToString();
-                notes.Add(label);
+                notes.Add((i + 1).ToString());
             }
             pitchOptions.elementList.values = notes;
             ElementGlide pitchElement = new ElementGlide(pitchOptions);

@@ -948,8 +948,7 @@ namespace editor
             List<object> keyListValue = new List<object>();
             for (int i = 0; i < GRAND_SYNTH_WHITE_KEY_NBR[versionIndex] + GRAND_SYNTH_BLACK_KEY_NBR[versionIndex]; i++)
             {
-                object obj = (i + 1).ToString() ?? "";
-                keyListValue.Add(obj);
+                keyListValue.Add((i + 1).ToString());
             }
             opts.elementList.values = keyListValue;
             // The glide overlays the keyboard with half a border on each side: X = 0.75 and width

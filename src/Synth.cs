@@ -411,31 +411,31 @@ namespace editor
                     // only while the script is single-byte text, as the generated scripts are.
                     byte[] byteScript = System.Text.Encoding.UTF8.GetBytes(script);
                     int index = 0;
-                    int value = 0;
+                    int parameter = 0;
                     // Each pass handles one statement. It skips to the '.', reads the decimal
                     // parameter number after it, then reads any value according to that parameter,
                     // and finally moves on to the ';'.
                     do
                     {
-                        // Value is cleared on each pass so the parameter number of one statement
+                        // parameter is cleared on each pass so the number of one statement
                         // does not add onto the last one.
-                        value = 0;
+                        parameter = 0;
                         for (; index < script.Length; index++)
                         {
                             if (byteScript[index] == '.') break;
                         }
                         // This steps past the '.'. If no '.' was found, index goes past the end,
-                        // the digit loop does not run, and value stays 0.
+                        // the digit loop does not run, and parameter stays 0.
                         index++;
                         for (; index < script.Length; index++)
                         {
                             if (byteScript[index] < '0' || byteScript[index] > '9') break;
-                            value = value * 10 + byteScript[index] - '0';
+                            parameter = parameter * 10 + byteScript[index] - '0';
                         }
-                        int param = 0;
+                        int value = 0;
                         // The parameter number selects a SCRIPT_PARAMETERS case. Numbers with no
                         // case here are skipped up to the next ';'.
-                        switch ((MidiObject.SCRIPT_PARAMETERS)value)
+                        switch ((MidiObject.SCRIPT_PARAMETERS)parameter)
                         {
                             case MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X:
                                 // This steps over the one operator character between the number
@@ -445,9 +445,9 @@ namespace editor
                                 for (; index < script.Length; index++)
                                 {
                                     if (byteScript[index] < '0' || byteScript[index] > '9') break;
-                                    param = param * 10 + byteScript[index] - '0';
+                                    value = value * 10 + byteScript[index] - '0';
                                 }
-                                settings.setMaxValueOfSetting("VibratoValue", param);
+                                settings.setMaxValueOfSetting("VibratoValue", value);
                                 break;
                             case MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X:
                                 // Vibrato has no value to read here. Finding its statement is
@@ -459,29 +459,29 @@ namespace editor
                                 for (; index < script.Length; index++)
                                 {
                                     if (byteScript[index] < '0' || byteScript[index] > '9') break;
-                                    param = param * 10 + byteScript[index] - '0';
+                                    value = value * 10 + byteScript[index] - '0';
                                 }
-                                allKeyElement.settings.setIntValueOfSetting("YControlOrigin", param);
+                                allKeyElement.settings.setIntValueOfSetting("YControlOrigin", value);
                                 break;
                             case MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Y:
                                 index++;
                                 for (; index < script.Length; index++)
                                 {
                                     if (byteScript[index] < '0' || byteScript[index] > '9') break;
-                                    param = param * 10 + byteScript[index] - '0';
+                                    value = value * 10 + byteScript[index] - '0';
                                 }
-                                allKeyElement.settings.setIntValueOfSetting("YControl", param);
+                                allKeyElement.settings.setIntValueOfSetting("YControl", value);
                                 break;
                             case MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z:
                                 index++;
                                 for (; index < script.Length; index++)
                                 {
                                     if (byteScript[index] < '0' || byteScript[index] > '9') break;
-                                    param = param * 10 + byteScript[index] - '0';
+                                    value = value * 10 + byteScript[index] - '0';
                                 }
                                 // Glissando takes the parsed digit, so "=1" turns it on and "=0"
                                 // leaves it off.
-                                settings.setIntValueOfSetting("Glissando", param);
+                                settings.setIntValueOfSetting("Glissando", value);
                                 break;
                             case MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_POLYPHONIC_AFTERTOUCH:
                                 settings.setIntValueOfSetting("Aftertouch", 1);

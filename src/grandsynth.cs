@@ -824,7 +824,7 @@ namespace editor
             int index = 0;
             // The white and black key pattern for 25 keys starting on C. It holds 15 white and 10
             // black entries, which must match the sum of the two key counts used by the loop.
-            KEY_TYPE[] type = {
+            KEY_TYPE[] keyTypes = {
             KEY_TYPE.WHITE_KEY, KEY_TYPE.BLACK_KEY, KEY_TYPE.WHITE_KEY, KEY_TYPE.BLACK_KEY, KEY_TYPE.WHITE_KEY, KEY_TYPE.WHITE_KEY, KEY_TYPE.BLACK_KEY,
             KEY_TYPE.WHITE_KEY, KEY_TYPE.BLACK_KEY, KEY_TYPE.WHITE_KEY, KEY_TYPE.BLACK_KEY, KEY_TYPE.WHITE_KEY, KEY_TYPE.WHITE_KEY, KEY_TYPE.BLACK_KEY,
             KEY_TYPE.WHITE_KEY, KEY_TYPE.BLACK_KEY, KEY_TYPE.WHITE_KEY, KEY_TYPE.WHITE_KEY, KEY_TYPE.BLACK_KEY, KEY_TYPE.WHITE_KEY, KEY_TYPE.BLACK_KEY,
@@ -843,7 +843,7 @@ namespace editor
                 ele.noBackup = true;
                 ele.name = getMidiStructure()[subIndex - 1].name;
                 ele.elementId = subIndex++;
-                if (type[i] == KEY_TYPE.WHITE_KEY)
+                if (keyTypes[i] == KEY_TYPE.WHITE_KEY)
                 {
                     ele.layerNbr = 2;
                     ele.radiusMM = 3.0;

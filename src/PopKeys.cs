@@ -813,11 +813,11 @@ namespace editor {
             // key numbering as KEY1..KEY25.
             glideOptions.elementNbr.value = POP_KEYS_WHITE_KEY_NBR[versionIndex] + POP_KEYS_BLACK_KEY_NBR[versionIndex];
             glideOptions.elementType.value = (int)Element.ELEMENTS.ELEMENT_PAD;
-            List<object> elementList = new List<object>();
+            List<object> glideElementList = new List<object>();
             for (int i = 0; i < POP_KEYS_WHITE_KEY_NBR[versionIndex] + POP_KEYS_BLACK_KEY_NBR[versionIndex]; i++) {
-                elementList.Add((i + 1).ToString());
+                glideElementList.Add((i + 1).ToString());
             }
-            glideOptions.elementList.values = elementList;
+            glideOptions.elementList.values = glideElementList;
             ElementGlide glideElement = new ElementGlide(glideOptions);
             glideElement.name = getMidiStructure()[elementIdIndex - 1].name;
             glideElement.elementId = elementIdIndex++;

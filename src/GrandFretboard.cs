@@ -641,7 +641,7 @@ namespace editor
 				if (i == 0)
 				{
 					// Minus sign on OCTAVE-
-					Element w = new Element();
+					Element sign = new Element();
 					Rect signDimension = new Rect();
 					signDimension.Width = 8;
 					signDimension.Height = 2;
@@ -649,39 +649,39 @@ namespace editor
 					// 256.35 mm.
 					signDimension.X = octave.dimensionMM.X + octave.dimensionMM.Width / 2 - signDimension.Width / 2;
 					signDimension.Y = octave.dimensionMM.Y + octave.dimensionMM.Height / 2 - signDimension.Height / 2;
-					w.dimensionMM = signDimension;
-					w.radiusMM = 1;
-					w.layerNbr = 2;
-					w.isColorizable = false;
-					addBackgroundElement(w);
+					sign.dimensionMM = signDimension;
+					sign.radiusMM = 1;
+					sign.layerNbr = 2;
+					sign.isColorizable = false;
+					addBackgroundElement(sign);
 				}
 				else
 				{
 					// Plus sign on OCTAVE+, vertical bar
-					Element w = new Element();
+					Element sign = new Element();
 					Rect signDimension = new Rect();
 					signDimension.Width = 2;
 					signDimension.Height = 8;
 					signDimension.X = octave.dimensionMM.X + octave.dimensionMM.Width / 2 - signDimension.Width / 2;
 					signDimension.Y = octave.dimensionMM.Y + octave.dimensionMM.Height / 2 - signDimension.Height / 2;
-					w.layerNbr = 2;
-					w.radiusMM = 1;
-					w.dimensionMM = signDimension;
-					w.isColorizable = false;
-					addBackgroundElement(w);
+					sign.layerNbr = 2;
+					sign.radiusMM = 1;
+					sign.dimensionMM = signDimension;
+					sign.isColorizable = false;
+					addBackgroundElement(sign);
 
 					// Horizontal bar
-					w = new Element();
+					sign = new Element();
 					signDimension = new Rect();
 					signDimension.Width = 8;
 					signDimension.Height = 2;
 					signDimension.X = octave.dimensionMM.X + octave.dimensionMM.Width / 2 - signDimension.Width / 2;
 					signDimension.Y = octave.dimensionMM.Y + octave.dimensionMM.Height / 2 - signDimension.Height / 2;
-					w.layerNbr = 2;
-					w.radiusMM = 1;
-					w.dimensionMM = signDimension;
-					w.isColorizable = false;
-					addBackgroundElement(w);
+					sign.layerNbr = 2;
+					sign.radiusMM = 1;
+					sign.dimensionMM = signDimension;
+					sign.isColorizable = false;
+					addBackgroundElement(sign);
 				}
 			}
 

@@ -760,10 +760,10 @@ namespace editor
 			string[] tunning = new string[] { "Guitar" };
 			string[] tunningIndexValue = new string[] { "0"};
 
-			string[] channelValues = new string[] { "Polyphonic", "Channel"};
+			string[] aftertouchTypes = new string[] { "Polyphonic", "Channel"};
 
-			string[] aftertouchRateValues = new string[] { "12", "24", "48", "96"}; // limit values;
-			string[] aftertouchRateNames = new string[] { "12 semitones", "24 semitones", "48 semitones", "96 semitones"};
+			string[] pitchRangeValues = new string[] { "12", "24", "48", "96"}; // limit values;
+			string[] pitchRangeNames = new string[] { "12 semitones", "24 semitones", "48 semitones", "96 semitones"};
 			string[] dynamicValues = new string[] { "Low", "High" };
 
 			string[] mpeChannels = new string[] { "1-16", "1-8", "9-16" };
@@ -804,7 +804,7 @@ namespace editor
 			Setting itemMpeChannels = new SettingCellCombobox("MpeChannels", "MPE Channels", mpeChannels, mpeChannels, "1-16");
 			itemAdvanced.addSetting(itemMpeChannels);
 
-			Setting itemAftertouchType = new SettingCellCombobox("AftertouchType", "Aftertouch", channelValues, channelValues, "Channel");
+			Setting itemAftertouchType = new SettingCellCombobox("AftertouchType", "Aftertouch", aftertouchTypes, aftertouchTypes, "Channel");
 			itemAdvanced.addSetting(itemAftertouchType);
 
 			Setting itemVibratoValue = new SettingCellSlider("VibratoValue", "Vibrato", 8192, 1024);
@@ -813,7 +813,7 @@ namespace editor
 			Setting itemBendindValue = new SettingCellSlider("BendingValue", "Bending", 8192, 800);
 			itemAdvanced.addSetting(itemBendindValue);
 
-			Setting itemPitchRange = new SettingCellCombobox("PitchRange", "Fretless PitchRange", aftertouchRateNames, aftertouchRateValues, "48");
+			Setting itemPitchRange = new SettingCellCombobox("PitchRange", "Fretless PitchRange", pitchRangeNames, pitchRangeValues, "48");
 			itemAdvanced.addSetting(itemPitchRange);
 
 			// Background under the frets
@@ -846,7 +846,7 @@ namespace editor
 			}
 
 			// Strings
-			for (int string_ = 0; string_ < POP_FRETBOARD_STRING_NBR[versionIndex]; string_++)
+			for (int stringIndex = 0; stringIndex < POP_FRETBOARD_STRING_NBR[versionIndex]; stringIndex++)
 			{
 				ElementString element = new ElementString(new StringOptions()
 				{
@@ -864,7 +864,7 @@ namespace editor
 				element.depth = 30;
 
 				rect.X = POP_FRETBOARD_STRING_BORDER_SIZE_X_MM[versionIndex];
-				rect.Y = POP_FRETBOARD_STRING_BORDER_SIZE_Y_MM[versionIndex] + (string_) * POP_FRETBOARD_STRING_PITCH_MM[versionIndex];
+				rect.Y = POP_FRETBOARD_STRING_BORDER_SIZE_Y_MM[versionIndex] + (stringIndex) * POP_FRETBOARD_STRING_PITCH_MM[versionIndex];
 				rect.Width = POP_FRETBOARD_STRING_WIDTH_MM[versionIndex];
 				rect.Height = POP_FRETBOARD_STRING_HEIGHT_MM[versionIndex];
 				element.dimensionMM = rect;
@@ -873,7 +873,7 @@ namespace editor
 				rect.X = POP_FRETBOARD_STRING_BORDER_SIZE_X_MM[versionIndex];
 				// The touch area extends the 3 mm string by a 3 mm margin on each side, giving 9
 				// mm within the 12 mm pitch.
-				rect.Y = POP_FRETBOARD_STRING_BORDER_SIZE_Y_MM[versionIndex] - POP_FRETBOARD_STRING_TOUCH_MARGIN_Y_MM[versionIndex] + (string_) * POP_FRETBOARD_STRING_PITCH_MM[versionIndex];
+				rect.Y = POP_FRETBOARD_STRING_BORDER_SIZE_Y_MM[versionIndex] - POP_FRETBOARD_STRING_TOUCH_MARGIN_Y_MM[versionIndex] + (stringIndex) * POP_FRETBOARD_STRING_PITCH_MM[versionIndex];
 				rect.Width = POP_FRETBOARD_STRING_WIDTH_MM[versionIndex];
 				rect.Height = POP_FRETBOARD_STRING_HEIGHT_MM[versionIndex] + 2 * POP_FRETBOARD_STRING_TOUCH_MARGIN_Y_MM[versionIndex];
 				element.touchAreaMM = rect;
@@ -908,11 +908,11 @@ namespace editor
 
 			addElement(elementString);
 
-			Setting item4 = elementString.settings.getSettingWithName("Note");
-			item4.dictionary["Title"] = "First note";
+			Setting itemNote = elementString.settings.getSettingWithName("Note");
+			itemNote.dictionary["Title"] = "First note";
 
-			Setting item5 = new SettingCellCombobox("Tunning", "Tunning", tunning, tunningIndexValue, "0");
-			elementString.settings.addSettingAfter(item5, item4);
+			Setting itemTuning = new SettingCellCombobox("Tunning", "Tunning", tunning, tunningIndexValue, "0");
+			elementString.settings.addSettingAfter(itemTuning, itemNote);
 
 			// Set all the notes according to the tuning
 			updateNotesWithTuning(initialTuning, initialNote);

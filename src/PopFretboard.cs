@@ -752,7 +752,7 @@ namespace editor
 			int channel = 2;
 			int pad1ChannelLaunchValue = 1;
 			int initialTuning = 0;
-			int initalFretLessPitchrange = 24;
+			int initialFretlessPitchRange = 24;
 			int initialCC = 14;
 			int initialPC = 0;
 			int areaChannel = channel;
@@ -783,8 +783,8 @@ namespace editor
 			Setting itemVibrato = new SettingCellCheckbox("Vibrato", "Vibrato", 0);
 			settings.addSetting(itemVibrato);
 
-			Setting itemBendind = new SettingCellCheckbox("Bending", "Bending", 1);
-			settings.addSetting(itemBendind);
+			Setting itemBending = new SettingCellCheckbox("Bending", "Bending", 1);
+			settings.addSetting(itemBending);
 
 			Setting itemAftertouch = new SettingCellCheckbox("Aftertouch", "Aftertouch", 0);
 			settings.addSetting(itemAftertouch);
@@ -810,8 +810,8 @@ namespace editor
 			Setting itemVibratoValue = new SettingCellSlider("VibratoValue", "Vibrato", 8192, 1024);
 			itemAdvanced.addSetting(itemVibratoValue);
 
-			Setting itemBendindValue = new SettingCellSlider("BendingValue", "Bending", 8192, 800);
-			itemAdvanced.addSetting(itemBendindValue);
+			Setting itemBendingValue = new SettingCellSlider("BendingValue", "Bending", 8192, 800);
+			itemAdvanced.addSetting(itemBendingValue);
 
 			Setting itemPitchRange = new SettingCellCombobox("PitchRange", "Fretless PitchRange", pitchRangeNames, pitchRangeValues, "48");
 			itemAdvanced.addSetting(itemPitchRange);
@@ -991,7 +991,7 @@ namespace editor
 				padOptions.scriptPolyAftertouch.enable = true;
 				padOptions.scriptChannelAftertouch.enable = true;
 				padOptions.scriptFretless.value =
-						"c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + initalFretLessPitchrange + ";" +
+						"c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + initialFretlessPitchRange + ";" +
 						"c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_FRETLESS + "^1;";
 				padOptions.scriptFretless.enable = true;
 

@@ -982,8 +982,8 @@ namespace editor
             string[] tunningCaptions = {"Guitar"};
             string[] tuningValues = {"0"};
             string[] aftertouchValues = {"Polyphonic", "Channel"};
-            string[] veloValues = {"2", "3", "4", "5", "7", "12", "24", "48", "96"};
-            string[] veloCaptions = {"2 semitones", "3 semitones", "4 semitones", "5 semitones", "7 semitones", "12 semitones", "24 semitones", "48 semitones", "96 semitones"};
+            string[] pitchRangeValues = {"2", "3", "4", "5", "7", "12", "24", "48", "96"};
+            string[] pitchRangeCaptions = {"2 semitones", "3 semitones", "4 semitones", "5 semitones", "7 semitones", "12 semitones", "24 semitones", "48 semitones", "96 semitones"};
             string[] touchValues = {"Low", "High"};
             string[] mpeChannelsValues = {"1-16", "1-8", "9-16"};
 
@@ -1030,7 +1030,7 @@ namespace editor
             settingCategoryAdvanced.addSetting(settingBendingValue);
             
             // Hidden, but still read when the vibrato limit is derived in getMidiDescription.
-            Setting settingPitch = new SettingCellCombobox("PitchRange", "PitchRange", veloCaptions, veloValues, "12");
+            Setting settingPitch = new SettingCellCombobox("PitchRange", "PitchRange", pitchRangeCaptions, pitchRangeValues, "12");
             settingCategoryAdvanced.addSetting(settingPitch);
             settingPitch.hidden = true;
 

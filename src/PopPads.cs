@@ -632,10 +632,10 @@ namespace editor
 			int cc = 0;
 			int pc = 0;
 			int padNote = 36;
-			int cCOptionChannel = 14;
-			int cCOptionPc = 0;
+			int buttonControlChange = 14;
+			int buttonProgramChange = 0;
 
-			int cCAreaChannelNone = 1;
+			int areaChannel = 1;
 
 			string[] aftertouchTypeEnum = { "Polyphonic", "Channel" };
 			string[] dynamicTypeEnum = { "Low", "High" };
@@ -816,14 +816,14 @@ namespace editor
 				padOptions.noteVelocity.valueMin = (int)MidiObject.LimitConstants.CC_VALUE_MAX;
 				padOptions.noteVelocity.valueMax = (int)MidiObject.LimitConstants.CC_VALUE_MAX;
 				padOptions.noteVelocity.enable = false;
-				padOptions.cc.value = cCOptionChannel++;
+				padOptions.cc.value = buttonControlChange++;
 				padOptions.ccChannel.value = noteChannel;
 				padOptions.ccRange.limitMin = (int)MidiObject.LimitConstants.CC_VALUE_LIMIT_MIN;
 				padOptions.ccRange.limitMax = (int)MidiObject.LimitConstants.CC_VALUE_MAX;
 				padOptions.ccRange.valueMin = (int)MidiObject.LimitConstants.CC_VALUE_MAX;
 				padOptions.ccRange.valueMax = (int)MidiObject.LimitConstants.CC_VALUE_MAX;
 				padOptions.ccDirection.value = "Natural";
-				padOptions.pc.value = cCOptionPc++;
+				padOptions.pc.value = buttonProgramChange++;
 				padOptions.pcChannel.value = noteChannel;
 				padOptions.pitchbendChannel.value = noteChannel;
 				padOptions.pitchbendRange.limitMax = (int)MidiObject.LimitConstants.PITCHBEND_VALUE_MAX;
@@ -923,7 +923,7 @@ namespace editor
 			// area
 			AreaOptions areaOptions = new AreaOptions ();
 			areaOptions.enableX.value = 1;
-			areaOptions.channelX.value = cCAreaChannelNone;
+			areaOptions.channelX.value = areaChannel;
 			areaOptions.controlX.value = 12;
 			areaOptions.rangeX.limitMin = (int)MidiObject.LimitConstants.CC_VALUE_LIMIT_MIN;
 			areaOptions.rangeX.limitMax = (int)MidiObject.LimitConstants.CC_VALUE_MAX;
@@ -938,7 +938,7 @@ namespace editor
 			areaOptions.ccFineX.value = areaOptions.controlX.value + 1;
 
 			areaOptions.enableY.value = 1;
-			areaOptions.channelY.value = cCAreaChannelNone;
+			areaOptions.channelY.value = areaChannel;
 			areaOptions.controlY.value = 13;
 			areaOptions.rangeY.limitMin = (int)MidiObject.LimitConstants.CC_VALUE_LIMIT_MIN;
 			areaOptions.rangeY.limitMax = (int)MidiObject.LimitConstants.CC_VALUE_MAX;
@@ -951,7 +951,7 @@ namespace editor
 			areaOptions.ccFineY.value = areaOptions.controlY.value + 1;
 
 			areaOptions.enableZ.value = 1;
-			areaOptions.channelZ.value = cCAreaChannelNone;
+			areaOptions.channelZ.value = areaChannel;
 			areaOptions.controlZ.value = 80;
 			areaOptions.rangeZ.limitMin = (int)MidiObject.LimitConstants.CC_VALUE_LIMIT_MIN;
 			areaOptions.rangeZ.limitMax = (int)MidiObject.LimitConstants.CC_VALUE_MAX;

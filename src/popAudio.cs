@@ -93,16 +93,16 @@ namespace editor
             setFullPrivileges(fullPrivileges);
 
 
-            Setting settingCategory = new SettingCellCheckbox("ReadOnly", "Locked", 0/*0 = unchecked / 1 = checked*/);
-            settings.addSetting(settingCategory);
+            Setting settingLocked = new SettingCellCheckbox("ReadOnly", "Locked", 0/*0 = unchecked / 1 = checked*/);
+            settings.addSetting(settingLocked);
 
             Setting settingAdv = new SettingCellCategory("Advanced", "Advanced settings");
             settings.addSetting(settingAdv);
 
             // The choice is not stored per element. getMidiDescription turns it into the "Dynamic"
             // maximum of every petal, and loadMidiData reads it back from there.
-            Setting settingPeakFX = new SettingCellCombobox("Dynamic", "Pressure range", dynamicRange, dynamicRange, "Low");
-            settingAdv.addSetting(settingPeakFX);
+            Setting settingDynamic = new SettingCellCombobox("Dynamic", "Pressure range", dynamicRange, dynamicRange, "Low");
+            settingAdv.addSetting(settingDynamic);
 
 
             // PRESET BUTTONS

@@ -274,7 +274,7 @@ namespace editor
             int area_channel = 7;
             int control_value = 1;
 
-            string[] dynamicSetting = {
+            string[] dynamicValues = {
                 "Low",
                 "High"
             };
@@ -295,8 +295,8 @@ namespace editor
             Setting advancedCategorySetting = new SettingCellCategory("Advanced", "Advanced settings");
             settings.addSetting(advancedCategorySetting);
 
-            Setting dynamicSetting1 = new SettingCellCombobox("Dynamic", "Pressure range", dynamicSetting, dynamicSetting, "Low");
-            advancedCategorySetting.addSetting(dynamicSetting1);
+            Setting dynamicSetting = new SettingCellCombobox("Dynamic", "Pressure range", dynamicValues, dynamicValues, "Low");
+            advancedCategorySetting.addSetting(dynamicSetting);
 
 
             // Background

@@ -311,7 +311,7 @@ namespace editor
             int cc_value = 0;
             int pc_value = 0;
 
-            string[] dynamicSetting = {
+            string[] dynamicValues = {
                 "Low",
                 "High"
             };
@@ -331,8 +331,8 @@ namespace editor
             Setting advancedCategorySetting = new SettingCellCategory("Advanced", "Advanced settings");
             settings.addSetting(advancedCategorySetting);
 
-            Setting dynamicSetting1 = new SettingCellCombobox("Dynamic", "Pressure range", dynamicSetting, dynamicSetting, "Low");
-            advancedCategorySetting.addSetting(dynamicSetting1);
+            Setting dynamicSetting = new SettingCellCombobox("Dynamic", "Pressure range", dynamicValues, dynamicValues, "Low");
+            advancedCategorySetting.addSetting(dynamicSetting);
 
 
             // Elements

@@ -196,40 +196,40 @@ namespace editor
 			// Setting CC and channels editable or not
 			foreach (Element element in elementList)
 			{
-				Setting i1 = element.settings.getSettingWithName("Channel");
-				Setting i2 = element.settings.getSettingWithName("NoteChannel");
-				Setting i3 = element.settings.getSettingWithName("CCChannel");
-				Setting i4 = element.settings.getSettingWithName("PCChannel");
-				Setting i5 = element.settings.getSettingWithName("PitchbendChannel");
-				Setting i6 = element.settings.getSettingWithName("ScriptChannel");
+				Setting channelItem = element.settings.getSettingWithName("Channel");
+				Setting noteChannelItem = element.settings.getSettingWithName("NoteChannel");
+				Setting ccChannelItem = element.settings.getSettingWithName("CCChannel");
+				Setting pcChannelItem = element.settings.getSettingWithName("PCChannel");
+				Setting pitchbendChannelItem = element.settings.getSettingWithName("PitchbendChannel");
+				Setting scriptChannelItem = element.settings.getSettingWithName("ScriptChannel");
 
 				// In MPE mode the channels are not user-editable, so every channel field on every
 				// element is disabled.
 				if (settings.getIntValueOfSetting("MPE") == 1)
 				{
-					if (i1 != null) i1.disabled = true;
-					if (i2 != null) i2.disabled = true;
-					if (i3 != null) i3.disabled = true;
-					if (i4 != null) i4.disabled = true;
-					if (i5 != null) i5.disabled = true;
-					if (i6 != null) i6.disabled = true;
+					if (channelItem != null) channelItem.disabled = true;
+					if (noteChannelItem != null) noteChannelItem.disabled = true;
+					if (ccChannelItem != null) ccChannelItem.disabled = true;
+					if (pcChannelItem != null) pcChannelItem.disabled = true;
+					if (pitchbendChannelItem != null) pitchbendChannelItem.disabled = true;
+					if (scriptChannelItem != null) scriptChannelItem.disabled = true;
 				}
 				else
 				{
-					if (i1 != null) i1.disabled = false;
-					if (i2 != null) i2.disabled = false;
-					if (i3 != null) i3.disabled = false;
-					if (i4 != null) i4.disabled = false;
-					if (i5 != null) i5.disabled = false;
-					if (i6 != null) i6.disabled = false;
+					if (channelItem != null) channelItem.disabled = false;
+					if (noteChannelItem != null) noteChannelItem.disabled = false;
+					if (ccChannelItem != null) ccChannelItem.disabled = false;
+					if (pcChannelItem != null) pcChannelItem.disabled = false;
+					if (pitchbendChannelItem != null) pitchbendChannelItem.disabled = false;
+					if (scriptChannelItem != null) scriptChannelItem.disabled = false;
 				}
 
-				if (i1 != null) i1.update();
-				if (i2 != null) i2.update();
-				if (i3 != null) i3.update();
-				if (i4 != null) i4.update();
-				if (i5 != null) i5.update();
-				if (i6 != null) i6.update();
+				if (channelItem != null) channelItem.update();
+				if (noteChannelItem != null) noteChannelItem.update();
+				if (ccChannelItem != null) ccChannelItem.update();
+				if (pcChannelItem != null) pcChannelItem.update();
+				if (pitchbendChannelItem != null) pitchbendChannelItem.update();
+				if (scriptChannelItem != null) scriptChannelItem.update();
 			}
 		}
 

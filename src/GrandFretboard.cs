@@ -956,7 +956,7 @@ namespace editor
 
 			// Extract the type of tunning
 			bool firstString = true;
-			int rootTunning = -1;
+			int rootNote = -1;
 			int midiChannel = -1;
 
 			int notePressureMin = -10000;
@@ -1133,7 +1133,7 @@ namespace editor
 			int currentTunning = 0;
 			// stringElementList is indexed by the digit in the element name, so slot 0 is STRING1
 			// whatever the order of elementList.
-			rootTunning = stringElementList[0].settings.getIntValueOfSetting("Note");
+			rootNote = stringElementList[0].settings.getIntValueOfSetting("Note");
 			while (true)
 			{
 				bool needUpdateTunning = false;
@@ -1141,11 +1141,11 @@ namespace editor
 				for (int i = 1; i < GRAND_FRETBOARD_STRING_NBR[versionIndex]; ++i)
 				{
 					// Compute note from tunning
-					int stringTunning = stringElementList[i-1].settings.getIntValueOfSetting("Note");
+					int previousStringPitch = stringElementList[i-1].settings.getIntValueOfSetting("Note");
 					int stringPitch = stringElementList[i].settings.getIntValueOfSetting("Note");
 					// Example with the standard table { 5, 5, 5, 4, 5 }: STRING1 = 40 expects
 					// STRING2 = 45, then 50, 55, 59 and 64.
-					int computedPitch = stringTunning + tuningTable[currentTunning].table[(i-1) % tuningTable[currentTunning].size];
+					int computedPitch = previousStringPitch + tuningTable[currentTunning].table[(i-1) % tuningTable[currentTunning].size];
 
 					// Compare the computed note and actual string note
 					if (stringPitch != computedPitch)
@@ -1155,7 +1155,7 @@ namespace editor
 						if (currentTunning >= tuningTable.Length)
 						{
 							currentTunning = -1;
-							rootTunning = -1;
+							rootNote = -1;
 							break;
 						}
 						needUpdateTunning = true;
@@ -1168,7 +1168,7 @@ namespace editor
 
 			// Global tunning
 			stringsElement.settings.setIntValueOfSetting("Tunning", currentTunning);
-			stringsElement.settings.setIntValueOfSetting("Note", rootTunning);
+			stringsElement.settings.setIntValueOfSetting("Note", rootNote);
 			// midiChannel is -1 when the strings do not all use one channel.
 			stringsElement.settings.setIntValueOfSetting("NoteChannel", midiChannel);
 			

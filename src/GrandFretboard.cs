@@ -717,7 +717,7 @@ namespace editor
 				// Editable Channels
 				options.scriptChannel.enable = true;
 				// Button 1 uses channel 2, button 2 uses channel 3.
-				options.scriptChannelValue.value = (initialNoteChannel + i);;
+				options.scriptChannelValue.value = (initialNoteChannel + i);
 
 				// Editable Effects
 				options.scriptVibrato.enable = true;

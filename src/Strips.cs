@@ -317,7 +317,7 @@ namespace editor
                 r.Width = STRIPS_STRIP_WIDTH_MM[versionIndex];
                 // The visual strip includes both end buttons: 60 + 2 * 10 = 80 mm tall, from Y 5
                 // to 85.
-                r.Height = STRIPS_STRIP_HEIGHT_MM[versionIndex] + 2 * STRIPS_BUTTON_HEIGHT_MM[versionIndex]; ;
+                r.Height = STRIPS_STRIP_HEIGHT_MM[versionIndex] + 2 * STRIPS_BUTTON_HEIGHT_MM[versionIndex];
                 strip.dimensionMM = r;
                 r.X = STRIPS_STRIP_BORDER_SIZE_X_MM[versionIndex] + i * STRIPS_STRIP_PITCH_MM[versionIndex];
                 // The touch area excludes the buttons: it runs from Y 15 to 75.
@@ -343,7 +343,7 @@ namespace editor
                     // With j = 0 the min button sits at Y 5 to 15, above the touch area. With j =
                     // 1 the max button sits at Y 5 + 70 = 75 to 85, below it. The name order of
                     // the structure makes the first button the min one.
-                    r.Y = STRIPS_STRIP_BORDER_SIZE_Y_MM[versionIndex] + j * (STRIPS_BUTTON_HEIGHT_MM[versionIndex] + STRIPS_STRIP_HEIGHT_MM[versionIndex]); ;
+                    r.Y = STRIPS_STRIP_BORDER_SIZE_Y_MM[versionIndex] + j * (STRIPS_BUTTON_HEIGHT_MM[versionIndex] + STRIPS_STRIP_HEIGHT_MM[versionIndex]);
                     r.Width = STRIPS_STRIP_WIDTH_MM[versionIndex];
                     r.Height = STRIPS_BUTTON_HEIGHT_MM[versionIndex];
                     button.dimensionMM = r;

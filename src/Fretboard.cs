@@ -606,7 +606,7 @@ namespace editor
             // Marshal.SizeOf(InstrumentData) bytes. A null from the base has already returned.
             MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData) MidiObject.structureAt(midiData, 0, typeof(MidiObject.InstrumentData));
             
-            instrumentData.instrumentHeader.midiHeader.type = (byte) MidiObject.CONTROLLER_TYPES.CONTROLLER_TYPE_FRETBOARD;
+            instrumentData.instrumentHeader.midiHeader.type = (byte) MODULES.MODULE_FRETBOARD;
             instrumentData.instrumentHeader.midiHeader.version = FRETBOARD_VERSION[versionIndex];
             instrumentData.revision = FRETBOARD_REVISION;
             instrumentData.instrumentHeader.color = (byte) color;
@@ -617,15 +617,15 @@ namespace editor
             // loadMidiData maps the absence of both bits back to "1-16".
             if (settings.getIntValueOfSetting("MPE") == 1)
             {
-                instrumentData.options |= (byte) MidiObject.PLUGIN_OPTION_FLAGS.PLUGIN_OPTION_MPE_ENABLED;
+                instrumentData.options |= (byte) MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE;
 
                 if (settings.getValueOfSetting("MpeChannels").Equals("1-8"))
                 {
-                    instrumentData.options |= (byte) MidiObject.PLUGIN_OPTION_FLAGS.PLUGIN_OPTION_MPE_CHANNELS_LOW;
+                    instrumentData.options |= (byte) MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN;
                 }
                 else if (settings.getValueOfSetting("MpeChannels").Equals("9-16"))
                 {
-                    instrumentData.options |= (byte) MidiObject.PLUGIN_OPTION_FLAGS.PLUGIN_OPTION_MPE_CHANNELS_HIGH;
+                    instrumentData.options |= (byte) MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END;
                 }
             }
 
@@ -657,15 +657,15 @@ namespace editor
             MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData) MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
             
             // Parameters
-            if ((instrumentData.options & (byte) MidiObject.PLUGIN_OPTION_FLAGS.PLUGIN_OPTION_MPE_ENABLED) != 0)
+            if ((instrumentData.options & (byte) MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE) != 0)
             {
                 settings.setIntValueOfSetting("MPE", 1);
 
-                if ((instrumentData.options & (byte) MidiObject.PLUGIN_OPTION_FLAGS.PLUGIN_OPTION_MPE_CHANNELS_LOW) != 0)
+                if ((instrumentData.options & (byte) MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN) != 0)
                 {
                     settings.setValueOfSetting("MpeChannels", "1-8");
                 }
-                else if ((instrumentData.options & (byte) MidiObject.PLUGIN_OPTION_FLAGS.PLUGIN_OPTION_MPE_CHANNELS_HIGH) != 0)
+                else if ((instrumentData.options & (byte) MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END) != 0)
                 {
                     settings.setValueOfSetting("MpeChannels", "9-16");
                 }

@@ -712,7 +712,7 @@ namespace editor
 				options.pitchbendRange.limitMax = 8192;
 				options.pitchbendRange.valueMax = 8192;
 				options.pitchbendDirection.value = "Up";
-				options.scriptTarget.value = "c" + (int)ELEMENT_TYPE.ELEMENT_STRING;
+				options.scriptTarget.value = "c" + (int)Element.ELEMENTS.ELEMENT_STRING;
 
 				// Editable Channels
 				options.scriptChannel.enable = true;
@@ -724,8 +724,8 @@ namespace editor
 				options.scriptBending.enable = true;
 				options.scriptPolyAftertouch.enable = true;
 				options.scriptChannelAftertouch.enable = true;
-				options.scriptFretless.value = "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + (initialPitchbendRange) + ";" +
-                                                "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_FRETLESS + "^1;";
+				options.scriptFretless.value = "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + (initialPitchbendRange) + ";" +
+                                                "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_FRETLESS + "^1;";
 				options.scriptFretless.enable = true;
 				
 				ElementPad pad = new ElementPad(options);
@@ -785,12 +785,12 @@ namespace editor
 					ElementButton button = (ElementButton)e;
 					// The octave scripts are rebuilt on each export; both buttons have noBackup
 					// set.
-					button.script = "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_START_X + "-12;";
+					button.script = "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_START_X + "-12;";
 				}
 				else if (e.name.IndexOf("OCTAVE+") == 0)
 				{
 					ElementButton button = (ElementButton)e;
-					button.script = "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_START_X + "+12;";
+					button.script = "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_START_X + "+12;";
 				}
 				else if (e.name.IndexOf("BUTTON") == 0)
 				{
@@ -852,26 +852,26 @@ namespace editor
 					{
 						value = settings.getIntValueOfSetting("PitchRange");
 					}
-					script = script + "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + value + ";";
+					script = script + "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_X + "=" + value + ";";
 					value = (int)settings.getMaxValueOfSetting("BendingValue");
-					script = script + "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_Y + "=" + value + ";";
+					script = script + "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_LIMIT_Y + "=" + value + ";";
 					if (settings.getIntValueOfSetting("Vibrato") == 1)
 					{
-						script = script + "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X + "=1;";
+						script = script + "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X + "=1;";
 					}
 					if (settings.getIntValueOfSetting("Bending") == 1)
 					{
-						script = script + "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Y + "=1;";
+						script = script + "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Y + "=1;";
 					}
 					if (settings.getIntValueOfSetting("Aftertouch") == 1)
 					{
 						if (settings.getValueOfSetting("AftertouchType").Equals("Polyphonic"))
 						{
-							script = script + "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_POLYPHONIC_AFTERTOUCH + "=1;";
+							script = script + "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_POLYPHONIC_AFTERTOUCH + "=1;";
 						}
 						else
 						{
-							script = script + "c" + (int)ELEMENT_TYPE.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CHANNEL_AFTERTOUCH + "=1;";
+							script = script + "c" + (int)Element.ELEMENTS.ELEMENT_STRING + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CHANNEL_AFTERTOUCH + "=1;";
 						}
 					}
 					initScript.script = script;

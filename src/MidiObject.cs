@@ -771,10 +771,7 @@ namespace editor {
             SCRIPT_PARAMETER_SUSTAIN = 0x15,    // Value 0 if sustain off, Value 127 if activated
             SCRIPT_PARAMETER_POLYPHONIC_AFTERTOUCH = 0x16, // Value of polyphonic pressure (key : note)
             SCRIPT_PARAMETER_CHANNEL_AFTERTOUCH = 0x17, // Value of channel pressure
-            SCRIPT_PARAMETER_FRETLESS = 0x18,   // Value 0 fretless off, Value 127 if activated
-            // Names PopKeys uses for the codes Synth writes as literals 4 and 20
-            SCRIPT_PARAMETER_CC = SCRIPT_PARAMETER_VALUE_Z,
-            SCRIPT_PARAMETER_FADER_RANGE_MIN = SCRIPT_PARAMETER_OPTIONS
+            SCRIPT_PARAMETER_FRETLESS = 0x18    // Value 0 fretless off, Value 127 if activated
         }
 
         public enum STRING_OPTIONS {
@@ -788,8 +785,6 @@ namespace editor {
             STRIP_OPTION_HORIZONTAL = 0x08      // Horizontal strip
         }
 
-        // Names the modules use for values declared above or in Element and Module
-
         /// <summary>
         /// Limits the modules write into option ranges; siblings write the same numbers as
         /// literals.
@@ -799,46 +794,5 @@ namespace editor {
             CC_VALUE_MAX = 127,
             PITCHBEND_VALUE_MAX = 8192
         }
-
-        /// <summary>
-        /// Element header types (Element.ELEMENTS) as Strips names them in its structure.
-        /// </summary>
-        public enum ElementTypeEnum {
-            STRIP = (int)Element.ELEMENTS.ELEMENT_STRIP,
-            BUTTON = (int)Element.ELEMENTS.ELEMENT_BUTTON
-        }
-
-        /// <summary>
-        /// Module types (Module.MODULES) under the names Strips, PopKeys and Fretboard use when they
-        /// patch the header type.
-        /// </summary>
-        public enum MidiTypeEnum {
-            TYPE_STRIPS = (int)Module.MODULES.MODULE_STRIPS
-        }
-
-        public enum MIDI_TYPE {
-            MIDI_TYPE_POP_KEYS = (int)Module.MODULES.MODULE_POP_KEYS
-        }
-
-        public enum CONTROLLER_TYPES {
-            CONTROLLER_TYPE_FRETBOARD = (int)Module.MODULES.MODULE_FRETBOARD
-        }
-
-        /// <summary>
-        /// The MPE bits of INSTRUMENT_OPTIONS as Fretboard (PLUGIN_OPTION_FLAGS) and PopKeys
-        /// (MODULE_OPTION) name them.
-        /// </summary>
-        public enum PLUGIN_OPTION_FLAGS {
-            PLUGIN_OPTION_MPE_ENABLED = (int)INSTRUMENT_OPTIONS.OPTION_MPE,
-            PLUGIN_OPTION_MPE_CHANNELS_LOW = (int)INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN, // Channels 1-8
-            PLUGIN_OPTION_MPE_CHANNELS_HIGH = (int)INSTRUMENT_OPTIONS.OPTION_MPE_END   // Channels 9-16
-        }
-
-        public enum MODULE_OPTION {
-            MODULE_OPTION_ENABLE_XYZ = (int)INSTRUMENT_OPTIONS.OPTION_MPE,
-            MODULE_OPTION_ENABLE_XYZ_CHANNEL_1_8 = (int)INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN,
-            MODULE_OPTION_ENABLE_XYZ_CHANNEL_9_16 = (int)INSTRUMENT_OPTIONS.OPTION_MPE_END
-        }
-
     }
 }

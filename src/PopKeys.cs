@@ -263,12 +263,12 @@ namespace editor {
                     ElementButton element = elementList[i] as ElementButton;
                     // OCTAVE- and OCTAVE+ always get a fixed script shifting by 12 semitones. Only
                     // the sign differs between the two.
-                    element.script = "l{2,3}." + ((int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC).ToString() + "-12;";
+                    element.script = "l{2,3}." + ((int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z).ToString() + "-12;";
                 }
                 // else if it's a octave + button adapt it
                 else if (elementList[i].name.IndexOf("OCTAVE+") == 0) {
                     ElementButton element = elementList[i] as ElementButton;
-                    element.script = "l{2,3}." + ((int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC).ToString() + "+12;";
+                    element.script = "l{2,3}." + ((int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z).ToString() + "+12;";
                 }
                 // else if it's the init script
                 else if (elementList[i].name.IndexOf("INIT_SCRIPT") == 0) {
@@ -327,7 +327,7 @@ namespace editor {
 
             // create a new NOTE_GENERAL_STRUCT in place of dress ours
             MidiObject.InstrumentData description = (MidiObject.InstrumentData)MidiObject.structureAt(data, 0, typeof(MidiObject.InstrumentData));
-            description.instrumentHeader.midiHeader.type = (byte)MidiObject.MIDI_TYPE.MIDI_TYPE_POP_KEYS; // Morb type
+            description.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_POP_KEYS; // Morb type
             description.instrumentHeader.midiHeader.version = POP_KEYS_VERSION[versionIndex];
             description.revision = POP_KEYS_REVISION;                    // Module Revision history ( Backward Compatibility methode used for Fader upward compatibility )
             description.instrumentHeader.color = (byte)color;            // color
@@ -336,13 +336,13 @@ namespace editor {
             description.options = (byte)moduleOptions;
             description.tagPosition = (byte)tagPosition;                             // tag position
             if (settings.getIntValueOfSetting("MPE") == 1) {
-                description.options |= ((byte)MidiObject.MODULE_OPTION.MODULE_OPTION_ENABLE_XYZ);
+                description.options |= ((byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE);
                 // "1-16" sets no channel bit. loadMidiData maps the absence of both channel bits
                 // back to "1-16".
                 if (settings.getValueOfSetting("MpeChannels").Equals("1-8")) {
-                    description.options |= ((byte)MidiObject.MODULE_OPTION.MODULE_OPTION_ENABLE_XYZ_CHANNEL_1_8);
+                    description.options |= ((byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN);
                 } else if (settings.getValueOfSetting("MpeChannels").Equals("9-16")) {
-                    description.options |= ((byte)MidiObject.MODULE_OPTION.MODULE_OPTION_ENABLE_XYZ_CHANNEL_9_16);
+                    description.options |= ((byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END);
                 }
             }
             // The struct is marshalled through unmanaged memory because StructureToPtr needs a
@@ -369,11 +369,11 @@ namespace editor {
             MidiObject.InstrumentData description = (MidiObject.InstrumentData)MidiObject.structureAt(midiData, offset, typeof(MidiObject.InstrumentData));
 
             // read module options
-            if ((description.options & (byte)MidiObject.MODULE_OPTION.MODULE_OPTION_ENABLE_XYZ) != 0) {
+            if ((description.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE) != 0) {
                 settings.setIntValueOfSetting("MPE", 1);
-                if ((description.options & (byte)MidiObject.MODULE_OPTION.MODULE_OPTION_ENABLE_XYZ_CHANNEL_1_8) != 0) {
+                if ((description.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_BEGIN) != 0) {
                     settings.setValueOfSetting("MpeChannels", "1-8");
-                } else if ((description.options & (byte)MidiObject.MODULE_OPTION.MODULE_OPTION_ENABLE_XYZ_CHANNEL_9_16) != 0) {
+                } else if ((description.options & (byte)MidiObject.INSTRUMENT_OPTIONS.OPTION_MPE_END) != 0) {
                     settings.setValueOfSetting("MpeChannels", "9-16");
                 } else {
                     settings.setValueOfSetting("MpeChannels", "1-16");
@@ -898,7 +898,7 @@ namespace editor {
                 padOptions.scriptPolyAftertouch.enable = true;
                 padOptions.scriptChannelAftertouch.enable = true;
                 padOptions.scriptYControl.enable = true;
-                padOptions.scriptGlissando.value = "l{2,3}." + ((int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_FADER_RANGE_MIN).ToString() + "^128;c14.4^1;";
+                padOptions.scriptGlissando.value = "l{2,3}." + ((int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_OPTIONS).ToString() + "^128;c14.4^1;";
 
                 // create element
                 ElementPad pad = new ElementPad(padOptions);

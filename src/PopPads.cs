@@ -346,7 +346,7 @@ namespace editor
 			MidiObject.InstrumentData data = (MidiObject.InstrumentData)MidiObject.structureAt(description, 0, typeof(MidiObject.InstrumentData));
 
 			// modify specific values
-			data.instrumentHeader.midiHeader.type = (byte)MidiHeaderType.POP_PAD;
+			data.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_POP_PADS;
 			data.instrumentHeader.midiHeader.version = POP_PADS_VERSION [versionIndex];
 			data.revision = POP_PADS_REVISION;
 			data.instrumentHeader.color = (byte)color;
@@ -598,25 +598,25 @@ namespace editor
 			// entry elementId - 1. Elements must be added in exactly this order, and ALL_PADS has
 			// no entry and no ID.
 			MidiStructureComponent[] data = {
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD1"), 
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD2"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD3"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD4"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD5"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD6"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD7"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD8"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD9"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD10"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD11"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "PAD12"),
-                new MidiStructureComponent((int)MidiElementType.FUNCTION_ELEMENT, "OCTAVE-"),
-                new MidiStructureComponent((int)MidiElementType.FUNCTION_ELEMENT, "OCTAVE+"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "BUTTON1"),
-                new MidiStructureComponent((int)MidiElementType.TILE_ELEMENT, "BUTTON2"),
-                new MidiStructureComponent((int)MidiElementType.AREA_ELEMENT, "BUBBLE"),
-                new MidiStructureComponent((int)MidiElementType.AREA_ELEMENT, "AREA"),
-                new MidiStructureComponent((int)MidiElementType.SCRIPT_ELEMENT, "INIT_SCRIPT")
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD1"), 
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD2"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD3"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD4"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD5"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD6"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD7"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD8"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD9"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD10"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD11"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "PAD12"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "OCTAVE-"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "OCTAVE+"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "BUTTON1"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_PAD, "BUTTON2"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_AREA, "BUBBLE"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_AREA, "AREA"),
+                new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_SCRIPT, "INIT_SCRIPT")
             };
 
 			return data;

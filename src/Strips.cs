@@ -77,7 +77,7 @@ namespace editor
                                         // The min button jumps the strip to the low end of its CC
                                         // range. For strip elementId 1 with CCRange 0..127, the
                                         // script is "x1.<PARAMETER_VALUE as int>=0;".
-                                        btn.script = "x" + element.elementId + "." + (int)ParameterType.PARAMETER_VALUE + "=" + (int)element.settings.getMinValueOfSetting("CCRange") + ";";
+                                        btn.script = "x" + element.elementId + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X + "=" + (int)element.settings.getMinValueOfSetting("CCRange") + ";";
                                     }
                                     else
                                     {
@@ -93,7 +93,7 @@ namespace editor
                                     {
                                         // The max button jumps the strip to the high end of its CC
                                         // range. For the defaults this writes 127.
-                                        btn.script = "x" + element.elementId + "." + (int)ParameterType.PARAMETER_VALUE + "=" + (int)element.settings.getMaxValueOfSetting("CCRange") + ";";
+                                        btn.script = "x" + element.elementId + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_X + "=" + (int)element.settings.getMaxValueOfSetting("CCRange") + ";";
                                     }
                                     else
                                     {
@@ -117,7 +117,7 @@ namespace editor
             // those fields are changed below.
             MidiObject.InstrumentData instrumentData = (MidiObject.InstrumentData)MidiObject.structureAt(bytes, 0, typeof(MidiObject.InstrumentData));
 
-            instrumentData.instrumentHeader.midiHeader.type = (byte)MidiObject.MidiTypeEnum.TYPE_STRIPS;
+            instrumentData.instrumentHeader.midiHeader.type = (byte)MODULES.MODULE_STRIPS;
             // versionIndex selects 1 or 3 from STRIPS_VERSION.
             instrumentData.instrumentHeader.midiHeader.version = STRIPS_VERSION [versionIndex];
             instrumentData.revision = STRIPS_REVISION;
@@ -221,10 +221,10 @@ namespace editor
         protected override MidiStructureComponent[] getMidiStructure()
         {
             MidiStructureComponent[] structure = {
-            new MidiStructureComponent((int)MidiObject.ElementTypeEnum.STRIP, "STRIP1"), new MidiStructureComponent((int)MidiObject.ElementTypeEnum.BUTTON, "BUTTON_MIN_1"), new MidiStructureComponent((int)MidiObject.ElementTypeEnum.BUTTON, "BUTTON_MAX_1"),
-            new MidiStructureComponent((int)MidiObject.ElementTypeEnum.STRIP, "STRIP2"), new MidiStructureComponent((int)MidiObject.ElementTypeEnum.BUTTON, "BUTTON_MIN_2"), new MidiStructureComponent((int)MidiObject.ElementTypeEnum.BUTTON, "BUTTON_MAX_2"),
-            new MidiStructureComponent((int)MidiObject.ElementTypeEnum.STRIP, "STRIP3"), new MidiStructureComponent((int)MidiObject.ElementTypeEnum.BUTTON, "BUTTON_MIN_3"), new MidiStructureComponent((int)MidiObject.ElementTypeEnum.BUTTON, "BUTTON_MAX_3"),
-            new MidiStructureComponent((int)MidiObject.ElementTypeEnum.STRIP, "STRIP4"), new MidiStructureComponent((int)MidiObject.ElementTypeEnum.BUTTON, "BUTTON_MIN_4"), new MidiStructureComponent((int)MidiObject.ElementTypeEnum.BUTTON, "BUTTON_MAX_4"),
+            new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_STRIP, "STRIP1"), new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "BUTTON_MIN_1"), new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "BUTTON_MAX_1"),
+            new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_STRIP, "STRIP2"), new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "BUTTON_MIN_2"), new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "BUTTON_MAX_2"),
+            new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_STRIP, "STRIP3"), new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "BUTTON_MIN_3"), new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "BUTTON_MAX_3"),
+            new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_STRIP, "STRIP4"), new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "BUTTON_MIN_4"), new MidiStructureComponent((int)Element.ELEMENTS.ELEMENT_BUTTON, "BUTTON_MAX_4"),
             };
 
             return structure;
@@ -255,9 +255,9 @@ namespace editor
             Setting lockedSetting = new SettingCellCheckbox("ReadOnly", "Locked", (int)ModuleOptionEnum.READ_ONLY);
             settings.addSetting(lockedSetting);
 
-            // The initial orientation comes from the HORIZONTAL_STRIP option bit, so a loaded
+            // The initial orientation comes from the OPTION_ROTATE_90 option bit, so a loaded
             // module keeps its saved orientation.
-            string orientationForCombo = ((moduleOptions & (int)ModuleOptionEnum.HORIZONTAL_STRIP) != 0) ? "Horizontal" : "Vertical";
+            string orientationForCombo = ((moduleOptions & (int)MidiObject.INSTRUMENT_OPTIONS.OPTION_ROTATE_90) != 0) ? "Horizontal" : "Vertical";
             Setting orientationSetting = new SettingCellCombobox("Orientation", "Orientation", orientationDescription, orientationDescription, orientationForCombo);
             settings.addSetting(orientationSetting);
 

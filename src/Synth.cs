@@ -243,11 +243,11 @@ namespace editor
                 }
                 else if (element.name.IndexOf("OCTAVE-") == 0)
                 {
-                    ((ElementButton) element).script = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC + "-12;";
+                    ((ElementButton) element).script = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z + "-12;";
                 }
                 else if (element.name.IndexOf("OCTAVE+") == 0)
                 {
-                    ((ElementButton)element).script = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC + "+12;";
+                    ((ElementButton)element).script = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z + "+12;";
                 }
                 else if (element.name.IndexOf("INIT_SCRIPT") == 0)
                 {
@@ -919,7 +919,7 @@ namespace editor
                 padOptions.scriptPolyAftertouch.enable = true;
                 padOptions.scriptChannelAftertouch.enable = true;
                 padOptions.scriptYControl.enable = true;
-                padOptions.scriptGlissando.value = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_FADER_RANGE_MIN + "^" + 128 + ";c" + (int)Element.ELEMENTS.ELEMENT_GLIDE + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z + "^1;";
+                padOptions.scriptGlissando.value = "l{2,3}." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_OPTIONS + "^" + 128 + ";c" + (int)Element.ELEMENTS.ELEMENT_GLIDE + "." + (int)MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z + "^1;";
                 ElementPad functionElement = new ElementPad(padOptions);
                 functionElement.name = getMidiStructure()[buttonIndex - 1].name;
                 functionElement.elementId = buttonIndex++;

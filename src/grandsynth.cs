@@ -309,12 +309,12 @@ namespace editor
                 }
                 else if (e.name.IndexOf("OCTAVE-") == 0)
                 {
-                    (e as ElementButton).script = "l{2,3}." + ((byte) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC).ToString() +
+                    (e as ElementButton).script = "l{2,3}." + ((byte) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z).ToString() +
                         "-" + 12.ToString() + ";";
                 }
                 else if (e.name.IndexOf("OCTAVE+") == 0)
                 {
-                    (e as ElementButton).script = "l{2,3}." + ((byte) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_CC).ToString() +
+                    (e as ElementButton).script = "l{2,3}." + ((byte) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z).ToString() +
                         "+" + 12.ToString() + ";";
                 }
                 else if (e.name.IndexOf("INIT_SCRIPT") == 0)
@@ -1089,7 +1089,7 @@ namespace editor
                 opt.scriptPolyAftertouch.enable = true;
                 opt.scriptChannelAftertouch.enable = true;
                 opt.scriptYControl.enable = true;
-                opt.scriptGlissando.value = "l{2,3}." + ((byte) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_FADER_RANGE_MIN).ToString() + "^" + 128.ToString() + ";" +
+                opt.scriptGlissando.value = "l{2,3}." + ((byte) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_OPTIONS).ToString() + "^" + 128.ToString() + ";" +
                     "c" + ((byte) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z).ToString() + "." + ((byte) MidiObject.SCRIPT_PARAMETERS.SCRIPT_PARAMETER_VALUE_Z).ToString() + "^1;";
                 ElementPad ele = new ElementPad(opt);
                 ele.name = getMidiStructure()[subIndex - 1].name;

@@ -971,7 +971,7 @@ namespace editor
         /// Chooses the whole width that best covers the span once pos is rounded. It returns either
         /// the truncated width or one more, whichever ending lies closer to pos + width.
         /// </summary>
-        protected int getPreferedWidth(double pos, double width)
+        protected int getPreferredWidth(double pos, double width)
         {
             double posEnd = pos + width;
             int roundedSize = (int)Math.Round(pos);

@@ -328,75 +328,75 @@ namespace editor
             // Disable channels if MPE is enabled
             foreach (Element elt in elementList)
             {
-                Setting setting1 = elt.settings.getSettingWithName("Channel");
-                Setting setting2 = elt.settings.getSettingWithName("NoteChannel");
-                Setting setting3 = elt.settings.getSettingWithName("CCChannel");
-                Setting setting4 = elt.settings.getSettingWithName("PCChannel");
-                Setting setting5 = elt.settings.getSettingWithName("PitchbendChannel");
-                Setting setting6 = elt.settings.getSettingWithName("ScriptChannel");
+                Setting channelSetting = elt.settings.getSettingWithName("Channel");
+                Setting noteChannelSetting = elt.settings.getSettingWithName("NoteChannel");
+                Setting ccChannelSetting = elt.settings.getSettingWithName("CCChannel");
+                Setting pcChannelSetting = elt.settings.getSettingWithName("PCChannel");
+                Setting pitchbendChannelSetting = elt.settings.getSettingWithName("PitchbendChannel");
+                Setting scriptChannelSetting = elt.settings.getSettingWithName("ScriptChannel");
 
                 // With MPE on, channels are assigned per note, so every per-element channel field
                 // is locked. Elements lacking a given channel setting are skipped.
                 if (settings.getIntValueOfSetting("MPE") == 1)
                 {
-                    if (setting1 != null) {
-                        setting1.disabled = true;
+                    if (channelSetting != null) {
+                        channelSetting.disabled = true;
                     }
-                    if (setting2 != null) {
-                        setting2.disabled = true;
+                    if (noteChannelSetting != null) {
+                        noteChannelSetting.disabled = true;
                     }
-                    if (setting3 != null) {
-                        setting3.disabled = true;
+                    if (ccChannelSetting != null) {
+                        ccChannelSetting.disabled = true;
                     }
-                    if (setting4 != null) {
-                        setting4.disabled = true;
+                    if (pcChannelSetting != null) {
+                        pcChannelSetting.disabled = true;
                     }
-                    if (setting5 != null) {
-                        setting5.disabled = true;
+                    if (pitchbendChannelSetting != null) {
+                        pitchbendChannelSetting.disabled = true;
                     }
-                    if (setting6 != null) {
-                        setting6.disabled = true;
+                    if (scriptChannelSetting != null) {
+                        scriptChannelSetting.disabled = true;
                     }
                 }
                 else
                 {
-                    if (setting1 != null) {
-                        setting1.disabled = false;
+                    if (channelSetting != null) {
+                        channelSetting.disabled = false;
                     }
-                    if (setting2 != null) {
-                        setting2.disabled = false;
+                    if (noteChannelSetting != null) {
+                        noteChannelSetting.disabled = false;
                     }
-                    if (setting3 != null) {
-                        setting3.disabled = false;
+                    if (ccChannelSetting != null) {
+                        ccChannelSetting.disabled = false;
                     }
-                    if (setting4 != null) {
-                        setting4.disabled = false;
+                    if (pcChannelSetting != null) {
+                        pcChannelSetting.disabled = false;
                     }
-                    if (setting5 != null) {
-                        setting5.disabled = false;
+                    if (pitchbendChannelSetting != null) {
+                        pitchbendChannelSetting.disabled = false;
                     }
-                    if (setting6 != null) {
-                        setting6.disabled = false;
+                    if (scriptChannelSetting != null) {
+                        scriptChannelSetting.disabled = false;
                     }                
                 }
 
-                if (setting1 != null) {
-                    setting1.update();
+                if (channelSetting != null) {
+                    channelSetting.update();
                 }
-                if (setting2 != null) {
-                    setting2.update();
+                if (noteChannelSetting != null) {
+                    noteChannelSetting.update();
                 }
-                if (setting3 != null) {
-                    setting3.update();
+                if (ccChannelSetting != null) {
+                    ccChannelSetting.update();
                 }
-                if (setting4 != null) {
-                    setting4.update();
+                if (pcChannelSetting != null) {
+                    pcChannelSetting.update();
                 }
-                if (setting5 != null) {
-                    setting5.update();
+                if (pitchbendChannelSetting != null) {
+                    pitchbendChannelSetting.update();
                 }
-                if (setting6 != null) {
-                    setting6.update();
+                if (scriptChannelSetting != null) {
+                    scriptChannelSetting.update();
                 }
             }
         }

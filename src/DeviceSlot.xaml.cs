@@ -309,7 +309,7 @@ namespace editor
                     }
                 }
 
-                Module module2 = (Module)Module.AllocateModule((XmlEntry)e.Data.GetData("Module"));
+                Module draggedModule = (Module)Module.AllocateModule((XmlEntry)e.Data.GetData("Module"));
 
                 // module is non-null past this point, since an empty slot without full privileges
                 // returned above.
@@ -318,29 +318,29 @@ namespace editor
                     if(module.type == 0)
                     {
                         Unknown unknown = (Unknown)module;
-                        if (module2.invalid)
+                        if (draggedModule.invalid)
                         {
-                            module2 = null;
+                            draggedModule = null;
                         }
-                        else if(unknown.originalType != module2.type)
+                        else if(unknown.originalType != draggedModule.type)
                         {
-                            module2 = null;
+                            draggedModule = null;
                         }
                     }
-                    else if (module2.invalid)
+                    else if (draggedModule.invalid)
                     {
-                        module2 = null;
+                        draggedModule = null;
                     }
-                    else if (module.type != module2.type)
+                    else if (module.type != draggedModule.type)
                     {
-                        module2 = null;
+                        draggedModule = null;
                     }
-                    else if (module.version != module2.version)
+                    else if (module.version != draggedModule.version)
                     {
-                        module2 = null;
+                        draggedModule = null;
                     }
                 }
-                draggingModule = module2;
+                draggingModule = draggedModule;
             }
             e.Handled = true;
         }
